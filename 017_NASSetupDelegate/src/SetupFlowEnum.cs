@@ -1,0 +1,9 @@
+namespace NASSetupDelegate
+{
+    /// <summary>
+    /// Empty; the setup enums are nested inside SetupFlow.
+    /// </summary>
+    public class SetupFlowEnum
+    {
+    }
+}
