@@ -1,0 +1,10 @@
+# The environment of every start, test and CI run on this machine (source it: . ./env.sh).
+SECURITY_ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
+export SECURITY_ROOT
+# The code's backslash paths (and UNC paths \\host\share) resolve on Linux.
+export MONO_IOMAP=all
+# Mono's own event log store stands for the Windows event log.
+export MONO_EVENTLOG_TYPE="local:$SECURITY_ROOT/out/EventLog"
+mkdir -p "$SECURITY_ROOT/out/EventLog"
+# WinForms programs draw on the Xvfb display.
+export DISPLAY="${DISPLAY:-:99}"
