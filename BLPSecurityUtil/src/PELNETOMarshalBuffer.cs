@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.Runtime.InteropServices;
 using System.IO;
+using Welvatec.LTAuditor.Windows.Auditing.Utilities.Memory;
 
 public class PELNETOMarshalBuffer : PELNETODisposableObject
 {

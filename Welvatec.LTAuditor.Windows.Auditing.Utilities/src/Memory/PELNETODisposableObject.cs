@@ -1,6 +1,6 @@
 using System;
 
-namespace CynoNia
+namespace Welvatec.LTAuditor.Windows.Auditing.Utilities.Memory
 {
     /// <summary>
     /// Provides a base implementation of the IDisposable interface.
