@@ -132,6 +132,13 @@ namespace LannoVia
 
 
         /// <summary>
+        /// Reads the event logs of the local machine.
+        /// </summary>
+        public PELNETOEventLogManager() : this(".")
+        {
+        }
+
+        /// <summary>
         /// Class constructor.
         /// </summary>
         public PELNETOEventLogManager(string pstrMachineName)
@@ -143,7 +150,7 @@ namespace LannoVia
             // This takes the parent of the executable's folder and appends Config. For example,
             // C:\App\Bin becomes C:\App\Config. The value is computed but not used by the code
             // that follows.
-            strConfigPath = strConfigPath.Substring(0, strConfigPath.LastIndexOf("\\", strConfigPath.Length - 1)) + "\\Config";
+            strConfigPath = strConfigPath.Substring(0, strConfigPath.LastIndexOf(Path.DirectorySeparatorChar, strConfigPath.Length - 1)) + "\\Config";
 
             //
             // Launch the Session Information thread only if the operating system is Win2K or WinXP
@@ -415,7 +422,7 @@ namespace LannoVia
             }
         }
 
-        public string Register(IEventLogAudit pEventLogAudit, string pstrEventLogName, string pstrRequiredEvents, PELNETOThreadSafeLinkListEx pudoReturnEventsList, AutoResetEvent pareNotifyEvent, EventLogEntryProcessingInquirerDelegate eventLogEntryProcessingInquirer)
+        public string Register(IEventLogAudit pEventLogAudit, string pstrEventLogName, string pstrRequiredEvents, PELNETOThreadSafeLinkListEx pudoReturnEventsList, AutoResetEvent pareNotifyEvent, EventLogEntryProcessingInquirerDelegate eventLogEntryProcessingInquirer, BLPConfig.TELLENORLogSend pudoLogSend = null)
         {
             string strReturnValue;
             RegisteredEventLog oRegisteredEventLog = null;
@@ -465,7 +472,8 @@ namespace LannoVia
 
             // Every reader receives the shared stop event, so a single Set in Dispose signals all
             // of them.
-            strReturnValue = oRegisteredEventLog.Register(pEventLogAudit.AuditSubSystemName, pstrEventLogName, pstrRequiredEvents, pudoReturnEventsList, pareNotifyEvent, eventLogEntryProcessingInquirer, mmreTheThreadHasBeenRequestedToStop);
+            strReturnValue = oRegisteredEventLog.Register(pEventLogAudit.AuditSubSystemName, pstrEventLogName, pstrRequiredEvents, pudoReturnEventsList, pareNotifyEvent, eventLogEntryProcessingInquirer, mmreTheThreadHasBeenRequestedToStop,
+                pudoLogSend == null ? -1 : Convert.ToInt64(pudoLogSend.RecordIndex)); // a new reader goes on after the checkpointed record
             ELMLog.Log("PELNETOEventLogManager::Register: Exiting the method", TraceLevel.Verbose);
             return strReturnValue;
         }

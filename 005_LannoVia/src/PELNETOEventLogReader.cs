@@ -60,7 +60,7 @@ namespace LannoVia
 			// This cuts the last folder off the executable's directory. For example, C:\Prog\Bin
 			// becomes C:\Prog, so the archive folder is C:\Prog\Agent\Native Event Logs, beside
 			// the executable's folder rather than inside it.
-			folderWhereCurrentAgentExecutableIsLocated=folderWhereCurrentAgentExecutableIsLocated.Substring(0,folderWhereCurrentAgentExecutableIsLocated.LastIndexOf(@"\",folderWhereCurrentAgentExecutableIsLocated.Length-1));
+			folderWhereCurrentAgentExecutableIsLocated=folderWhereCurrentAgentExecutableIsLocated.Substring(0,folderWhereCurrentAgentExecutableIsLocated.LastIndexOf(Path.DirectorySeparatorChar,folderWhereCurrentAgentExecutableIsLocated.Length-1));
 			mstrNativeEventLogsFolder = folderWhereCurrentAgentExecutableIsLocated + @"\Agent\Native Event Logs";
 			
 			ELMLog.Log("PELNETOEventLogReader::PELNETOEventLogReader: The 'Native Event Logs' folder is at: " + mstrNativeEventLogsFolder, System.Diagnostics.TraceLevel.Verbose);
@@ -102,9 +102,11 @@ namespace LannoVia
 		/// Starts reading event log entries from an event log.
 		/// </summary>
 		/// <param name="pstrLogName">The name of the event log to read its entries from</param>
+		/// <param name="plngResumeAfterRecord">The record number of the last entry already handled (a checkpoint); 0 or less for none</param>
 		/// <returns></returns>
-		public bool Start(string pstrLogName,PELNETOThreadSafeLinkList pudoEventsCollection,AutoResetEvent pEvent)
+		public bool Start(string pstrLogName,PELNETOThreadSafeLinkList pudoEventsCollection,AutoResetEvent pEvent,long plngResumeAfterRecord=-1)
 		{
+			mlngResumeAfterRecord=plngResumeAfterRecord;
 			bool blnMethodResult=false;
 
 			ELMLog.Log("PELNETOEventLogReader::Start: Entered the method",TraceLevel.Verbose);
@@ -200,10 +202,19 @@ namespace LannoVia
 				else
 					ELMLog.Log("PELNETOEventLogReader::EventLogReaderThread: The event log: " + this.mudoEventLogAccess.LogName + " was opened successfully",TraceLevel.Verbose);
 
-				// A value of -1 means no position is known yet.
+				// The checkpoint given to Start, or -1: no position is known yet.
 				// GetRecordNumberOfFirstEventLogEntryToRead treats any value of 0 or less as
 				// unassigned and picks a fresh starting record.
-				lastRecordProcessed.RecordIndex=-1;
+				lastRecordProcessed.RecordIndex=mlngResumeAfterRecord;
+				// For a checkpoint, take the time of that record, so that the first read goes on
+				// after it; a record the log no longer holds leaves the time unset (read from the oldest).
+				if(lastRecordProcessed.RecordIndex>0)
+				{
+					long lngLastIndex=-1;
+					TELLENOREventLogEntry[] ludoCheckpoint=mudoEventLogAccess.ReadEventLogRecords(lastRecordProcessed.RecordIndex,lastRecordProcessed.RecordIndex,ref lngLastIndex);
+					if(lngLastIndex>=0)
+						lastRecordProcessed.RecordUtcDateTime=ludoCheckpoint[0].TimeGenerated.ToUniversalTime();
+				}
 				bool theEventLogWasClearedAtLeastOnce=false;
 
 				//loop until no more events can be read and the thread has stopped:
@@ -1249,6 +1260,9 @@ namespace LannoVia
 		//that will be reading from the event log:
 		private PELNETOEventLogAccess mudoEventLogAccess = new PELNETOEventLogAccess(); 
 	
+		//the record number of the last entry handled before this start (-1: none):
+		private long mlngResumeAfterRecord=-1;
+
 		//flag to tell the thread to kill itself:
 		private bool mblnStopWasRequested=false;
 	

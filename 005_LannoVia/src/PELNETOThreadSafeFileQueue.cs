@@ -5,7 +5,6 @@ using System.Collections;
 using System.Threading;
 using Welvatec.LTAuditor.Windows.Auditing.Utilities.Memory;
 using System.Diagnostics;
-using Welvatec.ELM.Agent.SubSystem.Interface;
 using System.Windows.Forms;
 using System.Runtime.Serialization.Formatters.Binary;
 
@@ -860,7 +859,7 @@ namespace LannoVia
                     // Goes up one folder from the executable's folder. For example, an executable
                     // in "C:\A\Bin" gives "C:\A\Agent\PendingData\Sub\". If this fails, an empty
                     // string is returned.
-                    str = agentPath.Substring(0, agentPath.LastIndexOf("\\", agentPath.Length - 1)) + "\\Agent\\PendingData\\" + mstrSubsystem + "\\";
+                    str = agentPath.Substring(0, agentPath.LastIndexOf(Path.DirectorySeparatorChar, agentPath.Length - 1)) + "\\Agent\\PendingData\\" + mstrSubsystem + "\\";
 
                     if (!Directory.Exists(str))
                     {

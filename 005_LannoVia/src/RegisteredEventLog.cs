@@ -118,7 +118,8 @@ namespace LannoVia
             PELNETOThreadSafeLinkListEx pudoReturnEventsList,
             AutoResetEvent pareEventToNotify,
             EventLogEntryProcessingInquirerDelegate eventLogEntryProcessingInquirer,
-            ManualResetEvent theThreadHasBeenRequestedToStop)
+            ManualResetEvent theThreadHasBeenRequestedToStop,
+            long plngResumeAfterRecord = -1)
         {
             // Stays true when the reader already exists, so later registrations skip the start and
             // are simply added to the queue.
@@ -148,7 +149,7 @@ namespace LannoVia
                 // The reader fills mudoEventsAvailableList and sets mareNotifyMeEventsAvailable,
                 // which the router thread waits on. If Start fails, the thread is never started
                 // and the list stays non-null.
-                returnValue = mudoEventLogReader.Start(pstrEventLogName, mudoEventsAvailableList, mareNotifyMeEventsAvailable);
+                returnValue = mudoEventLogReader.Start(pstrEventLogName, mudoEventsAvailableList, mareNotifyMeEventsAvailable, plngResumeAfterRecord);
                 if (returnValue == true)
                 {
                     ELMLog.Log("RegisteredEventLog::Register: Will create an EventsRouterThread for EventLogName: " + pstrEventLogName, TraceLevel.Verbose);

@@ -1,4 +1,3 @@
-using JALTETRAUtilities;
 using System.Threading;
 
 namespace LannoVia
