@@ -233,6 +233,22 @@ namespace BrisaZa
 
 
     /// <summary>
+    /// An arm of the log sender is started with StartAudit(manager, settings) and keeps no archive;
+    /// nothing calls these two through IEventLogAudit.
+    /// </summary>
+    void IEventLogAudit.StartAudit(object startAuditData)
+    {
+      throw new NotSupportedException("Start this arm with StartAudit(PELNETOEventLogManager, TELLENORLogSend).");
+    }
+
+
+    void IEventLogAudit.CreateArchive()
+    {
+      throw new NotSupportedException("This arm keeps no archive.");
+    }
+
+
+    /// <summary>
     /// EventLogEntryProcessingInquirer Method
     /// 
     /// Summary: To be overloaded by Audit Engine. The PELNETOEventLogManager will 

@@ -3,7 +3,6 @@ using System.Diagnostics;
 
 using Welvatec.LTAuditor.Windows.Auditing.Utilities;
 using Welvatec.LTAuditor.Windows.Auditing.Utilities.FileSystem;
-using Welvatec.LTAuditor.Windows.Auditing.Utilities.Serialization;
 
 using LannoVia;
 
@@ -30,7 +29,7 @@ namespace BLPSP
             udoToReturn.EventLog = udoEventLogEntry.LogName;
             udoToReturn.LogDate = udoEventLogEntry.TimeWritten;
             udoToReturn.Origin = "SP";						
-            udoToReturn.RecordNumber = udoEventLogEntry.RecordNumber;
+            udoToReturn.RecordNumber = (int)udoEventLogEntry.RecordNumber;
             udoToReturn.ServerName = udoEventLogEntry.MachineName;
             udoToReturn.Source = udoEventLogEntry.Source;
             udoToReturn.UserSID = udoEventLogEntry.UserSid;

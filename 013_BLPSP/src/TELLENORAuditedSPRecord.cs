@@ -1,6 +1,5 @@
 using System;
 using BrisaZa;
-using Welvatec.LTAuditor.Windows.Auditing.Utilities.Strings.HumanReadable;
 
 namespace BLPSP
 {
