@@ -12,7 +12,7 @@ namespace BLPFP
 		/// <summary>
 		/// Hides the default constructor.
 		/// </summary>
-		private FPLog() : base("SP.log", 
+		private FPLog() : base("FP.log", 
 							   new TraceSwitch("FPTraceSwitch",
 												"FileProcessing"))
 		{
