@@ -3,12 +3,6 @@ using System.ComponentModel;
 using System.ServiceProcess;
 using System.Threading;
 using System.Windows.Forms;
-using Welvatec.Utilities.LannoVia;
-using Welvatec.Utilities.BLLogSenderSubsys;
-using Welvatec.Utilities.Config;
-using Welvatec.Utilities.Server.Audit.EventLogAudit;
-using Welvatec.Utilities.Server.Audit.FileMan;
-using Welvatec.Utilities.FileMan;
 
 namespace Welvatec.LTAuditor.LogSender
 {

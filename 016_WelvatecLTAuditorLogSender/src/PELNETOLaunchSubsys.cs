@@ -47,10 +47,10 @@ namespace Welvatec.LTAuditor.LogSender
             set
             {
                 mstrAsmPath = value;
-                // Keeps everything before the last backslash, e.g. "C:\\Svc\\LogSender.exe" gives
-                // "C:\\Svc" and a config path of "C:\\Svc\\Config\\". A value with no backslash
+                // Keeps everything before the last directory separator, e.g. "C:\\Svc\\LogSender.exe" gives
+                // "C:\\Svc" and a config path of "C:\\Svc\\Config\\". A value with no separator
                 // makes LastIndexOf return -1, and Substring then throws.
-                mstrParentFolderPath = mstrAsmPath.Substring(0, mstrAsmPath.LastIndexOf("\\"));
+                mstrParentFolderPath = mstrAsmPath.Substring(0, mstrAsmPath.LastIndexOf(Path.DirectorySeparatorChar));
                 mstrConfigPath = mstrParentFolderPath + "\\Config\\";
             }
         }
@@ -60,7 +60,7 @@ namespace Welvatec.LTAuditor.LogSender
         public void Start()
         {
             SRVLog.Log("PELNETOLaunchSubsys::Start: Entering the method", TraceLevel.Verbose);
-            PELNETOThreadSafeLinkList objList = new PELNETOThreadSafeLinkList();
+            LannoVia.PELNETOThreadSafeLinkList objList = new LannoVia.PELNETOThreadSafeLinkList();
             AutoResetEvent objevtProducerEvent = new AutoResetEvent(false);
 
             mudoLogSend = objdb.ReadXMLFile(mstrConfigPath);
