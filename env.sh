@@ -8,3 +8,5 @@ export MONO_EVENTLOG_TYPE="local:$SECURITY_ROOT/out/EventLog"
 mkdir -p "$SECURITY_ROOT/out/EventLog"
 # WinForms programs draw on the Xvfb display.
 export DISPLAY="${DISPLAY:-:99}"
+# Syslog collector stand-in (stubs/SyslogCollector): its port on 127.0.0.1 (UDP and TCP).
+export SYSLOG_PORT="${SYSLOG_PORT:-5514}"
