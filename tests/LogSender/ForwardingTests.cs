@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BLPConfig;
+using BLPFileManagement;
+using BLPFP;
+using BLPSP;
+using LannoVia;
+using Xunit;
+
+namespace Security.Tests.LogSender
+{
+    /// <summary>
+    /// The two modes of the log sender, wired as PELNETOLaunchSubsys wires them, sending to a
+    /// collector on 127.0.0.1 in the test.
+    /// </summary>
+    public class ForwardingTests
+    {
+        internal static TELLENORLogSend Settings(string flagType, string logToRead, int port, string outputType)
+        {
+            TELLENORLogSend logSend = new TELLENORLogSend();
+            logSend.FlagType = flagType;
+            logSend.LogToRead = logToRead;
+            logSend.ServerIP = "127.0.0.1";
+            logSend.ServerPort = port.ToString();
+            logSend.OutputType = outputType;
+            logSend.ReadFrom = DateTime.UtcNow.AddSeconds(-1).ToString();
+            logSend.NoOfRecords = "100";
+            return logSend;
+        }
+
+        /// <summary>Reads lines from the first TCP connection until count lines came or 20 s passed.</summary>
+        internal static List<string> ReceiveTcpLines(TcpListener listener, int count)
+        {
+            List<string> lines = new List<string>();
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!listener.Pending())
+            {
+                Assert.True(watch.Elapsed.TotalSeconds < 20, "nothing connected");
+                Thread.Sleep(50);
+            }
+            using (TcpClient client = listener.AcceptTcpClient())
+            {
+                client.ReceiveTimeout = 20000;
+                StreamReader reader = new StreamReader(client.GetStream(), Encoding.UTF8);
+                while (lines.Count < count)
+                {
+                    lines.Add(reader.ReadLine());
+                }
+            }
+            return lines;
+        }
+
+        [Fact]
+        public void FolderModeSendsEachLineOfANewFileOnceOverTcp()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            TELLENORLogSend logSend = Settings("F", folder, ((IPEndPoint)listener.LocalEndpoint).Port, "TCP");
+            PELNETOFileManager manager = new PELNETOFileManager(logSend);
+            BLBFP fp = new BLBFP();
+            try
+            {
+                fp.StartAudit(manager, logSend);
+                File.WriteAllText(Path.Combine(folder, "app.log"), "first line\nsecond line\n");
+
+                List<string> lines = ReceiveTcpLines(listener, 2);
+
+                Assert.EndsWith(" " + Environment.MachineName + " File first line", lines[0]);
+                Assert.EndsWith(" File second line", lines[1]);
+                Assert.Equal("app.log", logSend.FileName);
+                Assert.Equal("2", logSend.RecordIndex);
+            }
+            finally
+            {
+                fp.StopAudit();
+                manager.StopSendingEventsToConsumers();
+                listener.Stop();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void EventLogModeSendsEachNewEntryOnceOverUdp()
+        {
+            string log = EventLogStore.NewLog("LSTestSP");
+            // The reader starts at the newest entry of the log; ReadFrom (whole seconds) keeps this one back.
+            EventLogStore.Write(log, "before");
+            string readFrom = DateTime.UtcNow.AddSeconds(1).ToString();
+            using (UdpClient collector = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                collector.Client.ReceiveTimeout = 20000;
+                TELLENORLogSend logSend = Settings("L", log, ((IPEndPoint)collector.Client.LocalEndPoint).Port, "UDP");
+                PELNETOEventLogManager manager = new PELNETOEventLogManager();
+                BLBSP sp = new BLBSP();
+                try
+                {
+                    logSend.ReadFrom = readFrom;
+                    sp.StartAudit(manager, logSend);
+                    Thread.Sleep(2000);
+                    EventLogStore.Write(log, "alpha");
+                    EventLogStore.Write(log, "beta");
+
+                    IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                    string first = Encoding.UTF8.GetString(collector.Receive(ref from));
+                    string second = Encoding.UTF8.GetString(collector.Receive(ref from));
+
+                    // facility 4 (auth) * 8 + severity 1 (alert); then RS[0], machine, event id, the strings
+                    Assert.Equal("<33>alpha " + Environment.MachineName + " 100 alpha", first);
+                    Assert.Equal("<33>beta " + Environment.MachineName + " 100 beta", second);
+                    collector.Client.ReceiveTimeout = 2500;
+                    Assert.Throws<SocketException>(() => collector.Receive(ref from));
+                }
+                finally
+                {
+                    sp.StopAudit();
+                }
+            }
+        }
+    }
+
+    /// <summary>Logs of Mono's local event log store (MONO_EVENTLOG_TYPE) for the tests.</summary>
+    internal static class EventLogStore
+    {
+        /// <summary>An empty log of the given name, with the source name + "Src".</summary>
+        public static string NewLog(string log)
+        {
+            if (EventLog.Exists(log))
+            {
+                EventLog.Delete(log);
+            }
+            EventLog.CreateEventSource(log + "Src", log);
+            return log;
+        }
+
+        public static void Write(string log, string text)
+        {
+            EventLog.WriteEntry(log + "Src", text, EventLogEntryType.Information, 100);
+        }
+    }
+}
