@@ -8,3 +8,6 @@ export MONO_EVENTLOG_TYPE="local:$SECURITY_ROOT/out/EventLog"
 mkdir -p "$SECURITY_ROOT/out/EventLog"
 # WinForms programs draw on the Xvfb display.
 export DISPLAY="${DISPLAY:-:99}"
+# Windows Service Control Manager stand-in (stubs/sc): the sc command and the folder of its registry.
+export PATH="$SECURITY_ROOT/stubs/sc:$PATH"
+export SC_REGISTRY="${SC_REGISTRY:-$SECURITY_ROOT/out/SCM}"
