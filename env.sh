@@ -8,3 +8,8 @@ export MONO_EVENTLOG_TYPE="local:$SECURITY_ROOT/out/EventLog"
 mkdir -p "$SECURITY_ROOT/out/EventLog"
 # WinForms programs draw on the Xvfb display.
 export DISPLAY="${DISPLAY:-:99}"
+# SQL Server stand-in (stubs/SqlServer, see README): its port, its data folder and the SQL login the tests use.
+export SQLSERVER_PORT="${SQLSERVER_PORT:-1433}"
+export SQLSERVER_DATA="${SQLSERVER_DATA:-$SECURITY_ROOT/out/SqlData}"
+export SQLSERVER_USER="${SQLSERVER_USER:-sa}"
+export SQLSERVER_PASSWORD="${SQLSERVER_PASSWORD:-StandIn-sa-1}"
