@@ -257,10 +257,11 @@ namespace SqlServerStandIn
                     throw LoginFailed();
                 session = engine.OpenSession(loginDatabase);
             }
-            catch (SqlError e)
+            catch (Exception e)
             {
-                reply.Error(e);
-                if (e.Number != 18456)
+                SqlError error = AsSqlError(e);
+                reply.Error(error);
+                if (error.Number != 18456)
                     reply.Error(LoginFailed());
                 reply.Done(0xFD, DoneError, 0, 0);
                 Send(reply);
