@@ -250,15 +250,25 @@ namespace Security.Tests.Database
         }
 
         [Fact]
-        public void BulkLoadOfAMissingFileFails()
+        public void BulkLoadOfAMissingFileFailsAndTheNextLoadStillWorks()
         {
-            using (SqlConnection connection = new SqlConnection(server.CreateDatabase()))
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { WatcherLine(DateTime.UtcNow, "a.txt") });
+            try
             {
-                connection.Open();
-                SqlException error = Assert.Throws<SqlException>(() => Procedure(connection, null, "usys_BulkInsertEvtData",
-                    "@dataFilePath", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".dat"), "@DeviceID", 1).ExecuteNonQuery());
+                using (SqlConnection connection = new SqlConnection(server.CreateDatabase()))
+                {
+                    connection.Open();
+                    SqlException error = Assert.Throws<SqlException>(() => Procedure(connection, null, "usys_BulkInsertFilerData",
+                        "@dataFilePath", file + ".missing", "@DeviceID", 1).ExecuteNonQuery());
+                    Assert.Equal(4860, error.Number);
 
-                Assert.Equal(4860, error.Number);
+                    Procedure(connection, null, "usys_BulkInsertFilerData", "@dataFilePath", file, "@DeviceID", 1).ExecuteNonQuery();
+                }
+            }
+            finally
+            {
+                File.Delete(file);
             }
         }
     }

@@ -586,7 +586,28 @@ namespace SqlServerStandIn
                     throw new SqlError(201, 16, "Procedure or function '" + procedure + "' expects parameter '" + declaration.Key + "', which was not supplied.");
                 scope.Declare(declaration.Key, (SqlColumn)declaration.Value[0], given != null ? given.Value : declaration.Value[1]);
             }
-            Run(c, j + 1, -1, scope, results, false);
+            // The temporary tables a procedure creates are dropped when it ends, as in SQL Server.
+            List<string> before = TemporaryTables();
+            try
+            {
+                Run(c, j + 1, -1, scope, results, false);
+            }
+            finally
+            {
+                foreach (string table in TemporaryTables())
+                    if (!before.Contains(table))
+                        NonQuery("DROP TABLE temp.\"" + table.Replace("\"", "\"\"") + "\"");
+            }
+        }
+
+        private List<string> TemporaryTables()
+        {
+            List<string> tables = new List<string>();
+            using (SqliteCommand command = new SqliteCommand("SELECT name FROM sqlite_temp_master WHERE type = 'table'", connection))
+            using (SqliteDataReader reader = command.ExecuteReader())
+                while (reader.Read())
+                    tables.Add(reader.GetString(0));
+            return tables;
         }
 
         /// <summary>sp_executesql @stmt, @params, values: the statement with its declared parameters bound.</summary>
@@ -650,7 +671,8 @@ namespace SqlServerStandIn
                 if (message.Contains("NOT NULL constraint failed"))
                     throw new SqlError(515, 16, "Cannot insert the value NULL into column '" + detail + "'; column does not allow nulls.");
                 if (message.Contains("already exists"))
-                    throw new SqlError(2714, 16, "There is already an object named " + detail + " in the database.");
+                    throw new SqlError(2714, 16, "There is already an object named '"
+                        + System.Text.RegularExpressions.Regex.Match(message, "(\\w+) \"?([^\" ]+)\"? already exists").Groups[2].Value + "' in the database.");
                 if (message.Contains("syntax error"))
                     throw new SqlError(102, 15, "Incorrect syntax: " + message);
                 throw new SqlError(50000, 16, message);
