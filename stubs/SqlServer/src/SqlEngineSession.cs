@@ -55,7 +55,7 @@ namespace SqlServerStandIn
         private static readonly HashSet<string> StatementWords = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
         {
             "SELECT", "INSERT", "UPDATE", "DELETE", "BEGIN", "END", "ELSE", "SET", "DECLARE", "DROP", "CREATE",
-            "EXEC", "EXECUTE", "RETURN", "IF", "BULK", "USE", "PRINT", "TRUNCATE"
+            "EXEC", "EXECUTE", "IF", "BULK", "USE"
         };
 
         private readonly SqlEngine engine;

@@ -1,7 +1,7 @@
 // SQL Server stand-in (stubs/SqlServer), engine part: reads the T-SQL that the project sends (Database/*.sql and
 // the code's inline SQL) into tokens and translates a statement into SQLite's dialect, plus the few T-SQL
-// functions that SQLite lacks (DATEDIFF, DATEADD, GETUTCDATE, CONVERT to datetime, LEFT). Not a T-SQL parser:
-// only the constructs the project's SQL uses.
+// functions that SQLite lacks (DATEDIFF, DATEADD, GETUTCDATE, CONVERT to datetime, LEFT; UPPER, REPLACE, ABS,
+// MIN and MAX are SQLite's own). Not a T-SQL parser: only the constructs the project's SQL uses.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -279,12 +279,8 @@ namespace SqlServerStandIn
                     Variables.Add("@__scope_identity");
                     i += 2;
                 }
-                else if (token.Kind == TokenKind.Word && call && IsFunction(token.Text, "GETUTCDATE", "GETDATE", "LEFT"))
+                else if (token.Kind == TokenKind.Word && call && IsFunction(token.Text, "GETUTCDATE", "LEFT"))
                     text = "TSQL_" + token.Text.ToUpperInvariant();
-                else if (token.Kind == TokenKind.Word && call && IsFunction(token.Text, "ISNULL"))
-                    text = "IFNULL";
-                else if (token.Kind == TokenKind.Word && call && IsFunction(token.Text, "LEN"))
-                    text = "LENGTH";
                 else if (token.Kind == TokenKind.Word && token.Text.StartsWith("#"))
                     text = "\"" + token.Text + "\"";
                 else if (token.Kind == TokenKind.Quoted)
@@ -335,7 +331,6 @@ namespace SqlServerStandIn
             SqliteFunction.RegisterFunction(typeof(DateDiff));
             SqliteFunction.RegisterFunction(typeof(DateAdd));
             SqliteFunction.RegisterFunction(typeof(GetUtcDate));
-            SqliteFunction.RegisterFunction(typeof(GetDate));
             SqliteFunction.RegisterFunction(typeof(ConvertTo));
             SqliteFunction.RegisterFunction(typeof(Left));
         }
@@ -410,12 +405,6 @@ namespace SqlServerStandIn
         private class GetUtcDate : SqliteFunction
         {
             public override object Invoke(object[] args) { return FormatDate(DateTime.UtcNow); }
-        }
-
-        [SqliteFunction(Name = "TSQL_GETDATE", Arguments = 0, FuncType = FunctionType.Scalar)]
-        private class GetDate : SqliteFunction
-        {
-            public override object Invoke(object[] args) { return FormatDate(DateTime.Now); }
         }
 
         /// <summary>CONVERT(type, value [, style]): to datetime (style 101: mm/dd/yyyy [hh:mi:ss]) or to a number or text.</summary>
