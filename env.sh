@@ -13,3 +13,8 @@ export PATH="$SECURITY_ROOT/stubs/sc:$PATH"
 export SC_REGISTRY="${SC_REGISTRY:-$SECURITY_ROOT/out/SCM}"
 # Syslog collector stand-in (stubs/SyslogCollector): its port on 127.0.0.1 (UDP and TCP).
 export SYSLOG_PORT="${SYSLOG_PORT:-5514}"
+# SQL Server stand-in (stubs/SqlServer, see README): its port, its data folder and the SQL login the tests use.
+export SQLSERVER_PORT="${SQLSERVER_PORT:-1433}"
+export SQLSERVER_DATA="${SQLSERVER_DATA:-$SECURITY_ROOT/out/SqlData}"
+export SQLSERVER_USER="${SQLSERVER_USER:-sa}"
+export SQLSERVER_PASSWORD="${SQLSERVER_PASSWORD:-StandIn-sa-1}"
