@@ -64,9 +64,9 @@ namespace DatabaseConInfoSetup
 
         public void CloseConnection()
         {
-            // Throws NullReferenceException if OpenConnection was never called or failed, because
-            // objSqlCnn is still null.
-            if (objSqlCnn.State == System.Data.ConnectionState.Open)
+            // objSqlCnn is still null if OpenConnection was never called or the connection string
+            // was rejected.
+            if (objSqlCnn != null && objSqlCnn.State == System.Data.ConnectionState.Open)
             {
                 objSqlCnn.Close();
             }

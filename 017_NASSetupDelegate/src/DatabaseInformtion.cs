@@ -282,9 +282,9 @@ namespace NASSetupDelegate
 				loconobj.ServerName = txtServer.Text.Trim();
 
 				if(this.rdNTSecurity.Checked)
-					loconobj.ConnectionType = DatabaseConInfoSetup.BLMDBConSQL.enumConType.NTAuthentication;
+					loconobj.ConnectionType = DatabaseConInfoSetup.BLMDBConSQL.enumConType.enmTrusted;
 				else
-					loconobj.ConnectionType = DatabaseConInfoSetup.BLMDBConSQL.enumConType.SQLAuthentication;
+					loconobj.ConnectionType = DatabaseConInfoSetup.BLMDBConSQL.enumConType.enmSQL;
 			
 				loconobj.UserName = this.txtUser.Text.Trim();
 				loconobj.Password = this.txtPassword.Text.Trim();

@@ -16,6 +16,16 @@ namespace NASSetupDelegate
         /// </summary>
         public static bool bIsCancelSetup = true; // true while setup is cancelled, false when setup is not cancelled.
         public static string strNASInstallPath = string.Empty; // Path to which NAS is installed,  Passed as argument.
+        /// <summary>
+        /// The values of the mode argument. Edit keeps the existing configuration files and changes
+        /// the settings of an installed service.
+        /// </summary>
+        public enum ENInstaltionModes : int
+        {
+            Fresh = 0,
+            Upgrade = 1,
+            Edit = 2
+        }
         private static string ApplicationDirectory
         {
             get { return Directory.GetParent(System.Windows.Forms.Application.ExecutablePath).FullName; }

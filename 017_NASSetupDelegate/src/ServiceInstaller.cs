@@ -335,6 +335,8 @@ namespace NASSetupDelegate
 						// supplies the system text for it.
 						lstrMessage = new Win32Exception(lintRetVal).Message;
 					}
+					else
+						return;
 				}
 				else
 				{

@@ -198,8 +198,17 @@ namespace NASSetupDelegate
                     }
                     else if (setupAction == SetupAction.Back)
                     {
-                        PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.CreateDatabase);
-                        frmCreateDatabase.Show();
+                        // In upgrade mode the page before this one is database information.
+                        if (Program.lintInstallationMode == 1)
+                        {
+                            PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.DatabaseInformation);
+                            frmdatabaseInformation.Show();
+                        }
+                        else
+                        {
+                            PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.CreateDatabase);
+                            frmCreateDatabase.Show();
+                        }
                     }
                     else if (setupAction == SetupAction.Cancel)
                     {
@@ -370,12 +379,12 @@ namespace NASSetupDelegate
 
                 //Servername
                 lbuildDBContent.Append("<ServerName>");
-                lbuildDBContent.Append(sudoSQLInfo.ServerName.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.ServerName.ToString()));
                 lbuildDBContent.AppendLine("</ServerName>");
 
                 //DatabaseName
                 lbuildDBContent.Append("<Database>");
-                lbuildDBContent.Append(sudoSQLInfo.DatabaseName.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.DatabaseName.ToString()));
                 lbuildDBContent.AppendLine("</Database>");
 
                 //ConnectionType
@@ -385,22 +394,18 @@ namespace NASSetupDelegate
 
                 //UserName
                 lbuildDBContent.Append("<UserName>");
-                lbuildDBContent.Append(sudoSQLInfo.UserName.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.UserName.ToString()));
                 lbuildDBContent.AppendLine("</UserName>");
 
                 //Password
                 lbuildDBContent.Append("<Password>");
-                // Values are inserted without escaping, so characters such as '<' or '&' make
-                // LoadXml throw and no file is written.
-                lbuildDBContent.Append(sudoSQLInfo.Password.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.Password.ToString()));
                 lbuildDBContent.AppendLine("</Password>");
 
                 lbuildDBContent.AppendLine("</MSSQL>");
 
                 XmlDocument larrXMLDoc = new XmlDocument();
 
-                // The parse happens before encryption, so malformed content fails here and the old
-                // file is already deleted.
                 larrXMLDoc.LoadXml(lbuildDBContent.ToString());
                 PELNETORijndaelProvider.EncryptFile(larrXMLDoc, lstrDBConfigPath, guidNAS);
             }

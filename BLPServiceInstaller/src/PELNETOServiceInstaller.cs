@@ -1,0 +1,81 @@
+using System;
+using System.Diagnostics;
+
+namespace BLPServiceInstaller
+{
+	/// <summary>
+	/// Registers and changes a Windows service through the service manager's command line, sc. Each
+	/// call returns the Win32 code that sc ends with: 0 on success, e.g. 1073 when the service
+	/// already exists, 1060 when it is not installed.
+	/// </summary>
+	public class PELNETOServiceInstaller
+	{
+		private const string SC_COMMAND = "sc";
+
+		/// <summary>
+		/// Creates the service, started automatically, under Local System or the account given.
+		/// </summary>
+		public int InstallService(TELLENORServiceInfo pudoServiceInfo)
+		{
+			return RunServiceControl("create " + Quote(pudoServiceInfo.ServiceName) + ServiceSettings(pudoServiceInfo));
+		}
+
+		/// <summary>
+		/// Sets the executable, display name, start type and account of an installed service.
+		/// </summary>
+		public int ModifyServiceSettings(TELLENORServiceInfo pudoServiceInfo)
+		{
+			return RunServiceControl("config " + Quote(pudoServiceInfo.ServiceName) + ServiceSettings(pudoServiceInfo));
+		}
+
+		/// <summary>
+		/// True when the service manager knows a service of this name, whichever executable it runs.
+		/// </summary>
+		public bool CheckServiceInstalled(string pstrExecutablePath, string pstrServiceName)
+		{
+			return RunServiceControl("qc " + Quote(pstrServiceName)) == 0;
+		}
+
+		/// <summary>
+		/// The settings in sc's own argument style ("option= value"). Local System is sc's default
+		/// account, written out so that a change back to it takes effect too.
+		/// </summary>
+		private string ServiceSettings(TELLENORServiceInfo pudoServiceInfo)
+		{
+			string lstrSettings = " binPath= " + Quote(pudoServiceInfo.ExecutablePath)
+				+ " DisplayName= " + Quote(pudoServiceInfo.ServiceDisplayName) + " start= auto";
+
+			if(pudoServiceInfo.IsLocalSystemAccount)
+				return lstrSettings + " obj= LocalSystem";
+
+			return lstrSettings + " obj= " + Quote(pudoServiceInfo.ServiceAccount) + " password= " + Quote(pudoServiceInfo.Password);
+		}
+
+		private static string Quote(string pstrValue)
+		{
+			return "\"" + pstrValue + "\"";
+		}
+
+		/// <summary>
+		/// Runs sc with the arguments given and returns its exit status, the Win32 code.
+		/// </summary>
+		private int RunServiceControl(string pstrArguments)
+		{
+			Process loProcess = new Process();
+			try
+			{
+				loProcess.StartInfo.FileName				= SC_COMMAND;
+				loProcess.StartInfo.Arguments				= pstrArguments;
+				loProcess.StartInfo.UseShellExecute			= false;
+				loProcess.StartInfo.CreateNoWindow			= true;
+				loProcess.Start();
+				loProcess.WaitForExit();
+				return loProcess.ExitCode;
+			}
+			finally
+			{
+				loProcess.Dispose();
+			}
+		}
+	}
+}
