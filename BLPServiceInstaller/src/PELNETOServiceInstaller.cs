@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Text.RegularExpressions;
 
 namespace BLPServiceInstaller
 {
@@ -57,7 +58,9 @@ namespace BLPServiceInstaller
 		}
 
 		/// <summary>
-		/// Runs sc with the arguments given and returns its exit status, the Win32 code.
+		/// Runs sc with the arguments given and returns the Win32 code it ends with. sc prints the code
+		/// in its "[SC] ... FAILED code:" line too, which is read first: an exit status keeps only the
+		/// low 8 bits of the code on some systems.
 		/// </summary>
 		private int RunServiceControl(string pstrArguments)
 		{
@@ -68,8 +71,12 @@ namespace BLPServiceInstaller
 				loProcess.StartInfo.Arguments				= pstrArguments;
 				loProcess.StartInfo.UseShellExecute			= false;
 				loProcess.StartInfo.CreateNoWindow			= true;
+				loProcess.StartInfo.RedirectStandardOutput	= true;
 				loProcess.Start();
+				Match loFailure = Regex.Match(loProcess.StandardOutput.ReadToEnd(), @"FAILED (\d+):");
 				loProcess.WaitForExit();
+				if(loProcess.ExitCode != 0 && loFailure.Success)
+					return int.Parse(loFailure.Groups[1].Value);
 				return loProcess.ExitCode;
 			}
 			finally
