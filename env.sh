@@ -11,3 +11,8 @@ export DISPLAY="${DISPLAY:-:99}"
 # Windows Service Control Manager stand-in (stubs/sc): the sc command and the folder of its registry.
 export PATH="$SECURITY_ROOT/stubs/sc:$PATH"
 export SC_REGISTRY="${SC_REGISTRY:-$SECURITY_ROOT/out/SCM}"
+# SQL Server stand-in (stubs/SqlServer, see README): its port, its data folder and the SQL login the tests use.
+export SQLSERVER_PORT="${SQLSERVER_PORT:-1433}"
+export SQLSERVER_DATA="${SQLSERVER_DATA:-$SECURITY_ROOT/out/SqlData}"
+export SQLSERVER_USER="${SQLSERVER_USER:-sa}"
+export SQLSERVER_PASSWORD="${SQLSERVER_PASSWORD:-StandIn-sa-1}"
