@@ -35,6 +35,15 @@ namespace NASSetupDelegate
         private static ServiceInstaller frmServiceInstaller = new ServiceInstaller();
 
         /// <summary>
+        /// Declared so that the pages above are created at SetupFlow's first use, after Main has read
+        /// the install path (ServiceInstaller's constructor reads it) and set up visual styles;
+        /// without it the runtime may create them before Main runs.
+        /// </summary>
+        static SetupFlow()
+        {
+        }
+
+        /// <summary>
         /// Set only when ValidateCredentials succeeds; CreateDBConfigFile reads it without a null
         /// check.
         /// </summary>
