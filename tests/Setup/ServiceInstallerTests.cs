@@ -12,6 +12,7 @@ namespace Security.Tests.Setup
     public class ServiceInstallerTests : IDisposable
     {
         private readonly string mstrRegistry = Path.Combine(Path.GetTempPath(), "setup-scm-" + Path.GetRandomFileName());
+        private readonly string mstrEnvRegistry = Environment.GetEnvironmentVariable("SC_REGISTRY");
 
         public ServiceInstallerTests()
         {
@@ -20,6 +21,7 @@ namespace Security.Tests.Setup
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("SC_REGISTRY", mstrEnvRegistry);
             try { Directory.Delete(mstrRegistry, true); } catch (IOException) { }
         }
 
@@ -68,28 +70,6 @@ namespace Security.Tests.Setup
             Assert.Contains(@"BINARY_PATH_NAME   : C:\NAS\Bin\BLPNASFilerService.exe", config);
             Assert.Contains(@"SERVICE_START_NAME : DOMAIN\nas user", config);
             Assert.Contains("AUTO_START", config);
-        }
-
-        [Fact]
-        public void ServicePageRegistersTheServiceAndEndsTheSetupWithZero()
-        {
-            Wizard.Run(delegate
-            {
-                Wizard.Start(Program.ENInstaltionModes.Fresh).Hide();
-                SetupFlow.CURRENT_SETUP_STAGE = (int)SetupFlow.SetupScreens.InstallationStatus;
-                SetupFlow.ProcessSetupFlow(SetupFlow.SetupAction.Next);
-                ServiceInstaller page = Wizard.Page<ServiceInstaller>();
-                Assert.Same(page, Wizard.Visible());
-                Wizard.Click(page, "btnNext");
-
-                Assert.Equal(new[] { "The 'LTA_NAS_Service' service registered successfully." }, Wizard.Messages);
-                Assert.Equal(1, Wizard.ExitRequests);
-                Assert.False(Program.bIsCancelSetup);
-                string config = QueryConfig("LTA_NAS_Service");
-                Assert.Contains("BINARY_PATH_NAME   : " + Wizard.InstallPath + @"\Bin\BLPNASFilerService.exe", config);
-                Assert.Contains("DISPLAY_NAME       : LT Auditor+ NAS Service", config);
-                Assert.Contains("SERVICE_START_NAME : LocalSystem", config);
-            });
         }
 
         /// <summary>An installed service is changed only when the user clicks OK; Cancel changes and reports nothing.</summary>

@@ -13,6 +13,7 @@ namespace Security.Tests.Setup
     {
         private readonly SetupSqlServer mudoSql;
         private readonly string mstrRegistry = Path.Combine(Path.GetTempPath(), "setup-scm-" + Path.GetRandomFileName());
+        private readonly string mstrEnvRegistry = Environment.GetEnvironmentVariable("SC_REGISTRY");
 
         public WizardDatabaseTests(SetupSqlServer sql)
         {
@@ -29,6 +30,7 @@ namespace Security.Tests.Setup
 
         public void Dispose()
         {
+            Environment.SetEnvironmentVariable("SC_REGISTRY", mstrEnvRegistry);
             try { Directory.Delete(mstrRegistry, true); } catch (IOException) { }
         }
 
@@ -79,7 +81,10 @@ namespace Security.Tests.Setup
                 Wizard.Click(status, "btnNext");
                 Wizard.Click(Wizard.Page<ServiceInstaller>(), "btnNext");
                 Assert.Equal(new[] { "The 'LTA_NAS_Service' service registered successfully." }, Wizard.Messages);
-                Assert.Contains(@"\Bin\BLPNASFilerService.exe", ServiceInstallerTests.QueryConfig("LTA_NAS_Service"));
+                string service = ServiceInstallerTests.QueryConfig("LTA_NAS_Service");
+                Assert.Contains("BINARY_PATH_NAME   : " + Wizard.InstallPath + @"\Bin\BLPNASFilerService.exe", service);
+                Assert.Contains("DISPLAY_NAME       : LT Auditor+ NAS Service", service);
+                Assert.Contains("SERVICE_START_NAME : LocalSystem", service);
                 Assert.Equal(1, Wizard.ExitRequests);
                 Assert.False(Program.bIsCancelSetup);
             });

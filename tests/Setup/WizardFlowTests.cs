@@ -77,19 +77,6 @@ namespace Security.Tests.Setup
         }
 
         [Fact]
-        public void FreshNoLeadsToDatabaseInformation()
-        {
-            Wizard.Run(delegate
-            {
-                InstallDatabase first = Wizard.Start(Program.ENInstaltionModes.Fresh);
-                first.rdbtnNo.Checked = true;
-                Wizard.Click(first, "btnNext");
-                Assert.Same(Wizard.Page<DatabaseInformtion>(), Wizard.Visible());
-                Assert.Equal((int)SetupFlow.SetupScreens.DatabaseInformation, SetupFlow.CURRENT_SETUP_STAGE);
-            });
-        }
-
-        [Fact]
         public void EmptyDatabaseNameShowsTheMessageAndStays()
         {
             Wizard.Run(delegate
