@@ -78,15 +78,17 @@ CREATE TABLE dbo.tbldatEventLog (
     eldEntryType nvarchar(50) NULL,
     eldAccesses nvarchar(2048) NULL,
     eldDeviceID int NOT NULL,
-    eldMatched bit NOT NULL
+    eldMatched bit NOT NULL,
+    eldFileKey nvarchar(400) NULL
 );
 GO
 
-CREATE INDEX IX_tbldatEventLog_Device ON dbo.tbldatEventLog (eldDeviceID, eldMatched);
+CREATE INDEX IX_tbldatEventLog_File ON dbo.tbldatEventLog (eldDeviceID, eldFileKey, eldGeneratedDateTime);
 GO
 
 -- The share changes the service's watchers saw, loaded from its WatcherData data files; wtdEventLogID is the
--- audit event they were matched with.
+-- audit event they were matched with. The file keys (eld, wtd) are the paths with slashes and case made alike
+-- (their first 400 characters, within the length SQL Server indexes).
 CREATE TABLE dbo.tbldatWatcherData (
     wtdWatcherDataID bigint IDENTITY(1,1) NOT NULL PRIMARY KEY,
     wtdIndividualSetID bigint NULL,
@@ -98,7 +100,8 @@ CREATE TABLE dbo.tbldatWatcherData (
     wtdFullPath nvarchar(1024) NULL,
     wtdDeviceID int NOT NULL,
     wtdEventLogID bigint NULL,
-    wtdMatched bit NOT NULL
+    wtdMatched bit NOT NULL,
+    wtdFileKey nvarchar(400) NULL
 );
 GO
 
@@ -318,9 +321,9 @@ SET @sql = N'BULK INSERT #WatcherDataStage FROM ''' + REPLACE(@dataFilePath, N''
     + N''' WITH (FIELDTERMINATOR = ''|'', ROWTERMINATOR = ''\n'')';
 EXEC (@sql);
 INSERT INTO dbo.tbldatWatcherData (wtdIndividualSetID, wtdGeneratedDateTime, wtdOperation, wtdOperationID,
-    wtdPhysicalPath, wtdNewFileName, wtdFullPath, wtdDeviceID, wtdEventLogID, wtdMatched)
+    wtdPhysicalPath, wtdNewFileName, wtdFullPath, wtdDeviceID, wtdEventLogID, wtdMatched, wtdFileKey)
 SELECT stIndividualSetID, CONVERT(datetime, LEFT(stGeneratedDateTime, 19), 101), stOperation, stOperationID,
-    stPhysicalPath, stNewFileName, stFullPath, @DeviceID, NULL, 0
+    stPhysicalPath, stNewFileName, stFullPath, @DeviceID, NULL, 0, LEFT(UPPER(REPLACE(stPhysicalPath, N'/', N'\')), 400)
 FROM #WatcherDataStage;
 DROP TABLE #WatcherDataStage;
 GO
@@ -352,10 +355,10 @@ SET @sql = N'BULK INSERT #EventLogStage FROM ''' + REPLACE(@dataFilePath, N'''',
 EXEC (@sql);
 INSERT INTO dbo.tbldatEventLog (eldIndividualSetID, eldGeneratedDateTime, eldEvtID, eldFileName1, eldUserName,
     eldNodeAddress, eldMachineName, eldUserSIDValue, eldDomainName, eldEntryType, eldAccesses, eldDeviceID,
-    eldMatched)
+    eldMatched, eldFileKey)
 SELECT stIndividualSetID, CONVERT(datetime, LEFT(stGeneratedDateTime, 19), 101), stEvtID, stFileName1,
     stUserName, stNodeAddress, stMachineName, stUserSIDValue, stDomainName, stEntryType,
-    REPLACE(stAccesses, N'|', N''), @DeviceID, 0
+    REPLACE(stAccesses, N'|', N''), @DeviceID, 0, LEFT(UPPER(REPLACE(stFileName1, N'/', N'\')), 400)
 FROM #EventLogStage;
 DROP TABLE #EventLogStage;
 GO
@@ -371,9 +374,10 @@ DECLARE @MatchTimeDiff int;
 SET @MatchTimeDiff = (SELECT MAX(cisMatchTimeDiff) FROM dbo.tblsysCfgIndividualSet WHERE cisDeviceID = @DeviceID);
 UPDATE dbo.tbldatWatcherData SET wtdEventLogID = (
     SELECT MIN(e.eldEventLogID) FROM dbo.tbldatEventLog e
-    WHERE e.eldDeviceID = @DeviceID AND e.eldMatched = 0 AND e.eldEvtID IN (560, 563)
-        AND UPPER(REPLACE(e.eldFileName1, '/', '\')) = UPPER(REPLACE(tbldatWatcherData.wtdPhysicalPath, '/', '\'))
-        AND ABS(DATEDIFF(second, e.eldGeneratedDateTime, tbldatWatcherData.wtdGeneratedDateTime)) <= @MatchTimeDiff)
+    WHERE e.eldDeviceID = @DeviceID AND e.eldFileKey = tbldatWatcherData.wtdFileKey
+        AND e.eldGeneratedDateTime >= DATEADD(second, -@MatchTimeDiff, tbldatWatcherData.wtdGeneratedDateTime)
+        AND e.eldGeneratedDateTime <= DATEADD(second, @MatchTimeDiff, tbldatWatcherData.wtdGeneratedDateTime)
+        AND e.eldMatched = 0 AND e.eldEvtID IN (560, 563))
 WHERE wtdDeviceID = @DeviceID AND wtdMatched = 0 AND wtdEventLogID IS NULL;
 SELECT e.eldGeneratedDateTime, w.wtdOperationID, w.wtdPhysicalPath, w.wtdNewFileName, e.eldUserName,
     e.eldNodeAddress, e.eldMachineName, w.wtdFullPath, e.eldUserSIDValue, e.eldDomainName, e.eldEntryType

@@ -270,9 +270,9 @@ SET @sql = N'BULK INSERT #WatcherDataStage FROM ''' + REPLACE(@dataFilePath, N''
     + N''' WITH (FIELDTERMINATOR = ''|'', ROWTERMINATOR = ''\n'')';
 EXEC (@sql);
 INSERT INTO dbo.tbldatWatcherData (wtdIndividualSetID, wtdGeneratedDateTime, wtdOperation, wtdOperationID,
-    wtdPhysicalPath, wtdNewFileName, wtdFullPath, wtdDeviceID, wtdEventLogID, wtdMatched)
+    wtdPhysicalPath, wtdNewFileName, wtdFullPath, wtdDeviceID, wtdEventLogID, wtdMatched, wtdFileKey)
 SELECT stIndividualSetID, CONVERT(datetime, LEFT(stGeneratedDateTime, 19), 101), stOperation, stOperationID,
-    stPhysicalPath, stNewFileName, stFullPath, @DeviceID, NULL, 0
+    stPhysicalPath, stNewFileName, stFullPath, @DeviceID, NULL, 0, LEFT(UPPER(REPLACE(stPhysicalPath, N'/', N'\')), 400)
 FROM #WatcherDataStage;
 DROP TABLE #WatcherDataStage;
 GO
@@ -308,10 +308,10 @@ SET @sql = N'BULK INSERT #EventLogStage FROM ''' + REPLACE(@dataFilePath, N'''',
 EXEC (@sql);
 INSERT INTO dbo.tbldatEventLog (eldIndividualSetID, eldGeneratedDateTime, eldEvtID, eldFileName1, eldUserName,
     eldNodeAddress, eldMachineName, eldUserSIDValue, eldDomainName, eldEntryType, eldAccesses, eldDeviceID,
-    eldMatched)
+    eldMatched, eldFileKey)
 SELECT stIndividualSetID, CONVERT(datetime, LEFT(stGeneratedDateTime, 19), 101), stEvtID, stFileName1,
     stUserName, stNodeAddress, stMachineName, stUserSIDValue, stDomainName, stEntryType,
-    REPLACE(stAccesses, N'|', N''), @DeviceID, 0
+    REPLACE(stAccesses, N'|', N''), @DeviceID, 0, LEFT(UPPER(REPLACE(stFileName1, N'/', N'\')), 400)
 FROM #EventLogStage;
 DROP TABLE #EventLogStage;
 GO
@@ -331,9 +331,10 @@ DECLARE @MatchTimeDiff int;
 SET @MatchTimeDiff = (SELECT MAX(cisMatchTimeDiff) FROM dbo.tblsysCfgIndividualSet WHERE cisDeviceID = @DeviceID);
 UPDATE dbo.tbldatWatcherData SET wtdEventLogID = (
     SELECT MIN(e.eldEventLogID) FROM dbo.tbldatEventLog e
-    WHERE e.eldDeviceID = @DeviceID AND e.eldMatched = 0 AND e.eldEvtID IN (560, 563)
-        AND UPPER(REPLACE(e.eldFileName1, '/', '\')) = UPPER(REPLACE(tbldatWatcherData.wtdPhysicalPath, '/', '\'))
-        AND ABS(DATEDIFF(second, e.eldGeneratedDateTime, tbldatWatcherData.wtdGeneratedDateTime)) <= @MatchTimeDiff)
+    WHERE e.eldDeviceID = @DeviceID AND e.eldFileKey = tbldatWatcherData.wtdFileKey
+        AND e.eldGeneratedDateTime >= DATEADD(second, -@MatchTimeDiff, tbldatWatcherData.wtdGeneratedDateTime)
+        AND e.eldGeneratedDateTime <= DATEADD(second, @MatchTimeDiff, tbldatWatcherData.wtdGeneratedDateTime)
+        AND e.eldMatched = 0 AND e.eldEvtID IN (560, 563))
 WHERE wtdDeviceID = @DeviceID AND wtdMatched = 0 AND wtdEventLogID IS NULL;
 SELECT e.eldGeneratedDateTime, w.wtdOperationID, w.wtdPhysicalPath, w.wtdNewFileName, e.eldUserName,
     e.eldNodeAddress, e.eldMachineName, w.wtdFullPath, e.eldUserSIDValue, e.eldDomainName, e.eldEntryType

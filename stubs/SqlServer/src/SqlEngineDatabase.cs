@@ -110,12 +110,13 @@ namespace SqlServerStandIn
 
         private static SqliteConnection OpenFile(string file)
         {
-            SqliteConnection connection = new SqliteConnection("Data Source=" + file + ";Version=3");
+            // Several sessions share a file: in WAL mode readers do not block the writer, a writer waits for another.
+            // (Mono.Data.Sqlite sets the connection string's journal mode, "Delete" if none, on every open.)
+            SqliteConnection connection = new SqliteConnection("Data Source=" + file + ";Version=3;Journal Mode=WAL");
             connection.Open();
             using (SqliteCommand command = connection.CreateCommand())
             {
-                // Several sessions share a file: readers do not block the writer, a writer waits for another.
-                command.CommandText = "PRAGMA busy_timeout = 30000; PRAGMA journal_mode = WAL; PRAGMA synchronous = NORMAL;"
+                command.CommandText = "PRAGMA busy_timeout = 30000;"
                     + " CREATE TABLE IF NOT EXISTS __procedures (name TEXT PRIMARY KEY COLLATE NOCASE, definition TEXT);"
                     + " CREATE TABLE IF NOT EXISTS __identity (tbl TEXT PRIMARY KEY COLLATE NOCASE, col TEXT, last INTEGER, increment INTEGER);";
                 command.ExecuteNonQuery();
