@@ -119,22 +119,16 @@ namespace Security.Tests.Database
                 transaction.Commit();
                 Assert.Equal(0, Fill(Procedure(connection, null, "usys_GetIndividualSettings")).Rows.Count);
                 Assert.Equal(0, Fill(Procedure(connection, null, "usys_NetAppSharedPathS")).Rows.Count);
-            }
-        }
 
-        [Fact]
-        public void FilerSystemNamesAreTheReaderTypesSeededByTheScript()
-        {
-            using (SqlConnection connection = new SqlConnection(server.CreateDatabase()))
-            {
-                connection.Open();
-                DataTable names = Fill(Procedure(connection, null, "usys_NASGetFilerSystemNamesS"));
-
-                Assert.Equal(2, names.Rows.Count);
-                Assert.Equal(1, names.Rows[0][0]);
-                Assert.Equal("NETAPP", names.Rows[0][1].ToString().ToUpper());
-                Assert.Equal(2, names.Rows[1][0]);
-                Assert.Equal("CELLERA", names.Rows[1][1].ToString().ToUpper());
+                // 018 getFilerSystemNames: the reader types the script seeds, named as WelneBex.NASEnumCFSType names them.
+                using (SqlDataReader reader = Procedure(connection, null, "usys_NASGetFilerSystemNamesS").ExecuteReader())
+                {
+                    Assert.True(reader.Read());
+                    Assert.Equal("1 NETAPP", reader.GetInt32(0) + " " + reader.GetString(1).ToUpper());
+                    Assert.True(reader.Read());
+                    Assert.Equal("2 CELLERA", reader.GetInt32(0) + " " + reader.GetString(1).ToUpper());
+                    Assert.False(reader.Read());
+                }
             }
         }
 
