@@ -231,7 +231,7 @@ namespace SqlServerStandIn
             else if (t[i].Is("SET") && next.Kind == TokenKind.Variable && i + 2 < last && t[i + 2].Is("="))
             {
                 Variable variable = scope.Get(next.Text);
-                variable.Value = SqlText.ConvertTo(variable.Type, Scalar("SELECT", t, i + 3, last, scope));
+                variable.Value = SqlText.ConvertTo(variable.Type, Scalar(t, i + 3, last, scope));
             }
             else if (t[i].Is("SET"))
             {
@@ -245,7 +245,7 @@ namespace SqlServerStandIn
             }
             else if ((t[i].Is("EXEC") || t[i].Is("EXECUTE")) && next.Is("("))
             {
-                object sql = Scalar("SELECT", t, i + 2, last - 1, scope);
+                object sql = Scalar(t, i + 2, last - 1, scope);
                 Run(new Code(Convert.ToString(sql, CultureInfo.InvariantCulture)), 0, -1, new Scope(scope.NoCount), results, false);
             }
             else if (t[i].Is("CREATE") && (next.Is("PROCEDURE") || next.Is("PROC")))
@@ -312,10 +312,10 @@ namespace SqlServerStandIn
         }
 
         /// <summary>The value of an expression (SET @x = ...) or of an IF condition.</summary>
-        private object Scalar(string prefix, List<Token> t, int from, int to, Scope scope)
+        private object Scalar(List<Token> t, int from, int to, Scope scope)
         {
             Translator translator = NewTranslator(scope);
-            string sql = prefix + " " + translator.Translate(t, from, to);
+            string sql = "SELECT " + translator.Translate(t, from, to);
             using (SqliteCommand command = Command(sql, translator.Variables, scope))
             {
                 object value = command.ExecuteScalar();
@@ -538,10 +538,10 @@ namespace SqlServerStandIn
             NonQuery("INSERT INTO __procedures (name, definition) VALUES (@name, @definition)", "@name", name, "@definition", definition);
         }
 
-        /// <summary>Parameter declarations "@name type [= default] [OUTPUT], ..." from t[j] up to AS or the end.</summary>
-        private static List<KeyValuePair<string, object[]>> Declarations(List<Token> t, ref int j)
+        /// <summary>Parameter declarations "@name type, ..." from t[j] up to AS or the end.</summary>
+        private static List<SqlColumn> Declarations(List<Token> t, ref int j)
         {
-            List<KeyValuePair<string, object[]>> declared = new List<KeyValuePair<string, object[]>>();
+            List<SqlColumn> declared = new List<SqlColumn>();
             while (j < t.Count && !t[j].Is("AS"))
             {
                 if (t[j].Kind != TokenKind.Variable)
@@ -550,18 +550,7 @@ namespace SqlServerStandIn
                     continue;
                 }
                 string name = t[j++].Text;
-                SqlColumn type = SqlText.ColumnOfType(name, SqlText.ReadType(t, ref j));
-                object[] typeAndDefault = { type };
-                if (j < t.Count && t[j].Is("="))
-                {
-                    j++;
-                    bool negative = t[j].Is("-");
-                    if (negative) j++;
-                    object value = t[j].Is("NULL") ? (object)DBNull.Value : (negative ? "-" : "") + t[j].Text;
-                    typeAndDefault = new object[] { type, SqlText.ConvertTo(type, value) };
-                    j++;
-                }
-                declared.Add(new KeyValuePair<string, object[]>(name, typeAndDefault));
+                declared.Add(SqlText.ColumnOfType(name, SqlText.ReadType(t, ref j)));
             }
             return declared;
         }
@@ -574,17 +563,17 @@ namespace SqlServerStandIn
             Code c = new Code((string)definition);
             int j = 2;
             string procedure = SqlText.ReadName(c.T, ref j);
-            List<KeyValuePair<string, object[]>> declared = Declarations(c.T, ref j);
+            List<SqlColumn> declared = Declarations(c.T, ref j);
             Scope scope = new Scope(noCount);
             foreach (SqlParameterValue parameter in parameters)
-                if (!declared.Exists(d => string.Equals(d.Key, parameter.Name, StringComparison.OrdinalIgnoreCase)))
+                if (!declared.Exists(d => string.Equals(d.Name, parameter.Name, StringComparison.OrdinalIgnoreCase)))
                     throw new SqlError(8145, 16, parameter.Name + " is not a parameter for procedure " + procedure + ".");
-            foreach (KeyValuePair<string, object[]> declaration in declared)
+            foreach (SqlColumn declaration in declared)
             {
-                SqlParameterValue given = parameters.Find(p => string.Equals(p.Name, declaration.Key, StringComparison.OrdinalIgnoreCase));
-                if (given == null && declaration.Value.Length < 2)
-                    throw new SqlError(201, 16, "Procedure or function '" + procedure + "' expects parameter '" + declaration.Key + "', which was not supplied.");
-                scope.Declare(declaration.Key, (SqlColumn)declaration.Value[0], given != null ? given.Value : declaration.Value[1]);
+                SqlParameterValue given = parameters.Find(p => string.Equals(p.Name, declaration.Name, StringComparison.OrdinalIgnoreCase));
+                if (given == null)
+                    throw new SqlError(201, 16, "Procedure or function '" + procedure + "' expects parameter '" + declaration.Name + "', which was not supplied.");
+                scope.Declare(declaration.Name, declaration, given.Value);
             }
             // The temporary tables a procedure creates are dropped when it ends, as in SQL Server.
             List<string> before = TemporaryTables();
@@ -620,10 +609,10 @@ namespace SqlServerStandIn
             {
                 List<Token> t = SqlText.Tokenize((string)parameters[1].Value);
                 int j = 0;
-                foreach (KeyValuePair<string, object[]> declaration in Declarations(t, ref j))
+                foreach (SqlColumn declaration in Declarations(t, ref j))
                 {
-                    SqlParameterValue given = parameters.FindLast(p => string.Equals(p.Name, declaration.Key, StringComparison.OrdinalIgnoreCase));
-                    scope.Declare(declaration.Key, (SqlColumn)declaration.Value[0], given != null ? given.Value : DBNull.Value);
+                    SqlParameterValue given = parameters.FindLast(p => string.Equals(p.Name, declaration.Name, StringComparison.OrdinalIgnoreCase));
+                    scope.Declare(declaration.Name, declaration, given != null ? given.Value : DBNull.Value);
                 }
             }
             Run(new Code(Convert.ToString(parameters[0].Value)), 0, -1, scope, results, false);
