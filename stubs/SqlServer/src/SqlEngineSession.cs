@@ -279,7 +279,7 @@ namespace SqlServerStandIn
             });
         }
 
-        /// <summary>SELECT, INSERT, UPDATE, DELETE, CREATE INDEX, DROP TABLE: translated and run by SQLite.</summary>
+        /// <summary>SELECT, INSERT, UPDATE, DELETE, CREATE INDEX, DROP TABLE: translated and run by SQLite; SCOPE_IDENTITY() after an INSERT.</summary>
         private void Statement(List<Token> t, int i, int last, Scope scope, List<SqlResult> results)
         {
             Translator translator = NewTranslator(scope);
@@ -304,14 +304,9 @@ namespace SqlServerStandIn
                 if (!(identity is DBNull))
                     scopeIdentity = identity;
             }
-            if (t[i].Is("DROP") && i + 2 < last && t[i + 1].Is("TABLE"))
-            {
-                int j = i + 2;
-                NonQuery("DELETE FROM __identity WHERE tbl = @name", "@name", SqlText.ReadName(t, ref j));
-            }
         }
 
-        /// <summary>The value of an expression (SET @x = ...) or of an IF condition.</summary>
+        /// <summary>The value of an expression: SET @x = ..., EXEC (...).</summary>
         private object Scalar(List<Token> t, int from, int to, Scope scope)
         {
             Translator translator = NewTranslator(scope);
@@ -382,8 +377,6 @@ namespace SqlServerStandIn
                     if (value < int.MinValue || value > int.MaxValue) return SqlText.ColumnOfType(name, "bigint");
                     type = "int";
                 }
-                else if (row[i] is double) type = "float";
-                else if (row[i] is byte[]) type = "varbinary";
                 else if (!(row[i] is DBNull)) return SqlText.ColumnOfType(name, "nvarchar(4000)");
             }
             return SqlText.ColumnOfType(name, type);
