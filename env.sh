@@ -8,3 +8,10 @@ export MONO_EVENTLOG_TYPE="local:$SECURITY_ROOT/out/EventLog"
 mkdir -p "$SECURITY_ROOT/out/EventLog"
 # WinForms programs draw on the Xvfb display.
 export DISPLAY="${DISPLAY:-:99}"
+# NetApp filer stand-in (stubs/NetAppFiler): its ONTAPI port (stands for the filer's HTTP port 80), admin login,
+# NetBIOS name and data folder (share list). Its shares are the folders /127.0.0.1/<share>.
+export NETAPP_FILER_PORT="${NETAPP_FILER_PORT:-18080}"
+export NETAPP_FILER_USER="${NETAPP_FILER_USER:-root}"
+export NETAPP_FILER_PASSWORD="${NETAPP_FILER_PASSWORD:-netapp}"
+export NETAPP_FILER_NAME="${NETAPP_FILER_NAME:-FILER1}"
+export NETAPP_FILER_DATA="${NETAPP_FILER_DATA:-$SECURITY_ROOT/out/NetAppFiler}"
