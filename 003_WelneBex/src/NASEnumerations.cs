@@ -17,7 +17,24 @@ namespace WelneBex
         WriteDACL = 9,
         WriteAttributes = 10,
         WriteFile = 11,
-        TakeOwnership = 12
+        TakeOwnership = 12,
+        /// <summary>
+        /// The operations of watcher records and matched events, valued with the ids that
+        /// BaseEvtReader.GetOperationId gives them (File and Directory have no id there).
+        /// </summary>
+        Move = 254,
+        MoveFolder = 255,
+        NewFile = 256,
+        FileDeletion = 257,
+        Renaming = 258,
+        Modification = 259,
+        NewFolder = 260,
+        FolderDeletion = 261,
+        FolderRenaming = 262,
+        SecurityFileOrSecurityFolder = 263,
+        AttributeChange = 265,
+        File = 13,
+        Directory = 14
     };
 
     public enum NASEnumChange
@@ -25,7 +42,11 @@ namespace WelneBex
         Created = 1,
         Changed = 2,
         Renamed = 3,
-        Deleted = 4
+        Deleted = 4,
+        /// <summary>
+        /// The name BaseEvtReader maps for the watcher's Changed.
+        /// </summary>
+        ContentChanged = Changed
     }
 
     public enum NASEnumChangeDetails
@@ -42,13 +63,30 @@ namespace WelneBex
         /// <summary>
         /// None is 10, not 0, so a default value is not the same as None.
         /// </summary>
-        None = 10
+        None = 10,
+        /// <summary>
+        /// The watcher's filters, with the names BaseEvtReader maps for them.
+        /// </summary>
+        FileName = 11,
+        File = FileName,
+        DirectoryName = 12,
+        Folder = DirectoryName,
+        LastWriteTime = LastWrite,
+        Undefined = 13
     };
 
     public enum NASEnumCFSType
     {
         NETAPP = 1,
-        CELLERA = 2
+        CELLERA = 2,
+        VFILER = 3,
+        VOLUME = 4,
+        cfsePowerShell = 5,
+        /// <summary>
+        /// The names the service and the database layer compare with.
+        /// </summary>
+        cfseONTAP = NETAPP,
+        BDCCelerra = CELLERA
     };
 
     /// <summary>
@@ -63,6 +101,28 @@ namespace WelneBex
         etypMSDE = 4,
         etypMSSQLServer2005 = 5,
         etypMSSQLServer70 = 6,
-        etypMSAccess = 7
+        etypMSAccess = 7,
+        /// <summary>
+        /// The names the database layer switches on.
+        /// </summary>
+        SQL_SERVER = etypMSSQLServer2005,
+        ORACLE = etypOracle,
+        Oracle = etypOracle
+    }
+
+    public enum LTAEnumThreadType
+    {
+        ethtCFSAudit = 1
+    }
+
+    /// <summary>
+    /// The events a share watcher raises, as bits of its watch flag.
+    /// </summary>
+    public enum NASEnumWatchFlag
+    {
+        IsModified = 1,
+        IsCreated = 2,
+        IsDeleted = 4,
+        IsRenamed = 8
     }
 }
