@@ -64,7 +64,7 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 			AppSettingsReader aAppSettings = new AppSettingsReader();
 			string strDllPath = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 			// The install path is the parent of the folder holding this assembly.
-			string strInstallationPath = strDllPath.Substring(0,strDllPath.LastIndexOf("\\", strDllPath.Length-1));
+			string strInstallationPath = strDllPath.Substring(0,strDllPath.LastIndexOf(Path.DirectorySeparatorChar, strDllPath.Length-1));
 			mstrTraceLogsPath = strInstallationPath + "\\TraceLogs\\";
 			if (!Directory.Exists(mstrTraceLogsPath))
 			{

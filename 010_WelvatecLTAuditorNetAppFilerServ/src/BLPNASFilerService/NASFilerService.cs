@@ -9,10 +9,9 @@ using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Reflection;
 
-using Welvatec.LTAuditor.NASFiler.WelneBex;
-using Welvatec.LTAuditor.NetAppFiler.Service.Helper;
+using WelneBex;
 using Welvatec.LTAuditor.NASFiler.BLPNASLogger;
-using Welvatec.LTAuditor.NASFiler.LorlaZa;
+using LorlaZa;
 
 namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 {

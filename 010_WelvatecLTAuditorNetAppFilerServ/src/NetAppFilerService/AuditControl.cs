@@ -1,5 +1,5 @@
 using LorlaZa;
-using BLPNASLogger;
+using Welvatec.LTAuditor.NASFiler.BLPNASLogger;
 using LannoVia;
 using BrateVio;
 using System.Windows.Forms;
