@@ -22,7 +22,7 @@ namespace BrateVio
     /// It reads the settings from the database config file and also check if it is encrypded 
     /// or not and if encrypted then decrypt it and create the connection
     /// </summary>
-    public class BLBDBInfoConfig
+    public partial class BLBDBInfoConfig
     {
         #region Fields
         private static byte[] mbyteKey;

@@ -5,42 +5,12 @@ using System.Xml;
 using System.Data.SqlClient;
 using System.Windows.Forms;
 using System.Collections;
-using JALTETRA.LTAplus.Settings;
-using JALTETRA.LTAplus.CommonFiles;
+using WelneBex;
 using System.Text;
 using System.Collections.Generic;
 
 namespace BrateVio
 {
-    #region  connection info class
-
-    /// <summary>
-    /// Abstract class to be inherited by specific database info class
-    /// </summary>
-    /// <remarks>
-    /// <para>
-    /// Abstract class to be inherited by specific database info class,
-    /// specific database info has to override read write property to 
-    /// implement the read write operation  
-    /// </para>
-    /// </remarks>
-
-    public abstract class BLMDBConInfo
-    {
-        /// <summary>
-        /// Set by each derived connection-info class to say which database vendor it describes;
-        /// OpenConnection and the settings methods switch on it.
-        /// </summary>
-        protected TELLENOREnumDBType menumType;
-        public TELLENOREnumDBType ConnectionType
-        {
-            get
-            {
-                return menumType;
-            }
-        }
-    }
-    #endregion
     #region info config
 
     /// <summary>
@@ -57,74 +27,8 @@ namespace BrateVio
     /// BrateVio.BLMDBConInfo Class</see>
     /// </para>
     /// </remarks>
-    public class BLBDBInfoConfig
+    public partial class BLBDBInfoConfig
     {
-        private System.Data.IDbConnection mSQLConnection;
-        private static BLMDBConInfo mudoBLMDBConInfo;
-        /// <summary>
-        /// Opens the database connection.
-        /// </summary>
-        /// <param name="pudoConnInfo">
-        /// BLMDBConInfo object to hold the connection details
-        /// </param>
-        /// <returns>
-        /// IDBConnection interface type connection object
-        /// </returns>
-        
-        // -- MSSQL 2005--
-        /// <remarks>
-        /// <para>
-        /// <c>OpenConnection</c> opens an SQL connection depending on the 
-        /// database passed
-        /// </para>
-        /// </remarks>
-        public static System.Data.IDbConnection OpenConnection(BLMDBConInfo pudoConnInfo)
-        {
-            // Only the SQL Server 2005 type builds a connection string, so for any other
-            // ConnectionType this method returns null without opening anything.
-            System.Text.StringBuilder lstrConnection=null;
-            SqlConnection SQLConnection = null;
-            lstrConnection = new System.Text.StringBuilder();
-            if (pudoConnInfo.ConnectionType == TELLENOREnumDBType.etypMSSQLServer2005)
-            {
-                BLMDBConSQL ludoDBConInfo = null;
-                ludoDBConInfo = (BLMDBConSQL)pudoConnInfo;
-
-				// For a trusted connection to server "S" and database "D" this builds "Server=S;
-				// Database=D; Integrated Security=SSPI". Otherwise the tail is "; User ID=u;
-				// Password=p".
-				lstrConnection.Append("Server=");
-                lstrConnection.Append(ludoDBConInfo.ServerName);
-                lstrConnection.Append("; Database=");
-                lstrConnection.Append(ludoDBConInfo.DatabaseName);
-
-                // Credentials go into the string only for SQL authentication, which matches
-                // WriteFile storing UserName and Password only for enmSQL.
-                if (ludoDBConInfo.ConnectionType == BLMDBConSQL.enumConType.enmTrusted)
-                {
-                    lstrConnection.Append("; Integrated Security=SSPI");
-                }
-                else
-                {
-                    lstrConnection.Append("; User ID=");
-                    lstrConnection.Append(ludoDBConInfo.UserName);
-                    lstrConnection.Append("; Password=");
-                    lstrConnection.Append(ludoDBConInfo.Password);
-                }
-                try
-                {
-                    SQLConnection = new System.Data.SqlClient.SqlConnection(lstrConnection.ToString());
-                    // The connection is returned already open, so callers need not call Open
-                    // again.
-                    SQLConnection.Open();
-                }
-                catch (Exception ex)
-                {
-                    throw ex;
-                }
-            }
-            return SQLConnection;
-        }
         /// <summary>
         /// Read database setting from configuration file
         /// </summary>

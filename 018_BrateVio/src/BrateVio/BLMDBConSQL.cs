@@ -1,3 +1,5 @@
+using WelneBex;
+
 namespace BrateVio
 {
     public class BLMDBConSQL:BLMDBConInfo
