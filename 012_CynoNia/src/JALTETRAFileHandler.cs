@@ -4,6 +4,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using System.Collections;
 using  System.Windows.Forms;
 using System.Threading;
+using Welvatec.LTAuditor.Windows.Auditing.Utilities.Memory;
 
 namespace CynoNia
 {
@@ -106,7 +107,7 @@ namespace CynoNia
                     // Every subfolder name must parse as an Int32, as the yyyyMMdd names from
                     // MoveOldEvtFiles do. Any other name throws and stops the sweep of later
                     // folders.
-                    yyyyMMdd = Convert.ToInt32(dir.Substring(dir.LastIndexOf(@"\") + 1));
+                    yyyyMMdd = Convert.ToInt32(dir.Substring(dir.LastIndexOf(Path.DirectorySeparatorChar) + 1));
 
                     string[] backupFiles = Directory.GetFiles(pstrlogpath + @"\NASBackup\" + yyyyMMdd);
                     if (backupFiles.Length > 0)
@@ -189,8 +190,8 @@ namespace CynoNia
                         string parentDirPath = "";
                         // StartupPath needs at least two backslashes, or LastIndexOf returns -1
                         // and Remove throws.
-                        parentDirPath = Application.StartupPath.Remove(Application.StartupPath.LastIndexOf(@"\"));  // Remove   \Agent from        C:\Program Files\Security Management Framework\Agent
-                        outputfileName = parentDirPath.Remove(parentDirPath.LastIndexOf(@"\")) + @"\" + outputfileName;        // C:\Program Files + \Security Management Framework\Agent\Native Event Logs
+                        parentDirPath = Application.StartupPath.Remove(Application.StartupPath.LastIndexOf(Path.DirectorySeparatorChar));  // Remove   \Agent from        C:\Program Files\Security Management Framework\Agent
+                        outputfileName = parentDirPath.Remove(parentDirPath.LastIndexOf(Path.DirectorySeparatorChar)) + @"\" + outputfileName;        // C:\Program Files + \Security Management Framework\Agent\Native Event Logs
 
                         // The name is UTC time to hundredths of a second, 16 digits, so it is
                         // unique only across distinct hundredths.

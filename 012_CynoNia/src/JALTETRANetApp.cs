@@ -63,7 +63,7 @@ namespace CynoNia
         {
             // The parent of the assembly folder holds the HeartBeat and FilerData trees, so
             // "C:\Svc\bin" gives "C:\Svc".
-            this.lstrParentFolder = this.lstrPath.Substring(0,this.lstrPath.LastIndexOf("\\",this.lstrPath.Length-1));
+            this.lstrParentFolder = this.lstrPath.Substring(0,this.lstrPath.LastIndexOf(Path.DirectorySeparatorChar,this.lstrPath.Length-1));
         }
 
         /// <summary>
@@ -668,21 +668,19 @@ namespace CynoNia
                     {
                         mArrMainEventLogEntryList.AddRange(udoTELLENOREvtLogEntry);
 
-                        // Lines are written only for the batch just read, and only once the
-                        // accumulated list has reached NAS_THRESHOLD_FOR_EVT_RECORDS. Batches read
-                        // before that point are only added to the list.
+                        // Batches are gathered in the list until it holds
+                        // NAS_THRESHOLD_FOR_EVT_RECORDS entries; then the whole list is written
+                        // and emptied.
                         if (mArrMainEventLogEntryList.Count >= NASAppSettings.NAS_THRESHOLD_FOR_EVT_RECORDS)
                         {
                             NASMachineDetails objMachineEvt = null;
 
-                            foreach (TELLENOREventLogEntry ludoTELLENOREventLogEntry in udoTELLENOREvtLogEntry)
+                            foreach (TELLENOREventLogEntry ludoTELLENOREventLogEntry in mArrMainEventLogEntryList)
                             {
-                                // The id is found by substring search in "560,563", so besides 560
-                                // and 563 any id whose text appears there, such as 56, 60 or 3,
-                                // also passes.
+                                // The id must be one of the comma-separated ids.
                                 string lstrEvents = "560,563";                                
 
-                                if (lstrEvents.IndexOf(ludoTELLENOREventLogEntry.EventId.ToString().Trim()) >= 0)
+                                if (Array.IndexOf(lstrEvents.Split(','), ludoTELLENOREventLogEntry.EventId.ToString().Trim()) >= 0)
                                 {
                                     objMachineEvt = null;
                                     objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[ludoTELLENOREventLogEntry.MachineName.ToUpper()];
@@ -738,7 +736,7 @@ namespace CynoNia
                             }
                             //update the heart beat
                             File.SetLastAccessTime(lstrParentFolder + "\\HeartBeat\\" + mudoCFSSettings.mstrMachineName + "\\EvtHeartBeat.dat", DateTime.Now);
-                            
+                            mArrMainEventLogEntryList.Clear();
                         }
 
                     }
@@ -760,16 +758,16 @@ namespace CynoNia
                     }
                     else
                     {
-                        // This is the last range of the file. Its matching records are written
-                        // without the list-size check used above, and then the loop ends without
-                        // sleeping.
+                        // This is the last range of the file. The matching records gathered so far
+                        // are written without the list-size check used above, and then the loop
+                        // ends without sleeping.
                         NASMachineDetails objMachineEvt = null;
 
-                        foreach (TELLENOREventLogEntry ludoTELLENOREventLogEntry in udoTELLENOREvtLogEntry)
+                        foreach (TELLENOREventLogEntry ludoTELLENOREventLogEntry in mArrMainEventLogEntryList)
                         {                            
                             string lstrEvents = "560,563";
                                     
-                                    if (lstrEvents.IndexOf(ludoTELLENOREventLogEntry.EventId.ToString().Trim()) >= 0)
+                                    if (Array.IndexOf(lstrEvents.Split(','), ludoTELLENOREventLogEntry.EventId.ToString().Trim()) >= 0)
                                     {
                                         objMachineEvt = null;
                                         objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[ludoTELLENOREventLogEntry.MachineName.ToUpper()];
@@ -833,6 +831,8 @@ namespace CynoNia
             }
             finally
             {
+                // Entries of this file not written by now are dropped with the file.
+                mArrMainEventLogEntryList.Clear();
                 udoTELLENOREvtLogEntry = null;
                 udoEvtAccess.Close();
                 udoEvtAccess = null;
@@ -853,9 +853,9 @@ namespace CynoNia
             try
             {
                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "NetAppEvtReader :: WriteToFile : replacement string length =" + ludoTELLENOREventLogEntry.ReplacementStrings.Length.ToString());
-                // Records with fewer than 14 replacement strings give an empty string, which the
+                // Records with fewer than 15 replacement strings give an empty string, which the
                 // caller skips without writing a line.
-                if (ludoTELLENOREventLogEntry.ReplacementStrings.Length >= 14)
+                if (ludoTELLENOREventLogEntry.ReplacementStrings.Length >= 15)
                 {
                     // Line layout, leading separator included:
                     // |settingsId|time|eventId|rs2|rs7|rs10|machine|sid|rs8|entryType|rs14.

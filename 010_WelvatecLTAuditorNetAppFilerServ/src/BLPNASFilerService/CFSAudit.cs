@@ -93,7 +93,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             {
                 // Goes up one level from the assembly folder. FilerData and HeartBeat sit beside
                 // the bin folder, not inside it.
-                lstrParentFolder = lstrPath.Substring(0, lstrPath.LastIndexOf("\\", lstrPath.Length - 1));
+                lstrParentFolder = lstrPath.Substring(0, lstrPath.LastIndexOf(Path.DirectorySeparatorChar, lstrPath.Length - 1));
                 strFilerDataFilePath = lstrParentFolder + "\\FilerData\\" + mstrMachineName + "\\WatcherData\\Wat" + ToDateTimeString(DateTime.Now) + ".dat";
 
                 // The check is on the file path, so it is almost always false. CreateDirectory is
@@ -237,7 +237,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: CheckWatcherDataAndRestartWatcher : Checking Watcher Heart Beat file's last access time.");
                 bool blnStartWatcher = false;
 
-                lstrParentFolder = lstrPath.Substring(0, lstrPath.LastIndexOf("\\", lstrPath.Length - 1));
+                lstrParentFolder = lstrPath.Substring(0, lstrPath.LastIndexOf(Path.DirectorySeparatorChar, lstrPath.Length - 1));
 
                 FileInfo fiWatcherData = new FileInfo(lstrParentFolder + "\\HeartBeat\\" + mudoMachinename + "\\WatHeartBeat.dat");
                 // Works on access time, which GetWatcherEvent sets by hand on rollover. If no
@@ -733,11 +733,13 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
                 foreach (KeyValuePair<int, string> kvp in mCFSIDPathDictionary)
                 {
-                    if (kvp.Value.ToLower().IndexOf(machineName.ToLower().Trim()) >= 0)
+                    // The filer whose IP address or machine name is the host gives the one id.
+                    if (kvp.Value.ToLower() == machineName.ToLower().Trim())
                     {
                         objString.Append(FIELDTERMINATOR);
                         objString.Append(kvp.Key);
                         CFSId = kvp.Key;
+                        break;
                     }
                 }
 

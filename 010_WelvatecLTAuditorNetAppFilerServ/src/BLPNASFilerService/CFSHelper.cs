@@ -35,7 +35,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             mhshdevicelist = parldevicelist;
             // FilerData sits beside the assembly's folder. For "C:\App\bin" this gives
             // "C:\App\FilerData".
-            lstrParentFolder = lstrPath.Substring(0, lstrPath.LastIndexOf("\\", lstrPath.Length - 1)) + "\\FilerData";
+            lstrParentFolder = lstrPath.Substring(0, lstrPath.LastIndexOf(Path.DirectorySeparatorChar, lstrPath.Length - 1)) + "\\FilerData";
         }
 
         /// <summary>

@@ -164,7 +164,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 				// This is the parent of the startup folder plus Config. For example, C:\App\Bin
 				// gives C:\App\Config\DBConfig.cfg. A startup path with no backslash would make
 				// Substring throw, which is caught by the outer handler.
-				this.lstrconfigFilePath = this.lstrPath.Substring(0,this.lstrPath.LastIndexOf("\\",this.lstrPath.Length - 1)) + "\\Config\\DBConfig.cfg";
+				this.lstrconfigFilePath = this.lstrPath.Substring(0,this.lstrPath.LastIndexOf(Path.DirectorySeparatorChar,this.lstrPath.Length - 1)) + "\\Config\\DBConfig.cfg";
 				this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Reading file from path : " + lstrconfigFilePath);
 				if(BrateVio.BLBDBInfoConfig.ReadDBConfigFile(this.lstrconfigFilePath.ToString(), false))
 				{
@@ -703,7 +703,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 // This takes the parent of the assembly folder. For example, C:\App\Bin gives
                 // C:\App, so the heartbeat is read from
                 // C:\App\HeartBeat\<machine>\EvtHeartBeat.dat.
-                this.lstrParentFolder = this.lstrPathParent.Substring(0, this.lstrPathParent.LastIndexOf("\\", this.lstrPathParent.Length - 1));
+                this.lstrParentFolder = this.lstrPathParent.Substring(0, this.lstrPathParent.LastIndexOf(Path.DirectorySeparatorChar, this.lstrPathParent.Length - 1));
                 foreach (BLPNASFilerHelper.NASSettings objCFSSettings in arrCFSSettings)
                 {
                     FileInfo lFileInfo = new FileInfo(this.lstrParentFolder + "\\HeartBeat\\" + objCFSSettings.mstrMachineName + "\\EvtHeartBeat.dat");
@@ -751,7 +751,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             {
                 // The restart is handed to a separate executable next to this one. If that file is
                 // missing, nothing happens and no error is logged.
-                string lstrNASFilterrWatcherPath = System.Windows.Forms.Application.ExecutablePath.Remove(System.Windows.Forms.Application.ExecutablePath.LastIndexOf("\\")) + "\\PrineRex.exe";
+                string lstrNASFilterrWatcherPath = System.Windows.Forms.Application.ExecutablePath.Remove(System.Windows.Forms.Application.ExecutablePath.LastIndexOf(Path.DirectorySeparatorChar)) + "\\PrineRex.exe";
                 if (System.IO.File.Exists(lstrNASFilterrWatcherPath))
                 {
                     System.Diagnostics.Process.Start(lstrNASFilterrWatcherPath);

@@ -5,6 +5,7 @@ using WelneBex;
 using LorlaZa;
 
 using LannoVia;
+using Welvatec.LTAuditor.Windows.Auditing.Utilities.Memory;
 
 
 namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
