@@ -14,7 +14,6 @@ using System.Data.SqlClient;
 using System.Security.Principal;
 
 using BrateVio;
-using BLPSecurityUtil;
 using WelneBex;
 using LannoVia;
 using Welvatec.LTAuditor.NASFiler.BLPNASLogger;

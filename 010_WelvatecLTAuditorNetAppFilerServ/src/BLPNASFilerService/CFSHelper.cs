@@ -14,7 +14,6 @@ using LorlaZa;
 
 
 using System.Data.SqlTypes;
-using BLPSecurityUtil;
 using System.Xml.Schema;
 namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 {
