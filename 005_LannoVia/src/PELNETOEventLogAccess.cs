@@ -63,7 +63,7 @@ namespace LannoVia
 
 		public bool IsOpen()
 		{
-			return mudoEventLog != null;
+			return mudoEventLog != null || mudoBackupEntries != null;
 		}
 
 		public bool Close()
@@ -77,6 +77,7 @@ namespace LannoVia
 			{
 			}
 			mudoEventLog = null;
+			mudoBackupEntries = null;
 			return true;
 		}
 
@@ -85,6 +86,8 @@ namespace LannoVia
 		/// </summary>
 		public long GetOldestRecordNumber()
 		{
+			if (mudoBackupEntries != null)
+				return mudoBackupEntries.Length == 0 ? 0 : mudoBackupEntries[0].RecordNumber;
 			EventLogEntryCollection udoEntries = mudoEventLog.Entries;
 			return udoEntries.Count == 0 ? 0 : udoEntries[0].Index;
 		}
@@ -94,6 +97,8 @@ namespace LannoVia
 		/// </summary>
 		public long GetNewestRecordNumber()
 		{
+			if (mudoBackupEntries != null)
+				return mudoBackupEntries.Length == 0 ? 0 : mudoBackupEntries[mudoBackupEntries.Length - 1].RecordNumber;
 			EventLogEntryCollection udoEntries = mudoEventLog.Entries;
 			return udoEntries.Count == 0 ? 0 : udoEntries[udoEntries.Count - 1].Index;
 		}
@@ -106,6 +111,12 @@ namespace LannoVia
 		public TELLENOREventLogEntry[] ReadEventLogRecords(long plngFromRecord, long plngToRecord, ref long plngLastIndex)
 		{
 			plngLastIndex = -1;
+			if (mudoBackupEntries != null)
+			{
+				TELLENOREventLogEntry[] ludoInRange = Array.FindAll(mudoBackupEntries, e => e.RecordNumber >= plngFromRecord && e.RecordNumber <= plngToRecord);
+				plngLastIndex = ludoInRange.Length - 1;
+				return ludoInRange;
+			}
 			EventLogEntryCollection udoEntries = mudoEventLog.Entries;
 			int intCount = udoEntries.Count;
 			TELLENOREventLogEntry[] ludoRead = new TELLENOREventLogEntry[Math.Max(0, plngToRecord - plngFromRecord + 1)];

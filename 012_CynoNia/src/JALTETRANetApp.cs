@@ -657,7 +657,7 @@ namespace CynoNia
                 udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsFromRecNo, ref lngTotalRecordsRead);
 
                 // reads the evt records and add them to the list.
-                while (lngTotalRecordsRead > 0)
+                while (lngTotalRecordsRead >= 0)
                 {
                     if (mblnRequestToStop == true)
                     {

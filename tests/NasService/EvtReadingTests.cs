@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Runtime.Serialization;
+using CynoNia;
+using LannoVia;
+using NetAppFilerStandIn;
+using Welvatec.LTAuditor.NASFiler.BLPNASLogger;
+using Xunit;
+
+namespace Security.Tests.NasService
+{
+    /// <summary>The filer stand-in's CIFS audit log (.evt) read back by the reader's PELNETOEventLogAccess.</summary>
+    public class EvtReadingTests
+    {
+        private static readonly DateTime Time = new DateTime(2026, 12, 13, 10, 30, 0, DateTimeKind.Utc);
+
+        private static string WriteEvt(int count)
+        {
+            List<AuditAccess> accesses = new List<AuditAccess>();
+            for (int i = 0; i < count; i++)
+            {
+                accesses.Add(AuditAccess.Parse((i % 2 == 0 ? "560" : "563") + "|2026-12-13 10:30:00|alice|CORP|S-1-5-21-1004336348-1177238915-682003330-1001|192.168.1.20|/vol/vol0/data/f" + i + ".txt|WriteData (or AddFile),DELETE"));
+            }
+            string path = Path.GetTempFileName();
+            File.WriteAllBytes(path, EvtFileWriter.Build("FILER1", accesses));
+            return path;
+        }
+
+        [Fact]
+        public void OpenBackupReadsTheFilersAuditRecords()
+        {
+            string path = WriteEvt(3);
+            PELNETOEventLogAccess access = new PELNETOEventLogAccess();
+            Assert.True(access.OpenBackup(path));
+            File.Delete(path);
+
+            Assert.Equal(1, access.GetOldestRecordNumber());
+            Assert.Equal(3, access.GetNewestRecordNumber());
+            long last = 0;
+            TELLENOREventLogEntry[] entries = access.ReadEventLogRecords(2, 3, ref last);
+            Assert.Equal(1, last);
+            TELLENOREventLogEntry entry = entries[1];
+            Assert.Equal(3, entry.RecordNumber);
+            Assert.Equal(560, entry.EventId);
+            Assert.Equal(Time.ToLocalTime(), entry.TimeGenerated);
+            Assert.Equal(EventLogEntryType.SuccessAudit, entry.EntryType);
+            Assert.Equal("FILER1", entry.MachineName);
+            Assert.Equal("Security", entry.Source);
+            Assert.Equal("S-1-5-21-1004336348-1177238915-682003330-1001", entry.UserSid);
+            Assert.Equal("/vol/vol0/data/f2.txt", entry.ReplacementStrings[2]);
+            Assert.Equal("alice", entry.ReplacementStrings[7]);
+            Assert.Equal("CORP", entry.ReplacementStrings[8]);
+            Assert.Equal("192.168.1.20", entry.ReplacementStrings[10]);
+            Assert.Equal("WriteData (or AddFile)\r\n\t\t\tDELETE", entry.ReplacementStrings[14]);
+            access.Close();
+            Assert.False(access.IsOpen());
+        }
+
+        [Fact]
+        public void ARangeWithOneRecordGivesLastIndexZeroAndAnEmptyRangeMinusOne()
+        {
+            string path = WriteEvt(1);
+            PELNETOEventLogAccess access = new PELNETOEventLogAccess();
+            access.OpenBackup(path);
+            File.Delete(path);
+            long last = 0;
+
+            Assert.Single(access.ReadEventLogRecords(1, 1, ref last));
+            Assert.Equal(0, last);
+            Assert.Empty(access.ReadEventLogRecords(2, 101, ref last));
+            Assert.Equal(-1, last);
+        }
+
+        [Fact]
+        public void OpenBackupFailsOnAFileThatIsNotAnEventLog()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "not an event log");
+            Assert.False(new PELNETOEventLogAccess().OpenBackup(path));
+            File.Delete(path);
+        }
+
+        /// <summary>The reader's line for a 560 record (JALTETRANetApp.WriteToFile, as the Evt .dat file gets it).</summary>
+        [Fact]
+        public void TheReaderWritesTheRecordAsAnEvtDataLine()
+        {
+            string path = WriteEvt(1);
+            PELNETOEventLogAccess access = new PELNETOEventLogAccess();
+            access.OpenBackup(path);
+            File.Delete(path);
+            long last = 0;
+            TELLENOREventLogEntry entry = access.ReadEventLogRecords(1, 1, ref last)[0];
+            // The reader without its constructor, which starts the pending-data queue of a running reader.
+            JALTETRANetApp reader = (JALTETRANetApp)FormatterServices.GetUninitializedObject(typeof(JALTETRANetApp));
+            typeof(JALTETRANetApp).GetField("mudoTraceListener", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(reader, new NASTraceLog("EvtReadingTests.txt"));
+            MethodInfo writeToFile = typeof(JALTETRANetApp).GetMethod("WriteToFile", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            string line = (string)writeToFile.Invoke(reader, new object[] { entry, 7 });
+
+            Assert.Equal("|7|12/13/2026 10:30:00 AM|560|/vol/vol0/data/f0.txt|alice|192.168.1.20|FILER1|S-1-5-21-1004336348-1177238915-682003330-1001|CORP|SuccessAudit|WriteData (or AddFile)   DELETE", line);
+        }
+    }
+}
