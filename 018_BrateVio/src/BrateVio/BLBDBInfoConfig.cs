@@ -370,7 +370,7 @@ namespace BrateVio
                     // The config path is taken from the parent of the startup folder. For example
                     // "C:\App\bin" gives "C:\App\Config\DBConfig.cfg". The returned object is
                     // ignored because ReadFile stores it in the static field.
-                    DBConfigFilePath = strAppPath.Substring(0, strAppPath.LastIndexOf("\\", strAppPath.Length - 1)) + "\\Config\\DBConfig.cfg";
+                    DBConfigFilePath = strAppPath.Substring(0, strAppPath.LastIndexOf(Path.DirectorySeparatorChar, strAppPath.Length - 1)) + "\\Config\\DBConfig.cfg";
                     BLBDBInfoConfig.ReadFile(DBConfigFilePath, false);
                 }
 
