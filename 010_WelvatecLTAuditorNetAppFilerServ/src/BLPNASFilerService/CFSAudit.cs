@@ -864,7 +864,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                     }
                 }
                 //Replacing multiple backward slash
-                lstrPhysicalPath = lstrPhysicalPath.Replace(@"\\", @"\").Replace("/", @"\");
+                lstrPhysicalPath = lstrPhysicalPath.Replace("/", @"\").Replace(@"\\", @"\");
                 udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: ConvertToPhysicalPath : Physical path : " + lstrPhysicalPath);
 
             }
