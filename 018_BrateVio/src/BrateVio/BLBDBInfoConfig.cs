@@ -466,7 +466,7 @@ namespace BrateVio
                     // The config path is taken from the parent of the startup folder. For example
                     // "C:\App\bin" gives "C:\App\Config\DBConfig.cfg". The returned object is
                     // ignored because ReadFile stores it in the static field.
-                    DBConfigFilePath = strAppPath.Substring(0, strAppPath.LastIndexOf("\\", strAppPath.Length - 1)) + "\\Config\\DBConfig.cfg";
+                    DBConfigFilePath = strAppPath.Substring(0, strAppPath.LastIndexOf(Path.DirectorySeparatorChar, strAppPath.Length - 1)) + "\\Config\\DBConfig.cfg";
                     BLBDBInfoConfig.ReadFile(DBConfigFilePath, false);
                 }
 
@@ -516,7 +516,7 @@ namespace BrateVio
                         }
                         lcmdSQL.Connection = (SqlConnection)mSQLConnection;
 
-                        lcmdSQL.Parameters.AddWithValue("@cisIPAddress", objSettings.IpAddressCellera);
+                        lcmdSQL.Parameters.AddWithValue("@cisIPAddress", objSettings.IPAddress);
                         lcmdSQL.Parameters.AddWithValue("@cisMajorVersion", objSettings.MajorVersion);
                         lcmdSQL.Parameters.AddWithValue("@cisMinorVersion", objSettings.MinorVersion);
                         lcmdSQL.Parameters.AddWithValue("@cisUserName", objSettings.LocalUsername);
@@ -529,7 +529,7 @@ namespace BrateVio
                         }
                         lcmdSQL.Parameters.AddWithValue("@cisEvtLogPath", objSettings.EvtLogPath);
 
-                        lcmdSQL.Parameters.AddWithValue("@cisMachineName", objSettings.MachineNameCellera);
+                        lcmdSQL.Parameters.AddWithValue("@cisMachineName", objSettings.MachineName);
 
                         lcmdSQL.Parameters.AddWithValue("@cisFilerSystemID", objSettings.FilerSystemID);
 
@@ -543,6 +543,18 @@ namespace BrateVio
                         lcmdSQL.Parameters.AddWithValue("@cisAuditing", 1);
 
                         lcmdSQL.ExecuteNonQuery();
+
+                        // The insert procedure returns no ID, so a new filer's set ID, which its
+                        // shared paths are keyed by, is read back by its address in the same
+                        // transaction.
+                        if (!IsUpdate)
+                        {
+                            lcmdSQL.Parameters.Clear();
+                            lcmdSQL.CommandType = CommandType.Text;
+                            lcmdSQL.CommandText = "Select cisIndividualSetID from tblsysCfgIndividualSet where cisIPAddress = @IpAddress";
+                            lcmdSQL.Parameters.AddWithValue("@IpAddress", objSettings.IPAddress);
+                            objSettings.IndividualSetID = Convert.ToInt64(lcmdSQL.ExecuteScalar());
+                        }
 
                         // A null list leaves the stored shared paths unchanged. An empty list
                         // deletes them all and inserts none.
@@ -568,12 +580,14 @@ namespace BrateVio
                                 lcmdSQL.CommandText = "usys_NetAppSharedPathI";
                                 lcmdSQL.Connection = (SqlConnection)mSQLConnection;
 
-                                // Each entry has to be a string array holding at least the set ID
-                                // at [0], the shared path at [1] and the mount point at [2]. Any
-                                // other element type throws and rolls back the whole transaction.
+                                // Each entry has to be a string array holding the set ID at [0]
+                                // (the rows GetNASLocalSettings gives), the shared path at [1] and
+                                // the mount point at [2]; the paths are stored under this filer's
+                                // set ID. Any other element type throws and rolls back the whole
+                                // transaction.
                                 string[] strArray = (string[])objSettings.MountPointSettings[intCount];
 
-                                lcmdSQL.Parameters.AddWithValue("@csplIndividualSetID", strArray[0]);
+                                lcmdSQL.Parameters.AddWithValue("@csplIndividualSetID", objSettings.IndividualSetID);
                                 lcmdSQL.Parameters.AddWithValue("@SharedPath", strArray[1]);
                                 lcmdSQL.Parameters.AddWithValue("@MountPoint", strArray[2]);
 
@@ -742,14 +756,13 @@ namespace BrateVio
 
                         while (lSQLReader.Read())
                         {
-                            // Each row becomes four strings: the two integer IDs as text, then two
-                            // string columns.
-                            string[] Settings = new string[4];
+                            // Each row becomes three strings, the shape InsertUpdateNASLocalSettings
+                            // saves: the filer's set ID as text, the shared path and the mount point.
+                            string[] Settings = new string[3];
 
-                            Settings[0] = lSQLReader.GetInt64(0).ToString();
-                            Settings[1] = lSQLReader.GetInt64(1).ToString();
-                            Settings[2] = lSQLReader.GetString(2);
-                            Settings[3] = lSQLReader.GetString(3);
+                            Settings[0] = lSQLReader.GetInt64(1).ToString();
+                            Settings[1] = lSQLReader.GetString(2);
+                            Settings[2] = lSQLReader.GetString(3);
 
 
                             MountPointSettings.Add(Settings); 
