@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests drive frmSettings in-process and point it at their own install folder.
+[assembly: InternalsVisibleTo("Security.Tests")]
