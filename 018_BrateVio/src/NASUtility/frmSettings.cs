@@ -747,7 +747,7 @@ namespace NASUtility
             // 
             this.colMountPoint.HeaderText = "Mount Point";
             this.colMountPoint.Name = "colMountPoint";
-            this.colMountPoint.Width = 270;
+            this.colMountPoint.Width = 284;
             // 
             // btnTestFiler
             // 
@@ -1289,16 +1289,11 @@ namespace NASUtility
 
 		/// <summary>
 		/// The filer in the editor, with its shared paths as {set ID, shared path, mount point} rows;
-		/// null (after a message) when a field is missing or not a number.
+		/// null (after a message) when the address is missing or a field is not a number.
 		/// </summary>
 		private Settings ReadFilerEditor()
 		{
 			long llngMajor, llngMinor, llngMatch, llngDelay, llngDays, llngSleep, llngLoopSleep;
-			if (cmbFilerType.SelectedIndex < 0)
-			{
-				MessageBox.Show("Please select the filer type.", "LT Auditor+ NAS", MessageBoxButtons.OK, MessageBoxIcon.Error);
-				return null;
-			}
 			if (txtIPAddress.Text.Trim().Length == 0)
 			{
 				MessageBox.Show("Please enter the IP address of the filer.", "LT Auditor+ NAS", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -1354,6 +1349,11 @@ namespace NASUtility
 
 		private void btnSaveFiler_Click(object sender, System.EventArgs e)
 		{
+			if (cmbFilerType.SelectedIndex < 0)
+			{
+				MessageBox.Show("Please select the filer type.", "LT Auditor+ NAS", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 			Settings lobjSettings = ReadFilerEditor();
 			if (lobjSettings == null || !ReadCommonSettings(lobjSettings))
 				return;
