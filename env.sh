@@ -15,3 +15,8 @@ export NETAPP_FILER_USER="${NETAPP_FILER_USER:-root}"
 export NETAPP_FILER_PASSWORD="${NETAPP_FILER_PASSWORD:-netapp}"
 export NETAPP_FILER_NAME="${NETAPP_FILER_NAME:-FILER1}"
 export NETAPP_FILER_DATA="${NETAPP_FILER_DATA:-$SECURITY_ROOT/out/NetAppFiler}"
+# SQL Server stand-in (stubs/SqlServer, see README): its port, its data folder and the SQL login the tests use.
+export SQLSERVER_PORT="${SQLSERVER_PORT:-1433}"
+export SQLSERVER_DATA="${SQLSERVER_DATA:-$SECURITY_ROOT/out/SqlData}"
+export SQLSERVER_USER="${SQLSERVER_USER:-sa}"
+export SQLSERVER_PASSWORD="${SQLSERVER_PASSWORD:-StandIn-sa-1}"
