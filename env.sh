@@ -15,6 +15,11 @@ export NETAPP_FILER_USER="${NETAPP_FILER_USER:-root}"
 export NETAPP_FILER_PASSWORD="${NETAPP_FILER_PASSWORD:-netapp}"
 export NETAPP_FILER_NAME="${NETAPP_FILER_NAME:-FILER1}"
 export NETAPP_FILER_DATA="${NETAPP_FILER_DATA:-$SECURITY_ROOT/out/NetAppFiler}"
+# Windows Service Control Manager stand-in (stubs/sc): the sc command and the folder of its registry.
+export PATH="$SECURITY_ROOT/stubs/sc:$PATH"
+export SC_REGISTRY="${SC_REGISTRY:-$SECURITY_ROOT/out/SCM}"
+# Syslog collector stand-in (stubs/SyslogCollector): its port on 127.0.0.1 (UDP and TCP).
+export SYSLOG_PORT="${SYSLOG_PORT:-5514}"
 # SQL Server stand-in (stubs/SqlServer, see README): its port, its data folder and the SQL login the tests use.
 export SQLSERVER_PORT="${SQLSERVER_PORT:-1433}"
 export SQLSERVER_DATA="${SQLSERVER_DATA:-$SECURITY_ROOT/out/SqlData}"
