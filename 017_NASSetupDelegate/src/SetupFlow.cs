@@ -35,6 +35,15 @@ namespace NASSetupDelegate
         private static ServiceInstaller frmServiceInstaller = new ServiceInstaller();
 
         /// <summary>
+        /// Declared so that the pages above are created at SetupFlow's first use, after Main has read
+        /// the install path (ServiceInstaller's constructor reads it) and set up visual styles;
+        /// without it the runtime may create them before Main runs.
+        /// </summary>
+        static SetupFlow()
+        {
+        }
+
+        /// <summary>
         /// Set only when ValidateCredentials succeeds; CreateDBConfigFile reads it without a null
         /// check.
         /// </summary>
@@ -198,8 +207,17 @@ namespace NASSetupDelegate
                     }
                     else if (setupAction == SetupAction.Back)
                     {
-                        PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.CreateDatabase);
-                        frmCreateDatabase.Show();
+                        // In upgrade mode the page before this one is database information.
+                        if (Program.lintInstallationMode == 1)
+                        {
+                            PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.DatabaseInformation);
+                            frmdatabaseInformation.Show();
+                        }
+                        else
+                        {
+                            PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.CreateDatabase);
+                            frmCreateDatabase.Show();
+                        }
                     }
                     else if (setupAction == SetupAction.Cancel)
                     {
@@ -370,12 +388,12 @@ namespace NASSetupDelegate
 
                 //Servername
                 lbuildDBContent.Append("<ServerName>");
-                lbuildDBContent.Append(sudoSQLInfo.ServerName.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.ServerName.ToString()));
                 lbuildDBContent.AppendLine("</ServerName>");
 
                 //DatabaseName
                 lbuildDBContent.Append("<Database>");
-                lbuildDBContent.Append(sudoSQLInfo.DatabaseName.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.DatabaseName.ToString()));
                 lbuildDBContent.AppendLine("</Database>");
 
                 //ConnectionType
@@ -385,22 +403,18 @@ namespace NASSetupDelegate
 
                 //UserName
                 lbuildDBContent.Append("<UserName>");
-                lbuildDBContent.Append(sudoSQLInfo.UserName.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.UserName.ToString()));
                 lbuildDBContent.AppendLine("</UserName>");
 
                 //Password
                 lbuildDBContent.Append("<Password>");
-                // Values are inserted without escaping, so characters such as '<' or '&' make
-                // LoadXml throw and no file is written.
-                lbuildDBContent.Append(sudoSQLInfo.Password.ToString());
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.Password.ToString()));
                 lbuildDBContent.AppendLine("</Password>");
 
                 lbuildDBContent.AppendLine("</MSSQL>");
 
                 XmlDocument larrXMLDoc = new XmlDocument();
 
-                // The parse happens before encryption, so malformed content fails here and the old
-                // file is already deleted.
                 larrXMLDoc.LoadXml(lbuildDBContent.ToString());
                 PELNETORijndaelProvider.EncryptFile(larrXMLDoc, lstrDBConfigPath, guidNAS);
             }
