@@ -420,7 +420,7 @@ namespace BrateVio
                         }
                         lcmdSQL.Connection = (SqlConnection)mSQLConnection;
 
-                        lcmdSQL.Parameters.AddWithValue("@cisIPAddress", objSettings.IPAddress);
+                        lcmdSQL.Parameters.AddWithValue("@cisIPAddress", objSettings.IpAddressCellera);
                         lcmdSQL.Parameters.AddWithValue("@cisMajorVersion", objSettings.MajorVersion);
                         lcmdSQL.Parameters.AddWithValue("@cisMinorVersion", objSettings.MinorVersion);
                         lcmdSQL.Parameters.AddWithValue("@cisUserName", objSettings.LocalUsername);
@@ -433,7 +433,7 @@ namespace BrateVio
                         }
                         lcmdSQL.Parameters.AddWithValue("@cisEvtLogPath", objSettings.EvtLogPath);
 
-                        lcmdSQL.Parameters.AddWithValue("@cisMachineName", objSettings.MachineName);
+                        lcmdSQL.Parameters.AddWithValue("@cisMachineName", objSettings.MachineNameCellera);
 
                         lcmdSQL.Parameters.AddWithValue("@cisFilerSystemID", objSettings.FilerSystemID);
 
@@ -456,7 +456,7 @@ namespace BrateVio
                             lcmdSQL.Parameters.Clear();
                             lcmdSQL.CommandType = CommandType.Text;
                             lcmdSQL.CommandText = "Select cisIndividualSetID from tblsysCfgIndividualSet where cisIPAddress = @IpAddress";
-                            lcmdSQL.Parameters.AddWithValue("@IpAddress", objSettings.IPAddress);
+                            lcmdSQL.Parameters.AddWithValue("@IpAddress", objSettings.IpAddressCellera);
                             objSettings.IndividualSetID = Convert.ToInt64(lcmdSQL.ExecuteScalar());
                         }
 
@@ -626,6 +626,10 @@ namespace BrateVio
                             lobjSettings.FilerSystemID = lSQLReader.GetInt32(1);
                             lobjSettings.IPAddress = lSQLReader.GetString(2);
                             lobjSettings.MachineName = lSQLReader.GetString(3);
+                            // The save reads the address and name from these fields, so a filer read
+                            // here is written back unchanged.
+                            lobjSettings.IpAddressCellera = lobjSettings.IPAddress;
+                            lobjSettings.MachineNameCellera = lobjSettings.MachineName;
                             lobjSettings.MajorVersion = lSQLReader.GetInt32(4);
                             lobjSettings.MinorVersion = lSQLReader.GetInt32(5);
                             lobjSettings.LocalUsername = lSQLReader.GetString(6);

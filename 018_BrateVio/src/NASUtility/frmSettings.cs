@@ -1313,8 +1313,8 @@ namespace NASUtility
 					lobjSettings.FilerSystemID = Convert.ToInt32(lkvpFilerSystem.Key);
 			}
 			lobjSettings.IndividualSetID = mlngIndividualSetID;
-			lobjSettings.IPAddress = txtIPAddress.Text.Trim();
-			lobjSettings.MachineName = txtMachineName.Text.Trim();
+			lobjSettings.IpAddressCellera = txtIPAddress.Text.Trim();
+			lobjSettings.MachineNameCellera = txtMachineName.Text.Trim();
 			lobjSettings.MajorVersion = (int)llngMajor;
 			lobjSettings.MinorVersion = (int)llngMinor;
 			lobjSettings.LocalUsername = txtFilerUserName.Text.Trim();
@@ -1341,7 +1341,7 @@ namespace NASUtility
 			if (lobjSettings == null)
 				return;
 
-			if (new Utility().NetAppConnectionTest(lobjSettings.IPAddress, lobjSettings.MajorVersion, lobjSettings.MinorVersion, lobjSettings.LocalUsername, lobjSettings.LocalPassword))
+			if (new Utility().NetAppConnectionTest(lobjSettings.IpAddressCellera, lobjSettings.MajorVersion, lobjSettings.MinorVersion, lobjSettings.LocalUsername, lobjSettings.LocalPassword))
 				MessageBox.Show("Connected to the filer successfully.", "LT Auditor+ NAS", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			else
 				MessageBox.Show("Could not connect to the filer; please check its IP address, ONTAPI version, user name and password.", "LT Auditor+ NAS", MessageBoxButtons.OK, MessageBoxIcon.Error);
