@@ -19,43 +19,38 @@ namespace Security.Tests.NASUtility
         public readonly SqlServerFixture Server = new SqlServerFixture();
         public readonly FilerFixture Filer = new FilerFixture();
         public readonly string InstallFolder = Path.Combine(Path.GetTempPath(), "NASUtility-" + Guid.NewGuid().ToString("N"));
-        /// <summary>The path as the form builds it: the install folder, then "\Config\DBConfig.cfg".</summary>
-        public string ConfigPath { get { return InstallFolder + "\\Config\\DBConfig.cfg"; } }
+        public readonly string ConfigPath;
 
         public SettingsFixture()
+        {
+            ConfigPath = Install(InstallFolder, "NASSettings");
+        }
+
+        /// <summary>
+        /// A database made from the script, and in the folder's Config the two files that name it, as the setup writes
+        /// them; gives the path of DBConfig.cfg as the form builds it (the folder, then "\Config\DBConfig.cfg").
+        /// </summary>
+        public string Install(string folder, string database)
         {
             string script = Path.Combine(Path.GetDirectoryName(typeof(SettingsFixture).Assembly.Location), "..", "Database", "NASDatabase.sql");
             global::DatabaseConInfoSetup.BLBDBInfoConfig setup = new global::DatabaseConInfoSetup.BLBDBInfoConfig();
             setup.OpenConnection(Server.ConInfo("master"));
-            setup.CreateDatabase("NASSettings");
+            setup.CreateDatabase(database);
             setup.CloseConnection();
-            setup.OpenConnection(Server.ConInfo("NASSettings"));
+            global::DatabaseConInfoSetup.BLMDBConSQL info = Server.ConInfo(database);
+            setup.OpenConnection(info);
             setup.ExtecuteDBScript(script);
             setup.CloseConnection();
 
-            // The two files as the setup writes them.
             Guid machineID = Guid.NewGuid();
-            Directory.CreateDirectory(Path.Combine(InstallFolder, "Config"));
-            File.WriteAllText(Path.Combine(InstallFolder, "Config", "MachineID.xml"),
+            Directory.CreateDirectory(Path.Combine(folder, "Config"));
+            File.WriteAllText(Path.Combine(folder, "Config", "MachineID.xml"),
                 "<Configuration>\n<MachineID>\n<Guid>{" + machineID + "}</Guid>\n</MachineID>\n</Configuration>\n");
-            BrateVio.BLMDBConSQL info = ConInfo(SqlServerFixture.Password);
             XmlDocument config = new XmlDocument();
-            config.LoadXml("<MSSQL><ServerName>" + info.ServerName + "</ServerName><Database>" + info.DatabaseName + "</Database><ConnectionType>enmSQL</ConnectionType><UserName>"
+            config.LoadXml("<MSSQL><ServerName>" + info.ServerName + "</ServerName><Database>" + database + "</Database><ConnectionType>enmSQL</ConnectionType><UserName>"
                 + info.UserName + "</UserName><Password>" + SecurityElement.Escape(info.Password) + "</Password></MSSQL>");
-            PELNETORijndaelProvider.EncryptFile(config, ConfigPath, machineID);
-        }
-
-        /// <summary>The connection the setup writes into DBConfig.cfg.</summary>
-        public BrateVio.BLMDBConSQL ConInfo(string password)
-        {
-            global::DatabaseConInfoSetup.BLMDBConSQL server = Server.ConInfo("NASSettings");
-            BrateVio.BLMDBConSQL info = new BrateVio.BLMDBConSQL();
-            info.ServerName = server.ServerName;
-            info.DatabaseName = server.DatabaseName;
-            info.UserName = server.UserName;
-            info.Password = password;
-            info.ConnectionType = BrateVio.BLMDBConSQL.enumConType.enmSQL;
-            return info;
+            PELNETORijndaelProvider.EncryptFile(config, folder + "\\Config\\DBConfig.cfg", machineID);
+            return folder + "\\Config\\DBConfig.cfg";
         }
 
         public void Dispose()

@@ -180,6 +180,20 @@ namespace Security.Tests.NASUtility
         }
 
         [Fact]
+        public void ADatabaseWithoutCommonSettingsShowsTheDefaults()
+        {
+            string config = setup.Install(Path.Combine(setup.InstallFolder, "Empty"), "NASEmpty");
+
+            using (SettingsFormDriver form = new SettingsFormDriver(config))
+            {
+                Assert.Empty(form.Get<ListView>("lstFilers").Items);
+                Assert.Equal(Settings.NETAPPS_LOG_LIFE_CYCLE.ToString(), form.Get<TextBox>("txtLogLifeCycle").Text);
+                Assert.Equal(Settings.NETAPS_DELETE_UNMATCHED_RECORDS.ToString(), form.Get<TextBox>("txtDeleteUnmatched").Text);
+                Assert.Equal(Settings.NETAPP_THRESHOLD_FOR_WATCHER_PROCESS.ToString(), form.Get<TextBox>("txtFileWatcherThreshold").Text);
+            }
+        }
+
+        [Fact]
         public void NonNumericFieldIsNamedAndNothingIsSaved()
         {
             using (SettingsFormDriver form = Open())
@@ -200,7 +214,7 @@ namespace Security.Tests.NASUtility
         {
             using (SettingsFormDriver form = Open())
             {
-                Assert.Equal(setup.ConInfo(null).ServerName, form.Get<TextBox>("txtServer").Text);
+                Assert.Equal(setup.Server.ConInfo("master").ServerName, form.Get<TextBox>("txtServer").Text);
                 form.Click("btnTestConnection");
                 Assert.Equal("Connected successfully.", form.LastMessage);
 
