@@ -484,11 +484,10 @@ namespace BrateVio
                                 lcmdSQL.CommandText = "usys_NetAppSharedPathI";
                                 lcmdSQL.Connection = (SqlConnection)mSQLConnection;
 
-                                // Each entry has to be a string array holding the set ID at [0]
-                                // (the rows GetNASLocalSettings gives), the shared path at [1] and
-                                // the mount point at [2]; the paths are stored under this filer's
-                                // set ID. Any other element type throws and rolls back the whole
-                                // transaction.
+                                // Each entry has to be a string array as GetNASLocalSettings gives
+                                // the rows: the set ID at [0], the shared path at [1] and the mount
+                                // point at [2]. The paths are stored under this filer's set ID. Any
+                                // other element type throws and rolls back the whole transaction.
                                 string[] strArray = (string[])objSettings.MountPointSettings[intCount];
 
                                 lcmdSQL.Parameters.AddWithValue("@csplIndividualSetID", objSettings.IndividualSetID);
