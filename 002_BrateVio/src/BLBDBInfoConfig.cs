@@ -25,8 +25,8 @@ namespace BrateVio
     public partial class BLBDBInfoConfig
     {
         #region Fields
-        private static byte[] mbyteKey;
-        private static byte[] mbyteIV;
+        private static byte[] mbyteKey = Encoding.ASCII.GetBytes("<ENCRYPTION-KEY>");
+        private static byte[] mbyteIV = Encoding.ASCII.GetBytes("NETAPPSRVCONNECT");
         private static byte[] mbyteInputByteArray;
         private static RijndaelManaged mudoRijndaelManaged = new RijndaelManaged();
         private IDbConnection mSQLConnection;
@@ -835,8 +835,6 @@ namespace BrateVio
         {
             udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_DB, "BLBDBInfoConfig :: ReadLocalSettingsFile : Enter the method ReadLocalSettingsFile");
 
-            mbyteKey = Encoding.ASCII.GetBytes("<ENCRYPTION-KEY>");
-            mbyteIV = Encoding.ASCII.GetBytes("NETAPPSRVCONNECT");
             DataTable ludoDataTable = new DataTable();
             DataTable ludoDataTable1 = new DataTable();
             NASSettings udoFilerSettings = null;

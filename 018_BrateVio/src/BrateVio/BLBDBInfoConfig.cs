@@ -448,6 +448,18 @@ namespace BrateVio
 
                         lcmdSQL.ExecuteNonQuery();
 
+                        // The insert procedure returns no ID, so a new filer's set ID, which its
+                        // shared paths are keyed by, is read back by its address in the same
+                        // transaction.
+                        if (!IsUpdate)
+                        {
+                            lcmdSQL.Parameters.Clear();
+                            lcmdSQL.CommandType = CommandType.Text;
+                            lcmdSQL.CommandText = "Select cisIndividualSetID from tblsysCfgIndividualSet where cisIPAddress = @IpAddress";
+                            lcmdSQL.Parameters.AddWithValue("@IpAddress", objSettings.IpAddressCellera);
+                            objSettings.IndividualSetID = Convert.ToInt64(lcmdSQL.ExecuteScalar());
+                        }
+
                         // A null list leaves the stored shared paths unchanged. An empty list
                         // deletes them all and inserts none.
                         if (objSettings.MountPointSettings !=null)
@@ -472,12 +484,13 @@ namespace BrateVio
                                 lcmdSQL.CommandText = "usys_NetAppSharedPathI";
                                 lcmdSQL.Connection = (SqlConnection)mSQLConnection;
 
-                                // Each entry has to be a string array holding at least the set ID
-                                // at [0], the shared path at [1] and the mount point at [2]. Any
+                                // Each entry has to be a string array as GetNASLocalSettings gives
+                                // the rows: the set ID at [0], the shared path at [1] and the mount
+                                // point at [2]. The paths are stored under this filer's set ID. Any
                                 // other element type throws and rolls back the whole transaction.
                                 string[] strArray = (string[])objSettings.MountPointSettings[intCount];
 
-                                lcmdSQL.Parameters.AddWithValue("@csplIndividualSetID", strArray[0]);
+                                lcmdSQL.Parameters.AddWithValue("@csplIndividualSetID", objSettings.IndividualSetID);
                                 lcmdSQL.Parameters.AddWithValue("@SharedPath", strArray[1]);
                                 lcmdSQL.Parameters.AddWithValue("@MountPoint", strArray[2]);
 
@@ -612,6 +625,10 @@ namespace BrateVio
                             lobjSettings.FilerSystemID = lSQLReader.GetInt32(1);
                             lobjSettings.IPAddress = lSQLReader.GetString(2);
                             lobjSettings.MachineName = lSQLReader.GetString(3);
+                            // The save reads the address and name from these fields, so a filer read
+                            // here is written back unchanged.
+                            lobjSettings.IpAddressCellera = lobjSettings.IPAddress;
+                            lobjSettings.MachineNameCellera = lobjSettings.MachineName;
                             lobjSettings.MajorVersion = lSQLReader.GetInt32(4);
                             lobjSettings.MinorVersion = lSQLReader.GetInt32(5);
                             lobjSettings.LocalUsername = lSQLReader.GetString(6);
@@ -646,14 +663,13 @@ namespace BrateVio
 
                         while (lSQLReader.Read())
                         {
-                            // Each row becomes four strings: the two integer IDs as text, then two
-                            // string columns.
-                            string[] Settings = new string[4];
+                            // Each row becomes three strings, the shape InsertUpdateNASLocalSettings
+                            // saves: the filer's set ID as text, the shared path and the mount point.
+                            string[] Settings = new string[3];
 
-                            Settings[0] = lSQLReader.GetInt64(0).ToString();
-                            Settings[1] = lSQLReader.GetInt64(1).ToString();
-                            Settings[2] = lSQLReader.GetString(2);
-                            Settings[3] = lSQLReader.GetString(3);
+                            Settings[0] = lSQLReader.GetInt64(1).ToString();
+                            Settings[1] = lSQLReader.GetString(2);
+                            Settings[2] = lSQLReader.GetString(3);
 
 
                             MountPointSettings.Add(Settings); 
