@@ -19,6 +19,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
         NASEnumChangeDetails menmChangeDetails;
         PELNETOThreadSafeLinkList mudoWatcherRecordsList;
         FileSystemWatcher mWatcher;
+        string mstrWatchedPath;
 
         public PELNETOFileWatcher(bool IncludeSubFolders, NotifyFilters flrNotifyFilter, string strFPath, PELNETOThreadSafeLinkList udoWatcherList, int pintFSAFileWatcherInternalBufferSize,int pintWatchFlag)
         {
@@ -29,7 +30,10 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             {
                 return;
             }
-            mWatcher = new FileSystemWatcher(strFPath, "*.*");
+            // Mono's watcher does not map backslash (UNC) paths: it watches the full (mapped) path,
+            // and ToWatchedPath gives each event's path back under the watched path, as on Windows.
+            mstrWatchedPath = strFPath;
+            mWatcher = new FileSystemWatcher(Path.GetFullPath(strFPath), "*.*");
             // The parameter multiplies the default buffer size; 0 would give an invalid size and
             // throw.
             mWatcher.InternalBufferSize *= pintFSAFileWatcherInternalBufferSize;
@@ -67,7 +71,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 // handled rather than when the change happened. Errors are swallowed so a bad
                 // record cannot break the watcher.
                 DateTime lUTCTimeNow = DateTime.Now.ToUniversalTime();
-                CreateRecord(lUTCTimeNow, e.ChangeType, e.FullPath,"-");
+                CreateRecord(lUTCTimeNow, e.ChangeType, ToWatchedPath(e.FullPath),"-");
             }
             catch { }
         }
@@ -80,7 +84,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 DateTime lUTCTimeNow = DateTime.Now.ToUniversalTime();
                 // For a rename the old path goes in FullPath and the new path in NewFileName;
                 // other events use "-".
-                CreateRecord(lUTCTimeNow, e.ChangeType, e.OldFullPath, e.FullPath);
+                CreateRecord(lUTCTimeNow, e.ChangeType, ToWatchedPath(e.OldFullPath), ToWatchedPath(e.FullPath));
             }
             catch { }
         }
@@ -91,7 +95,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             try
             {
                 DateTime lUTCTimeNow = DateTime.Now.ToUniversalTime();
-                CreateRecord(lUTCTimeNow, e.ChangeType, e.FullPath,"-");
+                CreateRecord(lUTCTimeNow, e.ChangeType, ToWatchedPath(e.FullPath),"-");
             }
             catch { }
 
@@ -103,7 +107,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             try
             {
                 DateTime lUTCTimeNow = DateTime.Now.ToUniversalTime();
-                CreateRecord(lUTCTimeNow, e.ChangeType, e.FullPath,"-");
+                CreateRecord(lUTCTimeNow, e.ChangeType, ToWatchedPath(e.FullPath),"-");
             }
             catch { }
         }
@@ -119,6 +123,12 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             myFilerRecord.FullPath = strFileName;
             myFilerRecord.NewFileName = strNewFileName;
             mudoWatcherRecordsList.Push(myFilerRecord);
+        }
+
+        //Returns an event's path under the watched path, with '\' between its parts
+        private string ToWatchedPath(string strEventPath)
+        {
+            return mstrWatchedPath + strEventPath.Substring(mWatcher.Path.Length).Replace('/', '\\');
         }
 
         //Returns the change filter applied to the object
