@@ -6,7 +6,7 @@ using System.Security;
 using System.Windows.Forms;
 using System.Xml;
 using Security.Tests.NasService;
-using Security.Tests.SqlServer;
+using Security.Tests.Database;
 
 namespace Security.Tests.NASUtility
 {
@@ -16,7 +16,7 @@ namespace Security.Tests.NASUtility
     /// </summary>
     public sealed class SettingsFixture : IDisposable
     {
-        public readonly SqlServerFixture Server = new SqlServerFixture();
+        public readonly NASDatabaseFixture Server = new NASDatabaseFixture();
         public readonly FilerFixture Filer = new FilerFixture();
         public readonly string InstallFolder = Path.Combine(Path.GetTempPath(), "NASUtility-" + Guid.NewGuid().ToString("N"));
         public readonly string ConfigPath;
@@ -32,15 +32,12 @@ namespace Security.Tests.NASUtility
         /// </summary>
         public string Install(string folder, string database)
         {
-            string script = Path.Combine(Path.GetDirectoryName(typeof(SettingsFixture).Assembly.Location), "..", "Database", "NASDatabase.sql");
             global::DatabaseConInfoSetup.BLBDBInfoConfig setup = new global::DatabaseConInfoSetup.BLBDBInfoConfig();
             setup.OpenConnection(Server.ConInfo("master"));
             setup.CreateDatabase(database);
             setup.CloseConnection();
+            Server.RunScript(database, "NASDatabase.sql");
             global::DatabaseConInfoSetup.BLMDBConSQL info = Server.ConInfo(database);
-            setup.OpenConnection(info);
-            setup.ExtecuteDBScript(script);
-            setup.CloseConnection();
 
             Guid machineID = Guid.NewGuid();
             Directory.CreateDirectory(Path.Combine(folder, "Config"));
