@@ -9,30 +9,49 @@ namespace LannoVia
 	/// <summary>
 	/// The archive (.evt) members of PELNETOEventLogAccess. OpenBackup reads a backup event log file,
 	/// the Windows legacy event log format (ELF_LOGFILE_HEADER, EVENTLOGRECORD records, ELF_EOF_RECORD),
-	/// in managed code; the record-number members then read its records. Sizing and backing up a
-	/// live log are reached only by the archive paths of PELNETOEventLogReader, which nothing starts.
+	/// in managed code; the record-number members then read its records. BackupAndClear writes the
+	/// open live log in that format and clears it; it and the sizes are reached only by the archive
+	/// paths of PELNETOEventLogReader, which nothing starts.
 	/// </summary>
 	public partial class PELNETOEventLogAccess
 	{
-		private const string NOT_YET = "Sizing and backing up a live event log are not available on this platform.";
 		private const int ELF_SIGNATURE = 0x654C664C;      // "LfLe"
 		private const int ELF_HEADER_SIZE = 0x30;
 		private const int ELF_LOGFILE_HEADER_WRAP = 0x2;
 		private const int ELF_EOF_MARK = 0x11111111;
+		private const int ELF_EOF_SIZE = 0x28;
+		private const int ELF_RECORD_FIXED_SIZE = 56;
+		/// <summary>
+		/// The largest maximum size Windows allows an event log, in kilobytes.
+		/// </summary>
+		private const long ELF_MAX_KILOBYTES = 4194240;
+		/// <summary>
+		/// Record times are seconds since this.
+		/// </summary>
+		private static readonly DateTime mdtEvtEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
 		/// <summary>
 		/// The records of the open backup file, oldest first; null while no backup is open.
 		/// </summary>
 		private TELLENOREventLogEntry[] mudoBackupEntries = null;
 
+		/// <summary>
+		/// The size in bytes of the open log as an event log file: the length of the file
+		/// BackupAndClear would write now.
+		/// </summary>
 		public long EventLogCurrentSize
 		{
-			get { throw new NotSupportedException(NOT_YET); }
+			get { return WriteEvtFile(mudoEventLog.Entries).Length; }
 		}
 
+		/// <summary>
+		/// The maximum size in bytes of the open log, at most the largest Windows allows: a store
+		/// without a limit (Mono's local store gives long.MaxValue) gets that one, so the caller's
+		/// size * threshold stays in range.
+		/// </summary>
 		public long EventLogMaxSize
 		{
-			get { throw new NotSupportedException(NOT_YET); }
+			get { return Math.Min(mudoEventLog.MaximumKilobytes, ELF_MAX_KILOBYTES) * 1024; }
 		}
 
 		/// <summary>
@@ -54,9 +73,87 @@ namespace LannoVia
 			}
 		}
 
+		/// <summary>
+		/// Writes the records of the open log into pstrEvtFilePath as an event log file (.evt), then
+		/// clears the log; false if the log is not open or either step fails.
+		/// </summary>
 		public bool BackupAndClear(string pstrEvtFilePath)
 		{
-			throw new NotSupportedException(NOT_YET);
+			try
+			{
+				File.WriteAllBytes(pstrEvtFilePath, WriteEvtFile(mudoEventLog.Entries));
+				mudoEventLog.Clear();
+				return true;
+			}
+			catch
+			{
+				return false;
+			}
+		}
+
+		/// <summary>
+		/// The entries as an event log file, as ReadEvtFile reads it: the header, one EVENTLOGRECORD
+		/// per entry (with their record numbers; no user SID, which the entries do not hold), the EOF record.
+		/// </summary>
+		private static byte[] WriteEvtFile(EventLogEntryCollection pudoEntries)
+		{
+			MemoryStream udoFile = new MemoryStream();
+			BinaryWriter udoWriter = new BinaryWriter(udoFile);
+			udoWriter.Write(new byte[ELF_HEADER_SIZE]);
+			int intOldest = 0;
+			int intNext = 1;
+			foreach (EventLogEntry udoEntry in pudoEntries)
+			{
+				string[] lstrStrings = udoEntry.ReplacementStrings ?? new string[0];
+				byte[] lbytNames = Encoding.Unicode.GetBytes(udoEntry.Source + "\0" + udoEntry.MachineName + "\0");
+				byte[] lbytStrings = Encoding.Unicode.GetBytes(lstrStrings.Length == 0 ? string.Empty : string.Join("\0", lstrStrings) + "\0");
+				byte[] lbytData = udoEntry.Data ?? new byte[0];
+				int intStringOffset = ELF_RECORD_FIXED_SIZE + lbytNames.Length;
+				int intDataOffset = intStringOffset + lbytStrings.Length;
+				// The record is padded to whole DWORDs and ends with its length.
+				int intLength = (intDataOffset + lbytData.Length + 4 + 3) & ~3;
+				if (intOldest == 0)
+					intOldest = udoEntry.Index;
+				intNext = udoEntry.Index + 1;
+				udoWriter.Write(intLength);
+				udoWriter.Write(ELF_SIGNATURE);
+				udoWriter.Write(udoEntry.Index);
+				udoWriter.Write(ToEvtTime(udoEntry.TimeGenerated));
+				udoWriter.Write(ToEvtTime(udoEntry.TimeWritten));
+				udoWriter.Write((uint)udoEntry.InstanceId);
+				udoWriter.Write((ushort)udoEntry.EntryType);
+				udoWriter.Write((ushort)lstrStrings.Length);
+				udoWriter.Write((ushort)udoEntry.CategoryNumber);
+				udoWriter.Write((ushort)0);				// reserved flags
+				udoWriter.Write(0);						// closing record number
+				udoWriter.Write(intStringOffset);
+				udoWriter.Write(0);						// no user SID: length 0, offset at the strings
+				udoWriter.Write(intStringOffset);
+				udoWriter.Write(lbytData.Length);
+				udoWriter.Write(intDataOffset);
+				udoWriter.Write(lbytNames);
+				udoWriter.Write(lbytStrings);
+				udoWriter.Write(lbytData);
+				udoWriter.Write(new byte[intLength - 4 - intDataOffset - lbytData.Length]);
+				udoWriter.Write(intLength);
+			}
+			// The EOF record: its size, the four marks, the first record's and its own offsets, the
+			// current and oldest record numbers, its size again.
+			int intEnd = (int)udoFile.Position;
+			foreach (int intValue in new int[] { ELF_EOF_SIZE, ELF_EOF_MARK, 0x22222222, 0x33333333, 0x44444444, ELF_HEADER_SIZE, intEnd, intNext, intOldest, ELF_EOF_SIZE })
+				udoWriter.Write(intValue);
+			// The header: size, signature, version 1.1, start and end (EOF record) offsets, current and
+			// oldest record numbers, maximum size, flags (none: not dirty, not wrapped), retention.
+			int intFileSize = (int)udoFile.Position;
+			udoFile.Position = 0;
+			foreach (int intValue in new int[] { ELF_HEADER_SIZE, ELF_SIGNATURE, 1, 1, ELF_HEADER_SIZE, intEnd, intNext, intOldest, intFileSize, 0, 0, ELF_HEADER_SIZE })
+				udoWriter.Write(intValue);
+			return udoFile.ToArray();
+		}
+
+		private static uint ToEvtTime(DateTime pdtTime)
+		{
+			return (uint)(pdtTime.ToUniversalTime() - mdtEvtEpoch).TotalSeconds;
 		}
 
 		/// <summary>
@@ -78,7 +175,7 @@ namespace LannoVia
 				int intLength = BitConverter.ToInt32(lbytHead, 0);
 				if (BitConverter.ToInt32(lbytHead, 4) == ELF_EOF_MARK)
 					break;
-				if (BitConverter.ToInt32(lbytHead, 4) != ELF_SIGNATURE || intLength < 56)
+				if (BitConverter.ToInt32(lbytHead, 4) != ELF_SIGNATURE || intLength < ELF_RECORD_FIXED_SIZE)
 					throw new InvalidDataException(pstrEvtFilePath + ": no event log record at offset " + intOffset);
 				ludoEntries.Add(ToEventLogEntry(ReadBytes(pbytFile, intOffset, intLength, blnWrapped), pstrEvtFilePath));
 				intBytesRead += intLength;
@@ -112,13 +209,12 @@ namespace LannoVia
 		/// </summary>
 		private TELLENOREventLogEntry ToEventLogEntry(byte[] pbytRecord, string pstrEvtFilePath)
 		{
-			DateTime dtEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 			TELLENOREventLogEntry udoEntry = new TELLENOREventLogEntry();
 			udoEntry.LogName = mstrLogName;
 			udoEntry.EventLogArchiveFileName = pstrEvtFilePath;
 			udoEntry.RecordNumber = BitConverter.ToUInt32(pbytRecord, 8);
-			udoEntry.TimeGenerated = dtEpoch.AddSeconds(BitConverter.ToUInt32(pbytRecord, 12)).ToLocalTime();
-			udoEntry.TimeWritten = dtEpoch.AddSeconds(BitConverter.ToUInt32(pbytRecord, 16)).ToLocalTime();
+			udoEntry.TimeGenerated = mdtEvtEpoch.AddSeconds(BitConverter.ToUInt32(pbytRecord, 12)).ToLocalTime();
+			udoEntry.TimeWritten = mdtEvtEpoch.AddSeconds(BitConverter.ToUInt32(pbytRecord, 16)).ToLocalTime();
 			// The event id is the low word of the record's event id, as the event viewer shows it.
 			udoEntry.EventId = (int)(BitConverter.ToUInt32(pbytRecord, 20) & 0xFFFF);
 			int intEventType = BitConverter.ToUInt16(pbytRecord, 24);
@@ -132,7 +228,7 @@ namespace LannoVia
 			int intDataLength = BitConverter.ToInt32(pbytRecord, 48);
 			int intDataOffset = BitConverter.ToInt32(pbytRecord, 52);
 
-			int intOffset = 56;
+			int intOffset = ELF_RECORD_FIXED_SIZE;
 			udoEntry.Source = ReadUnicodeString(pbytRecord, ref intOffset);
 			udoEntry.MachineName = ReadUnicodeString(pbytRecord, ref intOffset);
 			udoEntry.UserSid = intSidLength > 0 ? SidToString(pbytRecord, intSidOffset) : string.Empty;

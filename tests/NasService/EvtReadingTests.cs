@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
 using CynoNia;
@@ -81,6 +82,41 @@ namespace Security.Tests.NasService
             File.WriteAllText(path, "not an event log");
             Assert.False(new PELNETOEventLogAccess().OpenBackup(path));
             File.Delete(path);
+        }
+
+        /// <summary>A live log of the event log store backed up into an .evt file and cleared (the archive path of 005's reader).</summary>
+        [Fact]
+        public void BackupAndClearWritesTheLiveLogAsAnEvtFileThatOpenBackupReadsBack()
+        {
+            string log = Security.Tests.LogSender.EventLogStore.NewLog("EvtBackupTest");
+            EventLog.WriteEntry(log + "Src", "one", EventLogEntryType.Warning, 4663);
+            EventLog.WriteEntry(log + "Src", "two", EventLogEntryType.Information, 100);
+            EventLogEntry[] written = new EventLog(log).Entries.Cast<EventLogEntry>().ToArray();
+            string path = Path.GetTempFileName();
+            PELNETOEventLogAccess access = new PELNETOEventLogAccess();
+            access.LogName = log;
+            Assert.True(access.Open());
+            Assert.InRange(access.EventLogCurrentSize * 100 / access.EventLogMaxSize, 0, 1);
+
+            Assert.True(access.BackupAndClear(path));
+
+            Assert.Empty(new EventLog(log).Entries);
+            Assert.True(access.OpenBackup(path));
+            File.Delete(path);
+            long last = 0;
+            TELLENOREventLogEntry[] entries = access.ReadEventLogRecords(written[0].Index, written[1].Index, ref last);
+            Assert.Equal(1, last);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Equal(written[i].Index, entries[i].RecordNumber);
+                Assert.Equal((int)written[i].InstanceId, entries[i].EventId);
+                Assert.Equal(written[i].EntryType, entries[i].EntryType);
+                Assert.Equal(log + "Src", entries[i].Source);
+                Assert.Equal(written[i].ReplacementStrings, entries[i].ReplacementStrings);
+                Assert.Equal(written[i].TimeGenerated.AddTicks(-(written[i].TimeGenerated.Ticks % TimeSpan.TicksPerSecond)), entries[i].TimeGenerated);
+            }
+            Assert.Equal("two", entries[1].ReplacementStrings[0]);
+            EventLog.Delete(log);
         }
 
         /// <summary>The reader's line for a 560 record (JALTETRANetApp.WriteToFile, as the Evt .dat file gets it).</summary>
