@@ -3,6 +3,8 @@
 set -eo pipefail
 cd "$(dirname "$0")"
 . ./env.sh
+# The WinForms tests draw on the Xvfb display of env.sh.
+pgrep -x Xvfb >/dev/null || { Xvfb "$DISPLAY" -screen 0 1280x1024x24 >/dev/null 2>&1 & sleep 1; }
 dotnet build Security.sln -nologo -v q
 dotnet build tests/Security.Tests.csproj -nologo -v q
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
