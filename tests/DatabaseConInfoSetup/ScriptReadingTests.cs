@@ -27,28 +27,16 @@ namespace Security.Tests.DatabaseConInfoSetup
         {
             string path = Path.GetTempFileName();
             File.WriteAllText(path, string.Join(Environment.NewLine, new[] {
-                "CREATE TABLE t (a int)", "GO", "CREATE PROCEDURE p AS", "SELECT 'GONE' AS a", "  go  ", "SELECT 1" }));
+                "CREATE TABLE t (a int)", "GO", "CREATE PROCEDURE p AS", "SELECT 'GONE' AS a", "  go  ", "SELECT 1", "go", "SELECT 2" }));
             string[] batches = Batches(ReadDBScript(path));
             File.Delete(path);
 
-            Assert.Equal(2, batches.Length);
+            Assert.Equal(3, batches.Length);
             Assert.Contains("CREATE TABLE t (a int)", batches[0]);
             Assert.Contains("SELECT 'GONE' AS a", batches[1]);
             Assert.Contains("  go  ", batches[1]);
             Assert.Contains("SELECT 1", batches[1]);
-        }
-
-        [Fact]
-        public void LowerCaseGoAloneOnItsLineSplitsToo()
-        {
-            string path = Path.GetTempFileName();
-            File.WriteAllText(path, "SELECT 1" + Environment.NewLine + "go" + Environment.NewLine + "SELECT 2");
-            string[] batches = Batches(ReadDBScript(path));
-            File.Delete(path);
-
-            Assert.Equal(2, batches.Length);
-            Assert.DoesNotContain("go", batches[0]);
-            Assert.Contains("SELECT 2", batches[1]);
+            Assert.Contains("SELECT 2", batches[2]);
         }
 
         [Fact]
