@@ -89,7 +89,7 @@ namespace CynoNia
         /// Removes the old EVT folders.
         /// </summary>
         /// <param name="pstrlogpath">Path of the backup  folder.</param>
-        /// <param name="evtFileThrsholdCount">Age in minutes after which backup files are deleted.</param>
+        /// <param name="evtFileThrsholdCount">Age in days after which backup files are deleted.</param>
         public static void RemoveOldEvtFolders(string pstrlogpath, int evtFileThrsholdCount)
         {
             try
@@ -116,9 +116,9 @@ namespace CynoNia
                         {
                             FileInfo backupFile = new FileInfo(file);
                             // A file is deleted once its local creation time plus the threshold is
-                            // before now. For example, 1440 deletes files older than a day, and
+                            // before now. For example, 1 deletes files older than a day, and
                             // zero or less deletes every file.
-                            if (backupFile.CreationTime.AddMinutes(evtFileThrsholdCount) < DateTime.Now)
+                            if (backupFile.CreationTime.AddDays(evtFileThrsholdCount) < DateTime.Now)
                             {
                                 System.IO.File.Delete(file);
                             }

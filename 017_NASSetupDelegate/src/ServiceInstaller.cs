@@ -270,11 +270,14 @@ namespace NASSetupDelegate
 		}
 
 		/// <summary>
-		/// The setup exits whether or not installation succeeded. Only this path clears
-		/// bIsCancelSetup, and Cancel leaves it unchanged.
+		/// A failed check of the page's settings keeps the page open. Past the checks, the setup
+		/// exits whether or not installation succeeded. Only this path clears bIsCancelSetup, and
+		/// Cancel leaves it unchanged.
 		/// </summary>
 		private void NextClicked()
 		{
+			if(!ValidateServiceSettings())
+				return;
 			InstallService();
 			Program.bIsCancelSetup = false;
 			Application.Exit();

@@ -119,6 +119,27 @@ namespace Security.Tests.NasService
             EventLog.Delete(log);
         }
 
+        /// <summary>The backed-up audit logs in the NASBackup date folders are kept DaysToKeepEvtFiles days.</summary>
+        [Fact]
+        public void OldBackupsAreRemovedAfterTheirDaysNotMinutes()
+        {
+            string log = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string backup = Path.Combine(log, "NASBackup", "20261201");
+            Directory.CreateDirectory(backup);
+            string recent = Path.Combine(backup, "recent.evt"), old = Path.Combine(backup, "old.evt");
+            File.WriteAllText(recent, "evt");
+            File.WriteAllText(old, "evt");
+            // Mono gives the older of a file's change and write times as its creation time.
+            File.SetLastWriteTime(recent, DateTime.Now.AddMinutes(-30));
+            File.SetLastWriteTime(old, DateTime.Now.AddDays(-2));
+
+            JALTETRAFileHandler.RemoveOldEvtFolders(log, 1);
+
+            Assert.True(File.Exists(recent));
+            Assert.False(File.Exists(old));
+            Directory.Delete(log, true);
+        }
+
         /// <summary>The reader's line for a 560 record (JALTETRANetApp.WriteToFile, as the Evt .dat file gets it).</summary>
         [Fact]
         public void TheReaderWritesTheRecordAsAnEvtDataLine()

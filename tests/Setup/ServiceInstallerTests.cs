@@ -72,6 +72,34 @@ namespace Security.Tests.Setup
             Assert.Contains("AUTO_START", config);
         }
 
+        /// <summary>The page's checks run before anything is registered: a failed one keeps the page open. Under Mono no
+        /// account name maps to a SID, so "This Account" ends at the account check.</summary>
+        [Fact]
+        public void ServicePageChecksTheAccountBeforeRegistering()
+        {
+            Wizard.Run(delegate
+            {
+                Wizard.Start(Program.ENInstaltionModes.Upgrade).Hide();
+                SetupFlow.CURRENT_SETUP_STAGE = (int)SetupFlow.SetupScreens.InstallationStatus;
+                SetupFlow.ProcessSetupFlow(SetupFlow.SetupAction.Next);
+                ServiceInstaller page = Wizard.Page<ServiceInstaller>();
+                Wizard.Control<System.Windows.Forms.RadioButton>(page, "rdbThisAccount").Checked = true;
+                Wizard.Type(page, "txtThisAccount", "svc");
+                Wizard.Type(page, "txtPassword", "a");
+                Wizard.Type(page, "txtConfirmPassword", "b");
+
+                Wizard.Click(page, "btnNext");
+                Wizard.Type(page, "txtConfirmPassword", "a");
+                Wizard.Click(page, "btnNext");
+
+                Assert.Equal(new[] { "Confirm password mismatch.", "Invalid account name." }, Wizard.Messages);
+                Assert.Contains("FAILED 1060", QueryConfig("LTA_NAS_Service"));
+                Assert.Equal(0, Wizard.ExitRequests);
+                Assert.Same(page, Wizard.Visible());
+                Wizard.Control<System.Windows.Forms.RadioButton>(page, "rdbLocalSystem").Checked = true;
+            });
+        }
+
         /// <summary>An installed service is changed only when the user clicks OK; Cancel changes and reports nothing.</summary>
         [Fact]
         public void ServicePageAsksBeforeChangingAnInstalledService()
