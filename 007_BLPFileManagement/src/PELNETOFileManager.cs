@@ -10,10 +10,10 @@ namespace BLPFileManagement
     /// Reads the files of the folder LogToRead line by line and hands each complete line, as a
     /// TELLENORFileEntry, to every registered consumer; then keeps following the files for new lines
     /// and new files, once a second. Its position is kept in the TELLENORLogSend it was given (the
-    /// one the forwarder saves as its checkpoint): FileName and RecordIndex name the last line read,
-    /// ReadFrom the (UTC) start of the last pass over the folder. On a start, a file with no write
-    /// after ReadFrom counts as read, FileName goes on after line RecordIndex, any other file is read
-    /// from its first line.
+    /// one the forwarder saves as its checkpoint): FileName and RecordIndex name the last line sent
+    /// (the forwarder sets them), ReadFrom the (UTC) start of the last pass at whose end every line
+    /// handed over had been sent. On a start, a file with no write after ReadFrom counts as read,
+    /// FileName goes on after line RecordIndex, any other file is read from its first line.
     /// </summary>
     public class PELNETOFileManager
     {
@@ -26,6 +26,9 @@ namespace BLPFileManagement
         private readonly Hashtable mhtPositions = new Hashtable();
         private readonly ManualResetEvent mmreStopRequested = new ManualResetEvent(false);
         private Thread mThread;
+        /// <summary>The last line handed over: its file and line number (none yet: null).</summary>
+        private string mstrLastFile;
+        private int mintLastLine;
         #endregion
 
         /// <summary>
@@ -83,7 +86,12 @@ namespace BLPFileManagement
                 {
                     ReadFolder(blnFirstPass);
                     blnFirstPass = false;
-                    mudoLogSend.ReadFrom = dtPassStart.ToString(READ_FROM_FORMAT);
+                    // Only once the last line handed over was sent do the files written before
+                    // this pass hold no line still to be sent.
+                    if (mstrLastFile == null || (mstrLastFile == mudoLogSend.FileName && mintLastLine.ToString() == mudoLogSend.RecordIndex))
+                    {
+                        mudoLogSend.ReadFrom = dtPassStart.ToString(READ_FROM_FORMAT);
+                    }
                 }
                 catch
                 {
@@ -154,7 +162,7 @@ namespace BLPFileManagement
 
         /// <summary>
         /// Hands over the complete lines written after the position (a last line without its newline
-        /// waits for the next pass) and moves the position and the checkpoint past them.
+        /// waits for the next pass) and moves the position past them.
         /// </summary>
         private void ReadNewLines(string pstrPath, string pstrName, FilePosition pudoPosition)
         {
@@ -200,8 +208,8 @@ namespace BLPFileManagement
             pudoPosition.Offset += intLineStart;
             if (blnHandedOver)
             {
-                mudoLogSend.FileName = pstrName;
-                mudoLogSend.RecordIndex = pudoPosition.LineNumber.ToString();
+                mstrLastFile = pstrName;
+                mintLastLine = pudoPosition.LineNumber;
                 lock (marlConsumers)
                 {
                     foreach (object[] arrConsumer in marlConsumers)

@@ -233,6 +233,9 @@ namespace BLPFP
 										// Counts only sends that did not throw; an output type
 										// other than UDP or TCP still counts.
 										lintrowcounter++;
+										// The checkpoint names the line just sent.
+										mudoLogSend.FileName = auditRecord.FileName;
+										mudoLogSend.RecordIndex = auditRecord.LineNumber.ToString();
 									}
 									catch (Exception ex2)
 									{

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -75,6 +76,7 @@ namespace Security.Tests.LogSender
 
                 Assert.EndsWith(" " + Environment.MachineName + " File first line", lines[0]);
                 Assert.EndsWith(" File second line", lines[1]);
+                for (int i = 0; i < 100 && logSend.RecordIndex != "2"; i++) Thread.Sleep(50);
                 Assert.Equal("app.log", logSend.FileName);
                 Assert.Equal("2", logSend.RecordIndex);
             }
@@ -84,6 +86,56 @@ namespace Security.Tests.LogSender
                 manager.StopSendingEventsToConsumers();
                 listener.Stop();
                 Directory.Delete(folder, true);
+            }
+        }
+
+        /// <summary>A stop while lines are still queued (NoOfRecords 0: one line a second), its position saved
+        /// first as PELNETOLaunchSubsys.Stop does, then a start from the saved file: every line arrives.</summary>
+        [Fact]
+        public void FolderModeSendsTheLinesStillQueuedAtAStopAfterTheNextStart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string config = folder + "-config" + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(config);
+            PELNETOHelper helper = new PELNETOHelper();
+            using (UdpClient collector = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                collector.Client.ReceiveTimeout = 20000;
+                TELLENORLogSend logSend = Settings("F", folder, ((IPEndPoint)collector.Client.LocalEndPoint).Port, "UDP");
+                logSend.NoOfRecords = "0";
+                logSend.ConfigFile = config;
+                List<string> received = new List<string>();
+                IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                try
+                {
+                    for (int run = 0; run < 2; run++)
+                    {
+                        PELNETOFileManager manager = new PELNETOFileManager(logSend);
+                        BLBFP fp = new BLBFP();
+                        fp.StartAudit(manager, logSend);
+                        if (run == 0)
+                        {
+                            File.WriteAllText(Path.Combine(folder, "new.log"), "l1\nl2\nl3\nl4\nl5\n");
+                        }
+                        while (run == 0 ? received.Count < 2 : !received.Contains("l5"))
+                        {
+                            string text = Encoding.UTF8.GetString(collector.Receive(ref from));
+                            received.Add(text.Substring(text.LastIndexOf(" File ") + 6));
+                        }
+                        helper.WritetoXMLFile(config, logSend);
+                        fp.StopAudit();
+                        manager.StopSendingEventsToConsumers();
+                        logSend = helper.ReadXMLFile(config);
+                    }
+
+                    Assert.Equal(new[] { "l1", "l2", "l3", "l4", "l5" }, received.Distinct());
+                }
+                finally
+                {
+                    Directory.Delete(folder, true);
+                    Directory.Delete(config, true);
+                }
             }
         }
 

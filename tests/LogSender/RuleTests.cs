@@ -93,7 +93,6 @@ namespace Security.Tests.LogSender
                 Thread.Sleep(300);
                 File.AppendAllText(Path.Combine(folder, "later.log"), " done\n");
                 Thread.Sleep(2500);
-                manager.StopSendingEventsToConsumers();
 
                 List<string> entries = new List<string>();
                 while (list.Count > 0)
@@ -102,8 +101,15 @@ namespace Security.Tests.LogSender
                     entries.Add(entry.FileName + ":" + entry.LineNumber + ":" + entry.LineData);
                 }
                 Assert.Equal(new List<string> { "current.log:3:new 3", "later.log:1:new 1", "later.log:2:half done" }, entries);
-                Assert.Equal("later.log", logSend.FileName);
-                Assert.Equal("2", logSend.RecordIndex);
+                // Nothing was sent: the checkpoint stays where it was.
+                Assert.Equal(new[] { "current.log", "2", checkpoint.ToString("yyyy-MM-dd HH:mm:ss.fffffff") },
+                    new[] { logSend.FileName, logSend.RecordIndex, logSend.ReadFrom });
+
+                // The forwarder sent the last line handed over: the next pass moves ReadFrom on.
+                logSend.FileName = "later.log";
+                logSend.RecordIndex = "2";
+                Thread.Sleep(2000);
+                manager.StopSendingEventsToConsumers();
                 Assert.True(Convert.ToDateTime(logSend.ReadFrom) > checkpoint);
             }
             finally
