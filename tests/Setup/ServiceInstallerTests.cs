@@ -49,6 +49,15 @@ namespace Security.Tests.Setup
             return info;
         }
 
+        /// <summary>The service page, reached from the status page of an upgrade.</summary>
+        private static ServiceInstaller ServicePage()
+        {
+            Wizard.Start(Program.ENInstaltionModes.Upgrade).Hide();
+            SetupFlow.CURRENT_SETUP_STAGE = (int)SetupFlow.SetupScreens.InstallationStatus;
+            SetupFlow.ProcessSetupFlow(SetupFlow.SetupAction.Next);
+            return Wizard.Page<ServiceInstaller>();
+        }
+
         [Fact]
         public void InstallerReturnsTheServiceManagersWin32Codes()
         {
@@ -79,10 +88,7 @@ namespace Security.Tests.Setup
         {
             Wizard.Run(delegate
             {
-                Wizard.Start(Program.ENInstaltionModes.Upgrade).Hide();
-                SetupFlow.CURRENT_SETUP_STAGE = (int)SetupFlow.SetupScreens.InstallationStatus;
-                SetupFlow.ProcessSetupFlow(SetupFlow.SetupAction.Next);
-                ServiceInstaller page = Wizard.Page<ServiceInstaller>();
+                ServiceInstaller page = ServicePage();
                 Wizard.Control<System.Windows.Forms.RadioButton>(page, "rdbThisAccount").Checked = true;
                 Wizard.Type(page, "txtThisAccount", "svc");
                 Wizard.Type(page, "txtPassword", "a");
@@ -108,10 +114,7 @@ namespace Security.Tests.Setup
             Assert.Equal(0, installer.InstallService(Info("old.exe")));
             Wizard.Run(delegate
             {
-                Wizard.Start(Program.ENInstaltionModes.Upgrade).Hide();
-                SetupFlow.CURRENT_SETUP_STAGE = (int)SetupFlow.SetupScreens.InstallationStatus;
-                SetupFlow.ProcessSetupFlow(SetupFlow.SetupAction.Next);
-                ServiceInstaller page = Wizard.Page<ServiceInstaller>();
+                ServiceInstaller page = ServicePage();
 
                 Wizard.Answer = System.Windows.Forms.DialogResult.Cancel;
                 Wizard.Click(page, "btnNext");
