@@ -1077,10 +1077,9 @@ namespace LannoVia
                     structSize = Marshal.SizeOf(MyType);
                     for (int i = 0; i < EntriesRead; i++)
                     {
-                        // The address is computed through ToInt32, which holds only for a 32-bit
-                        // pointer. In a 64-bit process an address above the 32-bit range would
-                        // overflow this conversion.
-                        IntPtr ItemPtr = new IntPtr(PtrToStuffArray.ToInt32() + i * structSize);
+                        // The address is computed through ToInt64, which holds a 32-bit and a
+                        // 64-bit pointer alike.
+                        IntPtr ItemPtr = new IntPtr(PtrToStuffArray.ToInt64() + i * structSize);
 
                         using (WindowsSession.SESSION_INFO_1 myPointer =
                             (WindowsSession.SESSION_INFO_1)Marshal.PtrToStructure(ItemPtr, MyType))

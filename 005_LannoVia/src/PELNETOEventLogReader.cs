@@ -111,9 +111,14 @@ namespace LannoVia
 
 			ELMLog.Log("PELNETOEventLogReader::Start: Entered the method",TraceLevel.Verbose);
 
-			// The stop flag is cleared so that a reader can be started again after Stop. The
-			// ManualResetEvents are not reset here.
+			// The stop flag and the events of the last Stop are cleared so that a reader can be
+			// started again after Stop, and the thread counts as active from here on, so that a
+			// later Stop waits until this thread has ended.
 			mblnStopWasRequested=false;
+			mmreTheThreadHasBeenRequestedToStop.Reset();
+			mmreTheEvtLogReaderThreadHasStopped.Reset();
+			mmreTheArchiveEvtLogReaderThreadHasStopped.Reset();
+			mblnTheEventLogReaderThreadIsActive=true;
 
 			// Both must be assigned before the thread starts, because the thread uses them without
 			// checking for null.
@@ -1208,10 +1213,11 @@ namespace LannoVia
 					}
 				}
 			}
-			catch
+			catch(Exception ex)
 			{
-				//return record 0 since an error was found somewhere
-				lngFirstRecordNumberToRead=0;
+				// The error is logged and reading goes on from the record chosen so far (after the
+				// last record processed), not from record 0, the start of the log.
+				ELMLog.Log("PELNETOEventLogReader::GetRecordNumberOfFirstEventLogEntryToRead: Error while checking the last record processed: " + lastRecordProcessed.RecordIndex + " of the event log: " + this.mudoEventLogAccess.LogName + ". Will read from the record: " + lngFirstRecordNumberToRead + ". Exception: " + ex.ToString(),TraceLevel.Error);
 			}
 			finally
 			{

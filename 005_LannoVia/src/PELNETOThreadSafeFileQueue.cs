@@ -27,6 +27,11 @@ namespace LannoVia
             private PELNETOThreadSafeLinkListEx mudoEventList = null;
             private AutoResetEvent mareEventToNotifyArm = null;
             private ArrayList marlEventLogFilesToRead = new ArrayList();
+            /// <summary>
+            /// Files that could not be deleted, once read or once found unreadable. GetFilesToRead
+            /// leaves them out, so they are neither read again nor looped on.
+            /// </summary>
+            private ArrayList marlUndeletableFiles = new ArrayList();
             private FileStream mfstreamWriter = null;
             private string mstrSubsystem = string.Empty;
             private string mstrFileName = string.Empty;
@@ -65,7 +70,7 @@ namespace LannoVia
 
             /// <summary>
             /// Any failure here is only logged. The object can then exist without a folder path or
-            /// a running writer thread.
+            /// a running writer thread (and StopThread then returns at once).
             /// </summary>
             public PELNETOThreadSafeFileQueue(
                                      string pstrSubsystem,
@@ -97,6 +102,8 @@ namespace LannoVia
                 catch (System.Exception err)
                 {
                     ELMFileStream.Log("PELNETOThreadSafeFileQueue::PELNETOThreadSafeFileQueue: Error occured in the constructor for the subsystem " + mstrSubsystem + ". Error: " + err.ToString(), TraceLevel.Error);
+                    // The writer thread did not start, so StopThread has no thread to wait for.
+                    mareExcessEventLogEntryWriterThreadHasStopped.Set();
                 }
                 
                 ELMFileStream.Log("PELNETOThreadSafeFileQueue::PELNETOThreadSafeFileQueue: [" + mstrSubsystem + "] Exiting the method.", TraceLevel.Verbose);
@@ -286,7 +293,8 @@ namespace LannoVia
                 finally
                 {
                     // The name is cleared even if the move fails, so the next InitializeFile
-                    // always starts a new file.
+                    // always starts a new file; a file left as ".da~" is read by GetFilesToRead
+                    // all the same.
                     mstrFileName = string.Empty;
                 }
 
@@ -330,8 +338,12 @@ namespace LannoVia
 
                 ELMFileStream.Log("PELNETOThreadSafeFileQueue::DeleteDataFile: Removing the file: " + pstrFileName + " from marlEventLogFilesToRead collection.", TraceLevel.Verbose);
                 // The entry is removed from the pending list even when the file could not be
-                // deleted. This keeps the reader from looping on it, but a later GetFilesToRead
-                // can list the file again.
+                // deleted, and such a file is kept out of every later GetFilesToRead. This keeps
+                // the reader from looping on it or reading it twice.
+                if (!blnFileIsDeleted)
+                {
+                    marlUndeletableFiles.Add(pstrFileName);
+                }
                 marlEventLogFilesToRead.Remove(pstrFileName);
                 ELMFileStream.Log("PELNETOThreadSafeFileQueue::DeleteDataFile: Removed the file: " + pstrFileName + " from marlEventLogFilesToRead collection.", TraceLevel.Verbose);
 
@@ -621,9 +633,6 @@ namespace LannoVia
                                     ELMFileStream.Log("PELNETOThreadSafeFileQueue::ExcessEventLogEntryWriterThread: [" + mstrSubsystem + "] mblnIsWritingInExcessCollection = TRUE. So poping the eventlog entry & serielizing it.", TraceLevel.Verbose);
                                     pobjExcessEventLogEntryObject = mudoExcessEvenLogEntrytList.Pop();
                                     SerializeExcessEventLogEntry(pobjExcessEventLogEntryObject);
-                                    // Writing slows to about 20 entries a second while diverting,
-                                    // which gives the reader a chance to take the mutex.
-                                    Thread.Sleep(50);
                                 }
                                 else
                                 {
@@ -673,6 +682,13 @@ namespace LannoVia
                             finally
                             {
                                 mMutex.ReleaseMutex();
+                            }
+
+                            // While diverting, the writer pauses briefly after each entry, with the
+                            // mutex released, which gives the reader a chance to take it.
+                            if (mblnIsWritingInExcessCollection)
+                            {
+                                Thread.Sleep(1);
                             }
                         }
 
@@ -795,9 +811,11 @@ namespace LannoVia
                     foreach (string strFile in strFiles)
                     {
                         // The extension begins with ".", so a "~" can only appear at index 1 or
-                        // later. A result of -1 means the name has no "~", so only sealed files
-                        // pass this check, and the active file is also excluded by name.
-                        if ((Path.GetExtension(strFile).IndexOf("~") <= 0) && (!strFile.Equals(mstrFileName)))
+                        // later. A result of -1 means the name has no "~": sealed files pass, and
+                        // so does a ".da~" file whose renaming failed; only the active file is
+                        // left out, by its name (the folder is spelt differently in the two), and
+                        // so are the files that could not be deleted.
+                        if (((Path.GetExtension(strFile).IndexOf("~") <= 0) || (!Path.GetFileName(strFile).Equals(Path.GetFileName(mstrFileName)))) && !marlUndeletableFiles.Contains(strFile))
                         {
                             arlFilesToRead.Add(strFile);
                         }
@@ -887,8 +905,9 @@ namespace LannoVia
                     if (pobjExcessEventLogEntry != null)
                     {
                         // The first active file is created lazily, so a subsystem that never
-                        // overflows writes no file.
-                        if (mblnIsFirstTime)
+                        // overflows writes no file. While no active file is open (its creation
+                        // failed), it is tried again for each entry.
+                        if (mblnIsFirstTime || mstrFileName == string.Empty)
                         {
                             ELMFileStream.Log("PELNETOThreadSafeFileQueue::SerializeExcessEventLogEntry: [" + mstrSubsystem + "]  Initializing the stream writer object for the first time.", TraceLevel.Verbose);
                             InitializeFile();

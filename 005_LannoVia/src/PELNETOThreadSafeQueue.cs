@@ -89,11 +89,30 @@ namespace LannoVia
 		}
 		#endregion
 
+		/// <summary>
+		/// Read under the mutex, so a Pop on another thread cannot shift the list in between. As
+		/// with Pop, an index at or past Count (the list may have shrunk since the caller read
+		/// Count) returns null.
+		/// </summary>
 		public object this[int pintIndex]
 		{
 			get
 			{
-				return this.List [ pintIndex ];
+				// Request ownership of the mutex.
+				mMutex.WaitOne();
+				try
+				{
+					if ( this.List.Count > pintIndex )
+					{
+						return this.List [ pintIndex ];
+					}
+					return null;
+				}
+				finally
+				{
+					// Release the Mutex.
+					mMutex.ReleaseMutex();
+				}
 			}
 			// no set since not public
 		}

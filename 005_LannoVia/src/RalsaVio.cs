@@ -62,6 +62,12 @@ namespace LannoVia
         /// <summary>Adds a key/value to the dictionary</summary>
         public void Add(string key, string value)
         {
+            // A key that is already present throws here, before any slot or entry is touched.
+            if (this.Dictionary.Contains(key))
+            {
+                throw new ArgumentException("An item with the same key has already been added.", "key");
+            }
+
             // Slot entries can point at keys already removed through Remove, so the key is checked
             // before it is dropped from the dictionary.
             if (this.mstrKeyCache[this.mintCurrentCacheLocation] != null && this.Dictionary.Contains(this.mstrKeyCache[this.mintCurrentCacheLocation]))
@@ -78,8 +84,6 @@ namespace LannoVia
                 this.mintCurrentCacheLocation = 0;
             }
 
-            // A key that is already present throws ArgumentException here, after its slot has
-            // already been overwritten and the location advanced.
             this.Dictionary.Add(key, value);
         }
 
@@ -151,6 +155,12 @@ namespace LannoVia
         /// <summary>Adds a key/value to the dictionary</summary>
         public void Add(string key, object value)
         {
+            // A key that is already present throws here, before any slot or entry is touched.
+            if (this.Dictionary.Contains(key))
+            {
+                throw new ArgumentException("An item with the same key has already been added.", "key");
+            }
+
             // Slot entries can point at keys already removed through Remove, so the key is checked
             // before it is dropped from the dictionary.
             if (this.mstrKeyCache[this.mintCurrentCacheLocation] != null && this.Dictionary.Contains(this.mstrKeyCache[this.mintCurrentCacheLocation]))
@@ -167,8 +177,6 @@ namespace LannoVia
                 this.mintCurrentCacheLocation = 0;
             }
 
-            // A key that is already present throws ArgumentException here, after its slot has
-            // already been overwritten.
             this.Dictionary.Add(key, value);
         }
 
@@ -233,10 +241,9 @@ namespace LannoVia
         /// <summary>Adds a key/value to the dictionary</summary>
         public void Add(string key, object value)
         {
-            // Eviction happens whenever the tracking table is full, even when the key being added
-            // is already present, so re-adding an existing key at the limit still drops another
-            // entry.
-            if (this.mhtKeyHashTable.Count >= this.mintMaxSize)
+            // Eviction happens when the tracking table is full and the key being added is a new
+            // one; re-adding a tracked key takes no room.
+            if (this.mhtKeyHashTable.Count >= this.mintMaxSize && !this.mhtKeyHashTable.Contains(key))
             {
                 string strFirstKey = string.Empty;
 
@@ -684,6 +691,9 @@ namespace LannoVia
         private long mlngCount;
         /// <summary>Placeholder for our internal manual event semaphore.</summary>
         private ManualResetEvent mManualEvent = new ManualResetEvent(false);
+        /// <summary>Taken while the counter and the event change together, so Set and the waiters
+        /// neither lose nor share a signal.</summary>
+        private object mobjLock = new object();
 
         /// <summary>Initializes a new instance of the PELNETOSemaphore class</summary>
         public PELNETOSemaphore()
@@ -695,11 +705,14 @@ namespace LannoVia
         /// <summary>Sets the semaphore to allow other intances to call mManualEvent.WaitOne()</summary>
         public bool Set()
         {
-            //Whenever the semaphore is set, increment the counter.
-            this.mlngCount++;
-            // The counter is raised before the event is set, so a waiter released by this call
-            // already sees the new count.
-            return mManualEvent.Set();
+            lock (mobjLock)
+            {
+                //Whenever the semaphore is set, increment the counter.
+                this.mlngCount++;
+                // The counter is raised before the event is set, so a waiter released by this call
+                // already sees the new count.
+                return mManualEvent.Set();
+            }
         }
 
         /// <summary>Waits for the semaphore to be released</summary>
@@ -713,23 +726,32 @@ namespace LannoVia
         /// </remarks>
         public void WaitOne()
         {
-            //Wait here until the event occurs.
-            mManualEvent.WaitOne();
-
-            //When the event has occurred, check to see if the counter is set to zero.
-            if (this.mlngCount > 0)
+            // A waiter that finds every signal already taken by another waits again.
+            bool blnSignalTaken = false;
+            while (!blnSignalTaken)
             {
-                //Each time a thread passes this point, decrement the counter.
-                this.mlngCount--;
+                //Wait here until the event occurs.
+                mManualEvent.WaitOne();
 
-                //If we are at zero, that means we're the very last thing waiting. The event should be reset. Otherwise, leave the
-                //event live.
-                if (this.mlngCount == 0)
+                lock (mobjLock)
                 {
-                    // Reset happens only when every Set has been matched by a wait. For example,
-                    // two Set calls before any wait give a count of 2. The first waiter leaves the
-                    // count at 1 and the event set, and the second takes it to 0 and resets it.
-                    mManualEvent.Reset();
+                    //When the event has occurred, check to see if the counter is set to zero.
+                    if (this.mlngCount > 0)
+                    {
+                        //Each time a thread passes this point, decrement the counter.
+                        this.mlngCount--;
+                        blnSignalTaken = true;
+
+                        //If we are at zero, that means we're the very last thing waiting. The event should be reset. Otherwise, leave the
+                        //event live.
+                        if (this.mlngCount == 0)
+                        {
+                            // Reset happens only when every Set has been matched by a wait. For example,
+                            // two Set calls before any wait give a count of 2. The first waiter leaves the
+                            // count at 1 and the event set, and the second takes it to 0 and resets it.
+                            mManualEvent.Reset();
+                        }
+                    }
                 }
             }
         }

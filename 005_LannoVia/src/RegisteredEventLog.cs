@@ -137,6 +137,11 @@ namespace LannoVia
                 // happen together.
                 mstrEventLogName = pstrEventLogName;	// Register the event log name
                 
+                // The stop flag of the last UnRegister, and the exit signal its router may have
+                // left, are cleared, so the new router runs and a later UnRegister waits for it.
+                mblnTheThreadHasBeenRequestedToStop = false;
+                mareNotifyThreadExit.Reset();
+
                 // Create an event router thread
                 mEventsRouterThreadHandle = new Thread(new ThreadStart(EventsRouterThread));
                 mEventsRouterThreadHandle.Name = "Registered Event Log Router Thread: " + pstrEventLogName;
@@ -148,7 +153,7 @@ namespace LannoVia
                 ELMLog.Log("RegisteredEventLog::Register: Will start an EventLogReader for EventLogName: " + pstrEventLogName, TraceLevel.Verbose);
                 // The reader fills mudoEventsAvailableList and sets mareNotifyMeEventsAvailable,
                 // which the router thread waits on. If Start fails, the thread is never started
-                // and the list stays non-null.
+                // and the list goes back to null, so the next Register starts the reader again.
                 returnValue = mudoEventLogReader.Start(pstrEventLogName, mudoEventsAvailableList, mareNotifyMeEventsAvailable, plngResumeAfterRecord);
                 if (returnValue == true)
                 {
@@ -157,12 +162,15 @@ namespace LannoVia
                     // Create the thread
                     mEventsRouterThreadHandle.Priority = ThreadPriority.Highest;
                     // Started only after the reader succeeds, so the router never waits on a
-                    // reader that does not exist.
+                    // reader that does not exist. It counts as executing from here on, so an
+                    // UnRegister or Dispose right after this waits for it to exit.
+                    mblnThreadExecuting = true;
                     mEventsRouterThreadHandle.Start();
                 }
                 else
                 {
                     ELMLog.Log("RegisteredEventLog::Register: The EventLogReader for EventLogName: " + pstrEventLogName + " could not be created", TraceLevel.Error);
+                    mudoEventsAvailableList = null;
                 }
             }
             // On failure no subsystem is queued and the caller gets string.Empty, which never
@@ -211,6 +219,11 @@ namespace LannoVia
                 // threshold is assigned before Start, so the reader begins reading with it.
                 mstrEventLogName = pstrEventLogName;	// Register the event log name
                 
+                // The stop flag of the last UnRegister, and the exit signal its router may have
+                // left, are cleared, so the new router runs and a later UnRegister waits for it.
+                mblnTheThreadHasBeenRequestedToStop = false;
+                mareNotifyThreadExit.Reset();
+
                 // Create an event router thread
                 mEventsRouterThreadHandle = new Thread(new ThreadStart(EventsRouterThread));
 
@@ -228,11 +241,13 @@ namespace LannoVia
                     ELMLog.Log("RegisteredEventLog::SetThreshold: Will create an EventsRouterThread for EventLogName: " + pstrEventLogName, TraceLevel.Verbose);
 
                     // Create the thread
+                    mblnThreadExecuting = true;
                     mEventsRouterThreadHandle.Start();
                 }
                 else
                 {
                     ELMLog.Log("RegisteredEventLog::SetThreshold: The EventLogReader for EventLogName: " + pstrEventLogName + " could not be created", TraceLevel.Error);
+                    mudoEventsAvailableList = null;
                 }
             }
             else
@@ -382,8 +397,8 @@ namespace LannoVia
             // current batch.
             ELMLog.Log("RegisteredEventLog::EventsRouterThread: Entered the method", TraceLevel.Verbose);
             
-            // UnRegister and Dispose wait on mareNotifyThreadExit only while this flag is true. If
-            // they check before it is set, they do not wait.
+            // UnRegister and Dispose wait on mareNotifyThreadExit only while this flag is true;
+            // Register and SetThreshold set it already before they start this thread.
             mblnThreadExecuting = true;
             try
             {
@@ -466,7 +481,14 @@ namespace LannoVia
                                             
                                             for (int cntr = 0; cntr < intPreviousNumberOfAuditSubsystems; cntr++)
                                             {
-                                                mudoRegisteredArm = (StructArmInformation)mudoRegisteredArms[cntr];
+                                                // An UnRegister on another thread may have removed
+                                                // subsystems since the count was taken.
+                                                object objRegisteredArm = mudoRegisteredArms[cntr];
+                                                if (objRegisteredArm == null)
+                                                {
+                                                    break;
+                                                }
+                                                mudoRegisteredArm = (StructArmInformation)objRegisteredArm;
 
                                                 // Check that the required events are approved, and pass the event log entry to the corresponding audit subsystem
 

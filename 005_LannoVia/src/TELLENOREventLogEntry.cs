@@ -263,9 +263,12 @@ namespace LannoVia
 
 		public void DelReference ( int numberOfReferencesToRemove )
 		{
+			// The count that this call's own last decrement left is kept, so of two threads that
+			// remove the last two references at once only the one that reached zero disposes.
+			int intReferenceCounter = mintReferenceCounter;
 			while ( 0 < numberOfReferencesToRemove-- )
 			{
-				Interlocked.Decrement ( ref mintReferenceCounter );
+				intReferenceCounter = Interlocked.Decrement ( ref mintReferenceCounter );
 			}
 
 			// Even DelReference(0) reaches this check, so it disposes an entry whose count is
@@ -279,7 +282,7 @@ namespace LannoVia
 			{
 				// After two AddReference calls, the second DelReference takes the count 2→1→0 and
 				// disposes. A third takes it to -1 and returns early.
-				if ( mintReferenceCounter <= 0 )
+				if ( intReferenceCounter <= 0 )
 				{
 					Dispose();
 				}
@@ -294,10 +297,9 @@ namespace LannoVia
 			{
 				sb.Append ( "EventId: " + this.EventId.ToString() + "\r\n" );
 				sb.Append ( "TimeGenerated: " + PELNETODateTimeHelper.ToUTCDateTimeString ( this.TimeGenerated ) + "\r\n" );
-				// A null ReplacementStrings throws here, as it does after disposal. The catch then
-				// returns an empty string, not the part already built.
-				sb.Append ( "Number of replacement strings: " + this.ReplacementStrings.Length.ToString() + "\r\n" );
-				for ( int i = 0; i < this.ReplacementStrings.Length; i++ )
+				// ReplacementStrings is null when none were set and after disposal: no strings then.
+				sb.Append ( "Number of replacement strings: " + ( this.ReplacementStrings == null ? 0 : this.ReplacementStrings.Length ).ToString() + "\r\n" );
+				for ( int i = 0; this.ReplacementStrings != null && i < this.ReplacementStrings.Length; i++ )
 				{
 					sb.Append ( "Replacement string[" + i.ToString() + "]: " + this.ReplacementStrings[i] + "\r\n" );
 				}

@@ -157,5 +157,109 @@ namespace Security.Tests.LogSender
                 reader.Stop();
             }
         }
+
+        /// <summary>Each UnRegister of the last subsystem stops the router and the reader (Stop, then
+        /// Start again on the same reader): after the third Register an entry is routed, and once.</summary>
+        [Fact]
+        public void RegisteredEventLogRoutesEachEntryOnceAfterItsLastSubsystemRegistersAgain()
+        {
+            string log = EventLogStore.NewLog("LSTestRouter");
+            EventLogStore.Write(log, "before");
+            RegisteredEventLog registered = new RegisteredEventLog();
+            AutoResetEvent notify = new AutoResetEvent(false);
+            PELNETOThreadSafeLinkListEx received = new PELNETOThreadSafeLinkListEx("LSTestRouter", notify);
+            string handle = null;
+            try
+            {
+                for (int run = 0; run < 3; run++)
+                {
+                    if (handle != null)
+                    {
+                        Assert.True(registered.UnRegister(handle));
+                    }
+                    handle = registered.Register("LSTestRouter", log, "*", received, notify, e => true, new ManualResetEvent(false));
+                    Thread.Sleep(500);
+                }
+                Thread.Sleep(1500);
+                EventLogStore.Write(log, "alpha");
+                Thread.Sleep(3000);
+
+                List<string> routed = new List<string>();
+                for (object entry = received.Pop(); entry != null; entry = received.Pop())
+                {
+                    routed.Add(((TELLENOREventLogEntry)entry).ReplacementStrings[0]);
+                }
+                Assert.Equal(new[] { "alpha" }, routed.FindAll(text => text != "before"));
+            }
+            finally
+            {
+                registered.UnRegister(handle);
+                received.Stop();
+            }
+        }
+
+        /// <summary>The PendingData folder of a subsystem's file queue, beside the folder of the exe.</summary>
+        static string PendingDataFolder(string subsystem)
+        {
+            string bin = Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath);
+            return Path.Combine(Path.GetDirectoryName(bin), "Agent", "PendingData", subsystem);
+        }
+
+        /// <summary>A file holds the name of the queue's data folder: no writer thread starts, and Stop returns.</summary>
+        [Fact]
+        public void FileQueueWhoseDataFolderCannotBeMadeStops()
+        {
+            string folder = PendingDataFolder("LSTestNoFolder");
+            Directory.CreateDirectory(Path.GetDirectoryName(folder));
+            File.WriteAllText(folder, "");
+            try
+            {
+                PELNETOThreadSafeLinkListEx list = new PELNETOThreadSafeLinkListEx("LSTestNoFolder", new AutoResetEvent(false));
+                Thread stop = new Thread(list.Stop);
+                stop.IsBackground = true;
+                stop.Start();
+                Assert.True(stop.Join(5000));
+            }
+            finally
+            {
+                File.Delete(folder);
+            }
+        }
+
+        /// <summary>The subsystem's list is full (MaxPendingEventLogEntriesForAnArm): entry 6 finds no data
+        /// folder to make its file in; once the folder is back, entry 7 goes to a new file and Pop hands it back.</summary>
+        [Fact]
+        public void FileQueueMakesANewFileAfterOneCouldNotBeMade()
+        {
+            int max = PELNETOEventLogManager.MaxPendingEventLogEntriesForAnArm;
+            PELNETOEventLogManager.MaxPendingEventLogEntriesForAnArm = 5;
+            string folder = PendingDataFolder("LSTestOverflow");
+            PELNETOThreadSafeLinkListEx list = new PELNETOThreadSafeLinkListEx("LSTestOverflow", new AutoResetEvent(false));
+            try
+            {
+                for (int id = 1; id <= 7; id++)
+                {
+                    if (id == 6) Directory.Delete(folder, true);
+                    if (id == 7) Directory.CreateDirectory(folder);
+                    TELLENOREventLogEntry entry = new TELLENOREventLogEntry();
+                    entry.EventId = id;
+                    entry.AddReference();
+                    list.Push(entry);
+                    Thread.Sleep(300);
+                }
+
+                List<int> popped = new List<int>();
+                for (object entry = list.Pop(); entry != null; entry = list.Pop())
+                {
+                    popped.Add(((TELLENOREventLogEntry)entry).EventId);
+                }
+                Assert.Contains(7, popped);
+            }
+            finally
+            {
+                list.Stop();
+                PELNETOEventLogManager.MaxPendingEventLogEntriesForAnArm = max;
+            }
+        }
     }
 }
