@@ -20,9 +20,9 @@ namespace Welvatec.LTAuditor.LogSender
     internal class PELNETOLaunchSubsys
     {
         /// <summary>
-        /// Holds only BLBSP objects when FlagType is "L" and only BLBFP objects otherwise.
-        /// StopSubsystems casts every element to the type matching the current FlagType, so mixing
-        /// the two types makes that loop throw.
+        /// Holds the subsystems of the current run: only BLBSP objects when FlagType is "L" and
+        /// only BLBFP objects otherwise. StopSubsystems casts every element to the type of the
+        /// first and empties the list, so a reload that changes FlagType never mixes the two.
         /// </summary>
         readonly ArrayList marrSubsystems = new ArrayList();
         PELNETOHelper objdb = new PELNETOHelper();
@@ -180,9 +180,9 @@ namespace Welvatec.LTAuditor.LogSender
             try
             {
                 int intCount = marrSubsystems.Count;
-                // Throws if the settings were never read, and the exception is caught below and
-                // only logged.
-                if (mudoLogSend.FlagType == "L")
+                // The type is taken from the subsystems themselves: a reload has already read the
+                // settings of the next run when it stops this one.
+                if (intCount > 0 && marrSubsystems[0] is BLBSP)
                 {
 
                     foreach (BLBSP objSP in marrSubsystems)
@@ -207,6 +207,8 @@ namespace Welvatec.LTAuditor.LogSender
                 // stopped.
                 mstrLogMsg += "\nStop():Failed. Reason: " + ex.Message;
             }
+            // The stopped subsystems leave the list, so the next Stop does not stop them again.
+            marrSubsystems.Clear();
         }
 
         private bool IsSetConfigWatcher()
@@ -262,21 +264,34 @@ namespace Welvatec.LTAuditor.LogSender
             // within 5 seconds of the last reload are ignored.
             if (DateTime.Now.Subtract(mudoConfigChanged).TotalSeconds > 5)
             {
-                mudoLogSend = objdb.ReadXMLFile(mstrConfigPath);
-                // Stop also disposes the watcher, so after this reload no later file change is
-                // picked up.
+                TELLENORLogSend udoLogSend = objdb.ReadXMLFile(mstrConfigPath);
+                // A file read while it is written, or an invalid one, gives null: the running
+                // subsystems and settings stay until the next change.
+                if (udoLogSend == null)
+                {
+                    SRVLog.Log("PELNETOLaunchSubsys::ReadConfigSettings: unable to read the settings file" + mstrConfigPath, TraceLevel.Verbose);
+                    return;
+                }
+                mudoLogSend = udoLogSend;
+                // Stop also disposes the watcher: it is set again (reading the settings Stop has
+                // just written), so later file changes are picked up too.
                 Stop();
-                // The reload always restarts the event log subsystem, whatever FlagType the new
-                // settings hold.
-                mudoEventLogManager = new PELNETOEventLogManager();
-                SRVLog.Log("PELNETOLaunchSubsys::Start: file details" + mudoLogSend.LogToRead + "  " + mudoLogSend.ServerIP, TraceLevel.Verbose);
+                IsSetConfigWatcher();
+                // Folder mode (any FlagType but "L") starts again as Start picks it.
+                if (mudoLogSend == null || mudoLogSend.FlagType != "L")
+                {
+                    Start();
+                }
+                else
+                {
+                    mudoEventLogManager = new PELNETOEventLogManager();
+                    SRVLog.Log("PELNETOLaunchSubsys::Start: file details" + mudoLogSend.LogToRead + "  " + mudoLogSend.ServerIP, TraceLevel.Verbose);
 
-                //open spy
-                BLBSP objSPSubSystem = new BLBSP();
-                // Stop does not clear this list, so previously stopped subsystems stay in it and
-                // are stopped again on the next Stop.
-                marrSubsystems.Add(objSPSubSystem);
-                objSPSubSystem.StartAudit(mudoEventLogManager, mudoLogSend);
+                    //open spy
+                    BLBSP objSPSubSystem = new BLBSP();
+                    marrSubsystems.Add(objSPSubSystem);
+                    objSPSubSystem.StartAudit(mudoEventLogManager, mudoLogSend);
+                }
                 mudoConfigChanged = DateTime.Now;
             }
             SRVLog.Log("PELNETOLaunchSubsys::ReadConfigSettings: Exiting the method.", TraceLevel.Verbose);

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using BLPConfig;
@@ -135,6 +136,50 @@ namespace Security.Tests.LogSender
                 {
                     Directory.Delete(folder, true);
                     Directory.Delete(config, true);
+                }
+            }
+        }
+
+        /// <summary>The service's launcher in folder mode reloads its settings as its file watcher calls it
+        /// (on a change past the 5 s after the last load): a file read half written changes nothing, and
+        /// new folder-mode settings start folder mode on the new folder.</summary>
+        [Fact]
+        public void SettingsReloadSkipsAHalfWrittenFileAndStartsFolderMode()
+        {
+            string root = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string config = Path.Combine(root, "Config");
+            Directory.CreateDirectory(config);
+            Directory.CreateDirectory(Path.Combine(root, "a"));
+            Directory.CreateDirectory(Path.Combine(root, "b"));
+            Type type = typeof(Welvatec.LTAuditor.LogSender.LogSender).Assembly.GetType("Welvatec.LTAuditor.LogSender.PELNETOLaunchSubsys");
+            object launcher = Activator.CreateInstance(type, true);
+            MethodInfo reload = type.GetMethod("ReadConfigSettings", BindingFlags.NonPublic | BindingFlags.Instance);
+            object[] changed = { null, new FileSystemEventArgs(WatcherChangeTypes.Changed, config, "SyslogSenderConfigDetails.xml") };
+            PELNETOHelper helper = new PELNETOHelper();
+            using (UdpClient collector = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                collector.Client.ReceiveTimeout = 20000;
+                int port = ((IPEndPoint)collector.Client.LocalEndPoint).Port;
+                try
+                {
+                    helper.WritetoXMLFile(config, Settings("F", Path.Combine(root, "a"), port, "UDP"));
+                    type.GetProperty("AsmPath").SetValue(launcher, Path.Combine(root, "Bin"));
+                    type.GetMethod("Start").Invoke(launcher, null);
+                    Thread.Sleep(5500);
+
+                    File.WriteAllText(Path.Combine(config, "SyslogSenderConfigDetails.xml"), "<?xml version=\"1.0\"?><TELLENORLogSend><FlagType>F");
+                    reload.Invoke(launcher, changed);
+                    helper.WritetoXMLFile(config, Settings("F", Path.Combine(root, "b"), port, "UDP"));
+                    reload.Invoke(launcher, changed);
+                    File.WriteAllText(Path.Combine(root, "b", "app.log"), "in b\n");
+
+                    IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
+                    Assert.EndsWith(" File in b", Encoding.UTF8.GetString(collector.Receive(ref from)));
+                }
+                finally
+                {
+                    type.GetMethod("Stop").Invoke(launcher, null);
+                    Directory.Delete(root, true);
                 }
             }
         }
