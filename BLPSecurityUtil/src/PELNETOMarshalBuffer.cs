@@ -69,17 +69,27 @@ public class PELNETOMarshalBuffer : PELNETODisposableObject
         }
     }
 
-    public static int VarPtr(object objToGetPtrOf)
+    public static long VarPtr(object objToGetPtrOf)
     {
         GCHandle handle = GCHandle.Alloc(objToGetPtrOf, GCHandleType.Pinned);
-        int ptr = handle.AddrOfPinnedObject().ToInt32();
+        long ptr = handle.AddrOfPinnedObject().ToInt64();
         handle.Free();
         return ptr;
     }
     public object ParseStruct(int offset, Type type)
     {
-        IntPtr ptr = new IntPtr(VarPtr(_buffer) + offset);
-        return Marshal.PtrToStructure(ptr, type);
+        // The buffer stays pinned until it is read, so the garbage collector cannot move it away
+        // from the address VarPtr gives.
+        GCHandle handle = GCHandle.Alloc(_buffer, GCHandleType.Pinned);
+        try
+        {
+            IntPtr ptr = new IntPtr(VarPtr(_buffer) + offset);
+            return Marshal.PtrToStructure(ptr, type);
+        }
+        finally
+        {
+            handle.Free();
+        }
     }
     public static byte[] GetStringBytes(string dataToConvert)
     {
@@ -92,6 +102,7 @@ public class PELNETOMarshalBuffer : PELNETODisposableObject
         {
             if (data2 != null)
                 return false;
+            return true;
         }
         else if (data2 == null)
             return false;
@@ -223,7 +234,7 @@ public class PELNETOMarshalBuffer : PELNETODisposableObject
             _buffer = null;
         }
 
-        _buffer = new Byte[valueToSet.Length];
+        _buffer = new Byte[System.Text.Encoding.UTF8.GetByteCount(valueToSet)];
         return SetAnsiString(valueToSet, 0);
     }
     public int SetAnsiString(string valueToSet, int offset)
@@ -231,8 +242,7 @@ public class PELNETOMarshalBuffer : PELNETODisposableObject
         int origOffset = offset;
         if (valueToSet == null)
             return 0;
-        System.Text.Encoding.UTF8.GetBytes(valueToSet, 0, valueToSet.Length, _buffer, offset);
-        offset += valueToSet.Length;
+        offset += System.Text.Encoding.UTF8.GetBytes(valueToSet, 0, valueToSet.Length, _buffer, offset);
         return offset - origOffset;
     }
     public int SetAnsiString(string valueToSet, int offset, Byte delimiterToAdd)
@@ -240,8 +250,7 @@ public class PELNETOMarshalBuffer : PELNETODisposableObject
         int origOffset = offset;
         if (valueToSet == null)
             return 0;
-        System.Text.Encoding.UTF8.GetBytes(valueToSet, 0, valueToSet.Length, _buffer, offset);
-        offset += valueToSet.Length;
+        offset += System.Text.Encoding.UTF8.GetBytes(valueToSet, 0, valueToSet.Length, _buffer, offset);
         SetByte(delimiterToAdd, offset);
         return offset - origOffset + 1;
     }

@@ -196,8 +196,10 @@ public class PELNETORijndaelProvider
         PELNETOMemory.FreeUp(initializationVector);
         initializationVector = null;
 
-        ASCIIEncoding encoding = new ASCIIEncoding();
-        StringReader s1 = new StringReader(encoding.GetString(msDecrypt.ToArray()));
+        // XmlDocument.Save writes UTF-8, or the encoding the document declares after its byte
+        // order mark: the reader skips the mark and decodes that text.
+        UTF8Encoding encoding = new UTF8Encoding();
+        StreamReader s1 = new StreamReader(new MemoryStream(msDecrypt.ToArray()), encoding);
         XmlDocument doc = new XmlDocument();
         doc.LoadXml(s1.ReadToEnd());
 
@@ -309,7 +311,11 @@ public class PELNETORijndaelProvider
             CryptoStream cryptStream = new CryptoStream(m, transform, CryptoStreamMode.Read);
 
             byte[] decryptedBuffer = new byte[encryptedBytes.Length];
-            int amountRead = cryptStream.Read(decryptedBuffer, 0, decryptedBuffer.Length);
+            int amountRead = 0;
+            int bytesRead;
+            // Read may give fewer bytes than asked for; read until the stream ends.
+            while ((bytesRead = cryptStream.Read(decryptedBuffer, amountRead, decryptedBuffer.Length - amountRead)) > 0)
+                amountRead += bytesRead;
 
             m.Close();
             cryptStream.Close();
@@ -328,7 +334,7 @@ public class PELNETORijndaelProvider
             StringReader s1 = new StringReader(encoding.GetString(msDecrypt.ToArray()));
             XmlDocument doc = new XmlDocument();
 
-            doc.LoadXml(asciiString);
+            doc.LoadXml(unicodeString);
             return doc;
 
 
