@@ -152,11 +152,12 @@ namespace DatabaseConInfoSetup
                 objStringBuilder = new StringBuilder();
                 foreach (string strScript in strScript_s)
                 {
-                    // The Replace result is discarded, so GO lines are passed on unchanged. They
-                    // still split later because each line is wrapped in newlines.
+                    // A GO line with blanks around it (spaces, tabs, the CR of a CRLF file) is
+                    // passed on as a bare GO, so that the split pattern finds it.
                     if (strScript.Trim().ToUpper() == "GO")
                     {
-                        strScript.Replace("GO", Environment.NewLine + "GO" + Environment.NewLine);
+                        objStringBuilder.Append(Environment.NewLine + "GO" + Environment.NewLine);
+                        continue;
                     }
                     // Wrapping each line in newlines puts every GO line between
                     // Environment.NewLine pairs, which the split pattern needs. Blank lines inside

@@ -31,12 +31,12 @@ namespace Security.Tests.DatabaseConInfoSetup
             string[] batches = Batches(ReadDBScript(path));
             File.Delete(path);
 
-            Assert.Equal(3, batches.Length);
+            Assert.Equal(4, batches.Length);
             Assert.Contains("CREATE TABLE t (a int)", batches[0]);
             Assert.Contains("SELECT 'GONE' AS a", batches[1]);
-            Assert.Contains("  go  ", batches[1]);
-            Assert.Contains("SELECT 1", batches[1]);
-            Assert.Contains("SELECT 2", batches[2]);
+            Assert.DoesNotContain("  go  ", batches[1]);
+            Assert.Contains("SELECT 1", batches[2]);
+            Assert.Contains("SELECT 2", batches[3]);
         }
 
         [Fact]
