@@ -145,6 +145,32 @@ namespace Security.Tests.NASUtility
         }
 
         [Fact]
+        public void DeleteWithCredentialsTheDatabaseRefusesNamesTheLoginFailure()
+        {
+            using (SettingsFormDriver form = Open())
+            {
+                AddFiler(form, "127.0.0.17", "pa55word");
+                // ReadFile returns the profile that every later call connects with.
+                BLBDBInfoConfig.ReadFile(setup.ConfigPath, false).Password = "not the password";
+                Assert.True(form.SelectFiler("127.0.0.17"));
+                form.Click("btnDeleteFiler");
+                Assert.StartsWith("The filer could not be deleted: Login failed", form.LastMessage);
+            }
+        }
+
+        [Fact]
+        public void AConfigurationThatDoesNotDecryptLeavesTheConnectionReadBefore()
+        {
+            using (SettingsFormDriver form = Open())
+            {
+                AddFiler(form, "127.0.0.18", "pa55word");
+                BLBDBInfoConfig.ReadFile(setup.InstallFolder + "\\Config\\Missing.cfg", false);
+                List<string[]> paths;
+                Assert.NotNull(Stored("127.0.0.18", out paths));
+            }
+        }
+
+        [Fact]
         public void CommonSettingsRoundTripAndKeepTheFilersSharedPaths()
         {
             using (SettingsFormDriver form = Open())
@@ -234,13 +260,15 @@ namespace Security.Tests.NASUtility
 
             using (SettingsFormDriver form = new SettingsFormDriver(config))
             {
-                form.Set("txtSQLDBName", "Other");
+                form.Set("txtSQLDBName", "master");
                 form.Click("btnSaveDatabase");
                 Assert.Contains("The database connection information is saved.", form.Messages);
+                // The settings are then read from that database, which holds none of their tables.
+                Assert.Contains(form.Messages, m => m.Contains("Could not find stored procedure 'usys_NASIndividualSettingsS'"));
             }
 
             BLMDBConSQL saved = BLBDBInfoConfig.ReadFile(config, false);
-            Assert.Equal("Other", saved.DatabaseName);
+            Assert.Equal("master", saved.DatabaseName);
             Assert.Equal(SqlServerFixture.User, saved.UserName);
             Assert.Equal(SqlServerFixture.Password, saved.Password);
             Assert.Equal(BLMDBConSQL.enumConType.enmSQL, saved.ConnectionType);

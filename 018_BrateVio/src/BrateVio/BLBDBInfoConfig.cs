@@ -134,13 +134,16 @@ namespace BrateVio
                         strFileNameWithPath = dirNameWithoutFile + @"\" + System.IO.Path.GetFileNameWithoutExtension(strFileNameWithPath) + ".cfg";  
                     }
 
+                    // A file that does not decrypt gives the empty instance without keeping it, so
+                    // a profile read before stays in use, and none stays null for
+                    // InsertUpdateNASLocalSettings to read the file again.
                     try
                     {
                         xmlDocument = PELNETORijndaelProvider.DecryptFile(strFileNameWithPath, machId);
                     }
                     catch
                     {
-                        mudoBLMDBConInfo = ludoDBconInfo;
+                        return ludoDBconInfo;
                     }
 
                 }
@@ -306,7 +309,8 @@ namespace BrateVio
                 }
                 catch
                 {
-                    mudoBLMDBConInfo = ludoDBconInfo;
+                    // The old file is gone: the failure goes to the messages below.
+                    throw;
                 }
 
             }
@@ -684,9 +688,10 @@ namespace BrateVio
                         break;
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
-
+                // The list read so far is returned: the message says it is not complete.
+                MessageBox.Show("An error occured while reading the settings from the database:" + '\r' + '\n' + ex.Message);
             }
             finally
             {
@@ -727,6 +732,7 @@ namespace BrateVio
                         catch
                         {
                             MessageBox.Show("An error occured while connecting to the database; please ensure the database is online" + '\r' + '\n' + "and the credentials supplied are correct");
+                            return pCommonSettingsObj;
                         }
                         SqlDataReader lSQLReader;
 
@@ -811,6 +817,7 @@ namespace BrateVio
                         catch
                         {
                             MessageBox.Show("An error occured while connecting to the database; please ensure the database is online" + '\r' + '\n' + "and the credentials supplied are correct");
+                            throw;
                         }
                         trnScope = (SqlTransaction)mSQLConnection.BeginTransaction();
                         lcmdSQL.Transaction = trnScope;
@@ -895,6 +902,7 @@ namespace BrateVio
                         catch
                         {
                             MessageBox.Show("An error occured while connecting to the database; please ensure the database is online" + '\r' + '\n' + "and the credentials supplied are correct");
+                            return FilerSystemNamesList;
                         }
                         SqlDataReader lSQLReader;
 
