@@ -264,7 +264,8 @@ namespace Security.Tests.NASUtility
                 form.Click("btnSaveDatabase");
                 Assert.Contains("The database connection information is saved.", form.Messages);
                 // The settings are then read from that database, which holds none of their tables.
-                Assert.Contains(form.Messages, m => m.Contains("Could not find stored procedure 'usys_NASIndividualSettingsS'"));
+                foreach (string procedure in new[] { "usys_NASGetFilerSystemNamesS", "usys_NASIndividualSettingsS", "usys_NASCommonSettingsS" })
+                    Assert.Contains(form.Messages, m => m.Contains("Could not find stored procedure '" + procedure + "'"));
             }
 
             BLMDBConSQL saved = BLBDBInfoConfig.ReadFile(config, false);

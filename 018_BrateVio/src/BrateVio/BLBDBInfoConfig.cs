@@ -690,7 +690,7 @@ namespace BrateVio
             }
             catch (System.Exception ex)
             {
-                // The list read so far is returned: the message says it is not complete.
+                // What was read so far is returned: the message says it is not complete.
                 MessageBox.Show("An error occured while reading the settings from the database:" + '\r' + '\n' + ex.Message);
             }
             finally
@@ -770,9 +770,10 @@ namespace BrateVio
                 }
 
             }
-            catch
+            catch (System.Exception ex)
             {
-
+                // What was read so far is returned: the message says it is not complete.
+                MessageBox.Show("An error occured while reading the settings from the database:" + '\r' + '\n' + ex.Message);
             }
             finally
             {
@@ -916,8 +917,8 @@ namespace BrateVio
 
                         while (lSQLReader.Read())
                         {
-                            // Dictionary.Add throws on a repeated ID. The empty catch then returns
-                            // the names gathered so far.
+                            // Dictionary.Add throws on a repeated ID. The catch then says so and
+                            // returns the names gathered so far.
                             FilerSystemNamesList.Add(lSQLReader.GetInt32(0).ToString(), lSQLReader.GetString(1).ToString());
                         }
                         lSQLReader.Close();
@@ -925,9 +926,10 @@ namespace BrateVio
                         break;
                 }
             }
-            catch
+            catch (System.Exception ex)
             {
-
+                // What was read so far is returned: the message says it is not complete.
+                MessageBox.Show("An error occured while reading the settings from the database:" + '\r' + '\n' + ex.Message);
             }
             finally
             {
