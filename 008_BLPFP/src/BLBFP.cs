@@ -54,7 +54,7 @@ namespace BLPFP
 		public override void 
 		StopAudit()
 		{
-			// Wakes the one-second pause in the send loop so stopping is not delayed by it.
+			// Wakes a one-second pause in the send loop so stopping is not delayed by it.
 			mmreTheWaitforNextRead.Set();
 			Welvatec.LTAuditor.Windows.Auditing.Utilities.FileSystem.PELNETOEventLogStatusWriter.WriteEntry(
 				"LogSender", "Stopping Logsender", EventLogEntryType.Information, 4004);
@@ -152,8 +152,8 @@ namespace BLPFP
 
 								try
 								{			
-									// If Pop throws, udoEvent keeps the previous entry and that
-									// entry is processed again.
+									// If Pop throws, the loop goes on after the log below, so the
+									// previous entry is not processed again.
 									udoEvent = (BLPFileManagement.TELLENORFileEntry)mudoAvailableEventsList.Pop();																
 								}
 								catch (Exception exc) 
@@ -161,6 +161,7 @@ namespace BLPFP
 									FPLog.Log("BLBSP::AuditThread: Error while trying to Pop the record" +
 										" from collection. Exception: " + exc.ToString(),
 										TraceLevel.Error);
+									continue;
 								}
 								
 								// The ToString of the entry is only built when verbose tracing is
@@ -199,6 +200,10 @@ namespace BLPFP
 
 								try
 								{
+									// A failed send is tried again after a pause until it goes or a
+									// stop is requested, so no later line is sent or saved past it.
+									bool lblnSent = false;
+									while (!lblnSent && !mblnArmEngineHasBeenRequestedToStopped)
 									try
 									{
 										// The client is created again here if it is still null, so
@@ -236,11 +241,13 @@ namespace BLPFP
 										// The checkpoint names the line just sent.
 										mudoLogSend.FileName = auditRecord.FileName;
 										mudoLogSend.RecordIndex = auditRecord.LineNumber.ToString();
+										lblnSent = true;
 									}
 									catch (Exception ex2)
 									{
 										FPLog.Log("BLBSP::AuditThread: Error while trying to send message. Exception: " + ex2.ToString(),
 											TraceLevel.Error);
+										mmreTheWaitforNextRead.WaitOne(1000,false);
 									}
 
 									//once more records than configured have been sent to the forwarder

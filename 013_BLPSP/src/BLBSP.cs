@@ -40,8 +40,8 @@ namespace BLPSP
         private DateTime mudoReadFrom = DateTime.Now;
 
         /// <summary>
-        /// Nothing ever waits on this except the one-second pause between batches. StopAudit sets
-        /// it so that pause ends early.
+        /// Nothing ever waits on this except the one-second pauses between batches and between the
+        /// tries of a failed send. StopAudit sets it so that a pause ends early.
         /// </summary>
         private AutoResetEvent mmreTheWaitforNextRead = new AutoResetEvent(false);	
         
@@ -87,7 +87,7 @@ namespace BLPSP
         public override void StopAudit()
         {
 		
-        		// Wakes any batch pause in the audit thread before the base class requests the
+        		// Wakes any pause in the audit thread before the base class requests the
         		// stop and waits for it.
         		mmreTheWaitforNextRead.Set();
 
@@ -231,16 +231,16 @@ namespace BLPSP
 
 				              try
 					              {
-                                          // If Pop fails, udoEventLogEntry keeps the previous
-                                          // entry or stays null. The code below would then touch
-                                          // that stale or null object, and the inner catch logs
-                                          // the error.
+                                          // If Pop fails, the loop goes on after the log below,
+                                          // so the previous entry is neither sent nor released
+                                          // again.
                                           udoEventLogEntry = (TELLENOREventLogEntry) ((PELNETOThreadSafeLinkList)mudoAvailableEventsList).Pop();	
 					              }
 					              catch (Exception exc)
 					              {
                                           SPLog.Log("BLBSP::AuditThread: Error while trying to Pop the record from collection. Exception: "
                                                 + exc.ToString(), TraceLevel.Error);
+                                          continue;
                                     }
 				              	
 				              if (SPLog.TraceLogSwitch.Level == TraceLevel.Verbose)
@@ -274,6 +274,10 @@ namespace BLPSP
 
 							      try
 							      {
+								      // A failed send is tried again after a pause until it goes or a stop is
+								      // requested, so no later entry is sent or checkpointed past it.
+								      bool blnSent = false;
+								      while(!blnSent && !mblnArmEngineHasBeenRequestedToStopped)
 								      try
 								      {
                                           if(mudoLogSend.OutputType=="UDP")
@@ -306,11 +310,13 @@ namespace BLPSP
 									      // Only successful sends are counted, so a failed send
 									      // does not move a batch toward a checkpoint.
 									      counter++;
+									      blnSent = true;
 								      }
 								      catch (Exception exc)
 								      {                                          
 									      SPLog.Log("BLBSP::AuditThread: Error while trying to send message. Exception: "
 										      + exc.ToString(), TraceLevel.Error);
+									      mmreTheWaitforNextRead.WaitOne(1000,false);
 								      }	
 
 								      // Uses strict greater-than, so each batch is NoOfRecords + 1

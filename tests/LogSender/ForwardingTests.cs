@@ -57,6 +57,16 @@ namespace Security.Tests.LogSender
             return lines;
         }
 
+        /// <summary>A listener on a port where nothing listens yet: sends to it fail until it is started.</summary>
+        private static TcpListener CollectorNotYetListening()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return new TcpListener(IPAddress.Loopback, port);
+        }
+
         [Fact]
         public void FolderModeSendsEachLineOfANewFileOnceOverTcp()
         {
@@ -79,6 +89,37 @@ namespace Security.Tests.LogSender
                 for (int i = 0; i < 100 && logSend.RecordIndex != "2"; i++) Thread.Sleep(50);
                 Assert.Equal("app.log", logSend.FileName);
                 Assert.Equal("2", logSend.RecordIndex);
+            }
+            finally
+            {
+                fp.StopAudit();
+                manager.StopSendingEventsToConsumers();
+                listener.Stop();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void FolderModeSendsALineThatFailedToSendBeforeTheNextLine()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            TcpListener listener = CollectorNotYetListening();
+            TELLENORLogSend logSend = Settings("F", folder, ((IPEndPoint)listener.LocalEndpoint).Port, "TCP");
+            PELNETOFileManager manager = new PELNETOFileManager(logSend);
+            BLBFP fp = new BLBFP();
+            try
+            {
+                fp.StartAudit(manager, logSend);
+                File.WriteAllText(Path.Combine(folder, "app.log"), "first line\n");
+                Thread.Sleep(3000);
+                listener.Start();
+                File.AppendAllText(Path.Combine(folder, "app.log"), "second line\n");
+
+                List<string> lines = ReceiveTcpLines(listener, 2);
+
+                Assert.EndsWith(" File first line", lines[0]);
+                Assert.EndsWith(" File second line", lines[1]);
             }
             finally
             {
@@ -174,6 +215,36 @@ namespace Security.Tests.LogSender
                 {
                     sp.StopAudit();
                 }
+            }
+        }
+
+        [Fact]
+        public void EventLogModeSendsAnEntryThatFailedToSendBeforeTheNextEntry()
+        {
+            string log = EventLogStore.NewLog("LSRetry");
+            // The reader starts at the newest entry of the log; ReadFrom keeps this one back.
+            EventLogStore.Write(log, "before");
+            TcpListener listener = CollectorNotYetListening();
+            TELLENORLogSend logSend = Settings("L", log, ((IPEndPoint)listener.LocalEndpoint).Port, "TCP");
+            logSend.ReadFrom = DateTime.UtcNow.AddSeconds(1).ToString();
+            PELNETOEventLogManager manager = new PELNETOEventLogManager();
+            BLBSP sp = new BLBSP();
+            try
+            {
+                sp.StartAudit(manager, logSend);
+                Thread.Sleep(2000);
+                EventLogStore.Write(log, "alpha");
+                Thread.Sleep(3000);
+                listener.Start();
+                EventLogStore.Write(log, "beta");
+
+                Assert.Equal(new List<string> { "alpha " + Environment.MachineName + " 100 alpha", "beta " + Environment.MachineName + " 100 beta" },
+                    ReceiveTcpLines(listener, 2));
+            }
+            finally
+            {
+                sp.StopAudit();
+                listener.Stop();
             }
         }
     }
