@@ -29,6 +29,7 @@ public class BLDConfigurationFile : IConfiguration
 	public virtual void Write(string strFileToWrite)
 	{
 		XmlDocument xmlDoc = new XmlDocument();
+		XmlTextWriter xmlWriter = null;
 
 		try
 		{
@@ -42,12 +43,21 @@ public class BLDConfigurationFile : IConfiguration
 			}
 			
 			// The default UTF8Encoding writes UTF-8 without a byte order mark.
-			XmlTextWriter xmlWriter = new XmlTextWriter (strFileToWrite, new UTF8Encoding());
+			xmlWriter = new XmlTextWriter (strFileToWrite, new UTF8Encoding());
 			xmlDoc.Save (xmlWriter);
 			xmlWriter.Close ();
 		}
 		catch (Exception e)
 		{
+			try
+			{
+				if (xmlWriter != null)
+				{
+					xmlWriter.Close ();
+				}
+			}
+			catch
+			{}
 			throw new PELNETOConfigurationFilesException ("BLDConfigurationFile::Write(): Error writing " + strFileToWrite, e);
 		}
 	}
@@ -141,10 +151,11 @@ public class BLDConfigurationFile : IConfiguration
 	public virtual void ReadSpecifiedSections(string strFileToRead)
 	{
 		XmlDocument xmlDoc = new XmlDocument();
+		XmlTextReader xmlReader = null;
 
 		try
 		{
-			XmlTextReader xmlReader = new XmlTextReader (strFileToRead);
+			xmlReader = new XmlTextReader (strFileToRead);
 			xmlReader.XmlResolver = null;
 			xmlReader.Read ();
 			xmlDoc.Load (xmlReader);
@@ -158,6 +169,15 @@ public class BLDConfigurationFile : IConfiguration
 		}
 		catch (Exception e)
 		{
+			try
+			{
+				if (xmlReader != null)
+				{
+					xmlReader.Close ();
+				}
+			}
+			catch
+			{}
 			throw new PELNETOConfigurationFilesException ("BLDConfigurationFile::Read(): Error reading " + strFileToRead, e);
 		}
 	}
@@ -216,7 +236,7 @@ public class BLDConfigurationFile : IConfiguration
 			}
 			xmlReader.Close ();
 		}
-		catch
+		catch (Exception e)
 		{
 			try
 			{
@@ -227,6 +247,7 @@ public class BLDConfigurationFile : IConfiguration
 			}
 			catch
 			{}
+			throw new PELNETOConfigurationFilesException ("BLDConfigurationFile::Read(): Error reading " + strFileToRead, e);
 		}
 	}
 
@@ -249,7 +270,8 @@ public class BLDConfigurationFile : IConfiguration
 
 	public override int GetHashCode()
 	{
-		return base.GetHashCode ();
+		// From a value that == compares, so equal files hash alike.
+		return this.udtsections.Count;
 	}
 
 	/// <summary>

@@ -275,6 +275,7 @@ public class TELLENORMachineIDSection : ISection
 
 	public override int GetHashCode()
 	{
-		return base.GetHashCode ();
+		// From a value that == compares, so equal sections hash alike.
+		return this.mstrMachineGuid.GetHashCode ();
 	}
 }

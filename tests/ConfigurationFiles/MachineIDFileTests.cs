@@ -63,6 +63,22 @@ namespace Security.Tests.ConfigurationFiles
         }
 
         [Fact]
+        public void MalformedFileFailsToRead()
+        {
+            string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".xml");
+            File.WriteAllText(path, "<Configuration><MachineID><Guid>ab</Guid>");
+            BLDMachineIDFile read = new BLDMachineIDFile();
+            try
+            {
+                Assert.Throws<PELNETOConfigurationFilesException>(() => read.Read(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void EqualityIgnoresGuidCaseButNotOrderOrValues()
         {
             BLDMachineIDFile first = new BLDMachineIDFile();
