@@ -328,7 +328,9 @@ namespace BrateVio
                                     if (udoEventLogEntry.MachineName.ToUpper() == pstrMachineName.ToUpper())
                                     {
                                         string lstrEvents = "560,563";
-                                        if (lstrEvents.IndexOf(udoEventLogEntry.EventId.ToString().Trim()) >= 0)
+                                        // Whole ids only, and only entries holding every string read below.
+                                        if (Array.IndexOf(lstrEvents.Split(','), udoEventLogEntry.EventId.ToString().Trim()) >= 0
+                                            && udoEventLogEntry.ReplacementStrings.Length > (enmNASType == NASEnumCFSType.BDCCelerra ? 13 : 14))
                                         {
                                             if (!SameAsPreviousEvent(udoPreviousEventLogEntry, udoEventLogEntry))
                                             {
@@ -369,6 +371,7 @@ namespace BrateVio
                             catch (Exception ex)
                             {
                                 udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_DB, "BLBDBInfoConfig ::InsertIntoDatabase: Error while updating the database:Error:" + ex.Message);
+                                return;
                             }
 
                             udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_DB, "BLBDBInfoConfig ::InsertIntoDatabase: Successfully update the database.");
@@ -385,6 +388,7 @@ namespace BrateVio
             }
             catch (Exception e)
             {
+                udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_DB, "BLBDBInfoConfig ::InsertIntoDatabase: Error:" + e.Message);
             }
             finally
             {
@@ -938,7 +942,7 @@ namespace BrateVio
                         udoFilerSettings.mstrPassword = GetDecryptedString(Convert.ToString(ludoDataRow["cisPassword"]));
                         udoFilerSettings.mintEventReaderDelay = Convert.ToInt32(ludoDataRow["cisEventReaderDelay"]);
                         udoFilerSettings.mstrEvtLogPath = Convert.ToString(ludoDataRow["cisEvtLogPath"]);
-                        udoFilerSettings.menmType = (WelneBex.NASEnumCFSType)Enum.Parse(typeof(WelneBex.NASEnumCFSType), ludoDataRow["cfsFileSystemName"].ToString().ToUpper());
+                        udoFilerSettings.menmType = (WelneBex.NASEnumCFSType)Enum.Parse(typeof(WelneBex.NASEnumCFSType), ludoDataRow["cfsFileSystemName"].ToString().ToUpper(), true);
                         udoFilerSettings.mstrClassId = Convert.ToString(ludoDataRow["cfsBEClassID"]);
                         udoFilerSettings.mstrDllName = Convert.ToString(ludoDataRow["cfsBEDll"]);
                         udoFilerSettings.mintDeviceId = Convert.ToInt32(ludoDataRow["cisDeviceID"]);

@@ -29,7 +29,7 @@ namespace Security.Tests.NasService
         }
 
         /// <summary>A database with one filer (device 1, match window 10 s), named in a plain DBConfig file that 002 reads.</summary>
-        private void UseNewDatabase()
+        private string UseNewDatabase()
         {
             string connection = server.CreateDatabase();
             using (SqlConnection sql = new SqlConnection(connection))
@@ -51,6 +51,29 @@ namespace Security.Tests.NasService
                 + "</Database><ConnectionType>enmSQL</ConnectionType><UserName>" + parts.UserID + "</UserName><Password>" + parts.Password + "</Password></MSSQL>");
             Assert.True(BLBDBInfoConfig.ReadDBConfigFile(config, true));
             File.Delete(config);
+            return connection;
+        }
+
+        [Fact]
+        public void AFilerOfATypeNamedInMixedCaseIsLoaded()
+        {
+            using (SqlConnection sql = new SqlConnection(UseNewDatabase()))
+            {
+                sql.Open();
+                // The name of the WelneBex.NASEnumCFSType member NASFilerService starts that type's reader for.
+                SqlCommand command = new SqlCommand("INSERT INTO dbo.tblsysCfgFileSystem (cfsFileSystemID, cfsFileSystemName) VALUES (5, @name)", sql);
+                command.Parameters.AddWithValue("@name", "cfsePowerShell");
+                command.ExecuteNonQuery();
+                // The filer moved to that type, with its password stored as the settings editor stores it.
+                command = new SqlCommand("UPDATE dbo.tblsysCfgIndividualSet SET cisFilerSystemID = 5, cisPassword = @password", sql);
+                command.Parameters.AddWithValue("@password", BLBDBInfoConfig.GetEncryptedString("root"));
+                command.ExecuteNonQuery();
+            }
+
+            ArrayList filers = BLBDBInfoConfig.GetCommonSettingsFromDB();
+
+            Assert.NotNull(filers);
+            Assert.Equal(WelneBex.NASEnumCFSType.cfsePowerShell, Assert.IsType<BLPNASFilerHelper.NASSettings>(Assert.Single(filers)).menmType);
         }
 
         [Fact]
