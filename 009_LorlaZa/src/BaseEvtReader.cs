@@ -171,9 +171,8 @@ namespace LorlaZa
 		}
 
 		/// <summary>
-		/// Reverse of GetOperationName, except that AttributeChange has no case here and gives 0,
-		/// while GetOperationName maps 265 to AttributeChange. Enum.Parse throws on a null, empty
-		/// or unknown name, so the String.Empty from GetOperation cannot be passed in.
+		/// Reverse of GetOperationName. Enum.Parse throws on a null, empty or unknown name, so the
+		/// String.Empty from GetOperation cannot be passed in.
 		/// </summary>
 		protected int GetOperationId(string strAction)
 		{
@@ -221,6 +220,10 @@ namespace LorlaZa
 				case WelneBex.NASEnumOperation.SecurityFileOrSecurityFolder:
 				{
 					return 263;
+				}
+				case WelneBex.NASEnumOperation.AttributeChange:
+				{
+					return 265;
 				}
 			}
 			// 0 means that the operation has no numeric id.

@@ -32,6 +32,7 @@ namespace Security.Tests.NasService
         [InlineData(WatcherChangeTypes.Renamed, NASEnumChangeDetails.FileName, "Renaming", 258)]
         [InlineData(WatcherChangeTypes.Changed, NASEnumChangeDetails.LastWrite, "Modification", 259)]
         [InlineData(WatcherChangeTypes.Changed, NASEnumChangeDetails.Security, "SecurityFileOrSecurityFolder", 263)]
+        [InlineData(WatcherChangeTypes.Changed, NASEnumChangeDetails.Attributes, "AttributeChange", 265)]
         public void TheWatchersRecordsMapToOperations(WatcherChangeTypes change, NASEnumChangeDetails details, string operation, int id)
         {
             TELLENORWatcherRecord record = new TELLENORWatcherRecord();
