@@ -52,5 +52,19 @@ namespace Security.Tests.NasService
                 "Deleted " + share + @"\dir\b.txt -",
                 "Renamed " + share + @"\dir\a.txt " + share + @"\dir\b.txt" }, seen.OrderBy(line => line));
         }
+
+        [Fact]
+        public void AFilesPathGetsNoWatcherAsAMissingPathDoes()
+        {
+            string file = Path.GetTempFileName();
+            PELNETOThreadSafeLinkList records = new PELNETOThreadSafeLinkList();
+            PELNETOFileWatcher watcher = new PELNETOFileWatcher(true, NotifyFilters.LastWrite, file, records, 2, (int)NASEnumWatchFlag.IsModified);
+            File.AppendAllText(file, "a");
+            Thread.Sleep(200);
+            watcher.Dispose();
+            File.Delete(file);
+
+            Assert.Equal(0, records.Count);
+        }
     }
 }

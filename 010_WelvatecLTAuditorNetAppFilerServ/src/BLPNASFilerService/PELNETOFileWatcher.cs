@@ -24,9 +24,9 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
         public PELNETOFileWatcher(bool IncludeSubFolders, NotifyFilters flrNotifyFilter, string strFPath, PELNETOThreadSafeLinkList udoWatcherList, int pintFSAFileWatcherInternalBufferSize,int pintWatchFlag)
         {
             mudoWatcherRecordsList = udoWatcherList;
-            // For a missing path no watcher is created and mWatcher stays null. Dispose still
-            // touches mWatcher, but its catch swallows the resulting error.
-            if (!Directory.Exists(strFPath) && !File.Exists(strFPath))
+            // For a missing path, or a file's, no watcher is created and mWatcher stays null. Dispose
+            // still touches mWatcher, but its catch swallows the resulting error.
+            if (!Directory.Exists(strFPath))
             {
                 return;
             }
