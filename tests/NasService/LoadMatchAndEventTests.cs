@@ -89,8 +89,10 @@ namespace Security.Tests.NasService
             }
         }
 
-        [Fact]
-        public void AFileThatFailsToLoadIsKeptInSuspectAndRemoved()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFileThatFailsToLoadIsKeptInSuspectAndRemoved(bool nameAlreadyInSuspect)
         {
             UseNewDatabase();
             string machine = "NASTEST" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -101,12 +103,18 @@ namespace Security.Tests.NasService
             // A device id of its own, so the Suspect folder is this test's.
             int device = new Random().Next(100000, 999999);
             string suspect = Path.Combine(Install, "Suspect", device.ToString());
+            if (nameAlreadyInSuspect)
+            {
+                // As an earlier failed load of that name left it.
+                Directory.CreateDirectory(suspect);
+                File.WriteAllText(Path.Combine(suspect, "Wat1.dat"), "earlier");
+            }
             try
             {
                 new CFSHelper(new Hashtable { { machine, device } }).IsInsertedintoDB();
 
                 Assert.False(File.Exists(Path.Combine(folder, "Wat1.dat")));
-                Assert.True(File.Exists(Path.Combine(suspect, "Wat1.dat")));
+                Assert.StartsWith("|1|12/13/2026", File.ReadAllText(Path.Combine(suspect, "Wat1.dat")));
             }
             finally
             {

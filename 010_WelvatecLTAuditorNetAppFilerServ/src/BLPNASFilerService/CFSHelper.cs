@@ -125,8 +125,8 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 if (!Status)//Copy file to Suspect Folder
                 {
                     // The file is copied before the delete below, so a failed load leaves a copy
-                    // in Suspect. If a file of that name already exists there, File.Copy throws,
-                    // the loop stops, and the original is not deleted.
+                    // in Suspect. A file of that name already there is replaced, so the loop goes
+                    // on and the original is deleted.
                     CopyToSuspectFolder(strDataFile, intdeviceID);
                 }
                 // The source is always deleted after a load attempt, whether it succeeded or
@@ -145,7 +145,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             {
                 Directory.CreateDirectory(lstrFolderpath);
             }
-            File.Copy(pstrDatafilePath, lstrFolderpath + "\\" + lFile.Name);
+            File.Copy(pstrDatafilePath, lstrFolderpath + "\\" + lFile.Name, true);
         }
 
         /// <summary>
@@ -319,6 +319,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 drPrevious = null;
                 dtMatchedEvents = null;
                 myStringBuilder = null;
+                myLog.Dispose();
                 myLog = null;
                 lEventInstance = null;
             }
