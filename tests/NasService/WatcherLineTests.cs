@@ -31,6 +31,7 @@ namespace Security.Tests.NasService
             NASFilerService.arrCFSSettings = new ArrayList { filer, other };
             // The watcher without its constructor, which opens the data and heartbeat files of a running watcher.
             CFSAudit audit = (CFSAudit)FormatterServices.GetUninitializedObject(typeof(CFSAudit));
+            audit.mudoCFSSettings = filer;
             audit.mCFSIDPathDictionary = new Dictionary<int, string> { { 2, "127.0.0.11" }, { 1, host } };
             typeof(CFSAudit).GetField("udoAuditTraceLog", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(audit, new NASTraceLog("WatcherLineTests.txt"));
             TELLENORWatcherRecord record = new TELLENORWatcherRecord();
@@ -54,6 +55,14 @@ namespace Security.Tests.NasService
         {
             // 127.0.0.11 contains 127.0.0.1: only filer 1 gives its id.
             Assert.StartsWith("|1|12/13/2026", Line("127.0.0.1", @"\\127.0.0.1\data\report.txt"));
+        }
+
+        [Fact]
+        public void AShareNamedByTheFilersNameWhereItsEntryHoldsItsAddressGivesTheFilersLine()
+        {
+            // NASFilters.xml names the filer's shares by address and by name: the id's one entry holds the address.
+            Assert.Equal(@"|1|12/13/2026 10:30:00 AM|NewFile|256|\vol\vol0\data\report.txt|-|\\FILER1\data\report.txt",
+                Line("127.0.0.1", @"\\FILER1\data\report.txt"));
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.IO;
 using System.Timers;
@@ -10,6 +11,7 @@ using System.Collections;
 
 using System.Xml;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Data.SqlClient;
 using System.Security.Principal;
 
@@ -577,8 +579,10 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
 
         /// <summary>
-        /// get the watched records.
+        /// get the watched records. Synchronized with CreateNewFilerDataFile, so Stop's rollover
+        /// waits until the records being drained are written.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void GetWatcherEvent()
         {
             TELLENORWatcherRecord lastWatcherRecord = null;
@@ -681,6 +685,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             return flg;
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void CreateNewFilerDataFile()
         {
             udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: CreateNewFilerDataFile : Enter the method.");
@@ -689,15 +694,16 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
             try
             {
-                // If closing or opening fails, the catch leaves the writer disposed or null. Later
-                // writes then throw and are only logged until a later rollover succeeds.
-                mswFilerDataWriter.Close();
-                mswFilerDataWriter.Dispose();
+                // The new writer opens before the old one is closed. If opening fails, the old
+                // writer stays open and later records go on into the current file.
+                StreamWriter lswOldFilerDataWriter = mswFilerDataWriter;
                 strFilerDataFilePath = lstrParentFolder + "\\FilerData\\" + mudoMachinename + "\\WatcherData\\Wat" + ToDateTimeString(DateTime.Now) + ".dat";
 
                 // AutoFlush is not set again here. GetWatcherEvent flushes after each record to
                 // make up for that.
                 mswFilerDataWriter = new StreamWriter(strFilerDataFilePath, true);
+                lswOldFilerDataWriter.Close();
+                lswOldFilerDataWriter.Dispose();
 
             }
             catch (Exception e)
@@ -740,6 +746,15 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                         CFSId = kvp.Key;
                         break;
                     }
+                }
+
+                if (CFSId == 0)
+                {
+                    // A host that no entry names, such as the filer's name where its entry holds its
+                    // address, is still this watcher's filer: only its shares are watched here.
+                    objString.Append(FIELDTERMINATOR);
+                    objString.Append(mudoCFSSettings.mintFilerSystemId);
+                    CFSId = mudoCFSSettings.mintFilerSystemId;
                 }
 
                 foreach (BLPNASFilerHelper.NASSettings ludoSettings in NASFilerService.arrCFSSettings)
@@ -825,14 +840,13 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             {
                 if (pstrUncPath.ToLower().IndexOf(ludoNASSettings.mstrIPAddress.ToLower().Trim()) >= 0)
                 {
-                    // The case-insensitive search decides the branch, but Replace is
-                    // case-sensitive. If the case differs, the host stays in the path, and index 1
-                    // below is the host instead of the share.
-                    pstrUncPath = pstrUncPath.Replace("\\\\" + ludoNASSettings.mstrIPAddress, "");
+                    // The host is removed whatever its letter case, as the search that decides the
+                    // branch ignores it, so index 1 below is the share.
+                    pstrUncPath = Regex.Replace(pstrUncPath, Regex.Escape("\\\\" + ludoNASSettings.mstrIPAddress), "", RegexOptions.IgnoreCase);
                 }
                 else if (pstrUncPath.ToLower().IndexOf(ludoNASSettings.mstrMachineName.ToLower().Trim()) >= 0)
                 {
-                    pstrUncPath = pstrUncPath.Replace("\\\\" + ludoNASSettings.mstrMachineName, "");
+                    pstrUncPath = Regex.Replace(pstrUncPath, Regex.Escape("\\\\" + ludoNASSettings.mstrMachineName), "", RegexOptions.IgnoreCase);
                 }
 
                 string[] lstrShares = pstrUncPath.Split('\\');
