@@ -82,6 +82,19 @@ namespace CynoNia
                 // Rethrow the exception to caller for handling
                 throw objException;
             }
+            finally
+            {
+                // Closed here as well, so a failure above leaves neither file open; closing a
+                // closed stream again does nothing.
+                if (objFileStream != null)
+                {
+                    objFileStream.Close();
+                }
+                if (OutPutStream != null)
+                {
+                    OutPutStream.Close();
+                }
+            }
 
         }
 

@@ -938,20 +938,20 @@ namespace CynoNia
             string lstrFilePath = string.Empty;
             try
             {
-                // The old writer is closed before the new one opens. Any failure returns null, and
-                // callers store that as the machine's writer as is.
-                pswStreamWriter.Close();
-                pswStreamWriter.Dispose();
+                // The new writer opens before the old one is closed. A failure to open it returns the
+                // old writer, still open, so callers write on into the current file.
                 // Uses the machine name as passed, without upper-casing, and needs the EvtLog
                 // folder to exist already.
                 this.strFilerDataFilePath = lstrParentFolder + "\\FilerData\\" + pstrMachineName + "\\EvtLog\\Evt" + ToDateTimeString(DateTime.Now) + ".dat";
-                pswStreamWriter = new StreamWriter(this.strFilerDataFilePath, true);                
-                pswStreamWriter.AutoFlush = true;
-                return pswStreamWriter;
+                StreamWriter lswNewStreamWriter = new StreamWriter(this.strFilerDataFilePath, true);
+                lswNewStreamWriter.AutoFlush = true;
+                pswStreamWriter.Close();
+                pswStreamWriter.Dispose();
+                return lswNewStreamWriter;
             }
             catch (Exception)
             {
-                return null;
+                return pswStreamWriter;
             }
         }
         
@@ -1070,6 +1070,7 @@ namespace CynoNia
                 drDataRowToCompare = null;
                 dtAuditEntry = null;
                 sbEventText = null;
+                udoEvtLog.Dispose();
                 udoEvtLog = null;
                 evtinstance = null;
             }

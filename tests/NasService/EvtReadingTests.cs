@@ -1,12 +1,15 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using BLPNASFilerHelper;
 using CynoNia;
 using LannoVia;
+using LorlaZa;
 using NetAppFilerStandIn;
 using Welvatec.LTAuditor.NASFiler.BLPNASLogger;
 using Xunit;
@@ -158,6 +161,41 @@ namespace Security.Tests.NasService
             string line = (string)writeToFile.Invoke(reader, new object[] { entry, 7 });
 
             Assert.Equal("|7|12/13/2026 10:30:00 AM|560|/vol/vol0/data/f0.txt|alice|192.168.1.20|FILER1|S-1-5-21-1004336348-1177238915-682003330-1001|CORP|SuccessAudit|WriteData (or AddFile)   DELETE", line);
+        }
+
+        /// <summary>The reader's rotation of the filer's data file (JALTETRANetApp.CreateNewFilerDataFile) when the new file
+        /// cannot be opened: its EvtLog folder is gone.</summary>
+        [Fact]
+        public void TheNextAuditLogsRecordsAreWrittenWhenTheDataFileCannotRotate()
+        {
+            string parent = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(parent, "HeartBeat", "FILER1"));
+            File.WriteAllText(Path.Combine(parent, "HeartBeat", "FILER1", "EvtHeartBeat.dat"), "");
+            string data = Path.Combine(parent, "Evt1.dat");
+            StreamWriter writer = new StreamWriter(data, true);
+            NASMachineDetails machine = new NASMachineDetails();
+            machine.intIndividualSettingsId = 7;
+            machine.mswFilerDataWriter = writer;
+            JALTETRANetApp reader = (JALTETRANetApp)FormatterServices.GetUninitializedObject(typeof(JALTETRANetApp));
+            reader.mudoCFSSettings = new NASSettings();
+            reader.mudoCFSSettings.mstrMachineName = "FILER1";
+            // The fields a started reader has; its last rotation long ago, so the next pass rotates.
+            object[] fields = { "mudoTraceListener", new NASTraceLog("EvtReadingTests.txt"), "lstrParentFolder", parent,
+                "mArrMainEventLogEntryList", new ArrayList(), "mhshFileStreamsObjectCollection", new Hashtable { { "FILER1", machine } } };
+            for (int i = 0; i < fields.Length; i += 2)
+                typeof(JALTETRANetApp).GetField((string)fields[i], BindingFlags.NonPublic | BindingFlags.Instance).SetValue(reader, fields[i + 1]);
+            MethodInfo process = typeof(JALTETRANetApp).GetMethod("ProcessIndividualEvt", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            for (int i = 0; i < 2; i++)
+            {
+                string path = WriteEvt(3);
+                process.Invoke(reader, new object[] { new FileInfo(path) });
+                File.Delete(path);
+            }
+
+            writer.Close();
+            Assert.Equal(6, File.ReadAllLines(data).Length);
+            Directory.Delete(parent, true);
         }
     }
 }
