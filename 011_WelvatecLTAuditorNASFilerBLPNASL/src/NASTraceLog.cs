@@ -5,12 +5,13 @@ using System.Threading;
 using System.Configuration;
 using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 {
 	public class NASTraceLog : TextWriterTraceListener
 	{
 		public const string DATETIMESTAMP = "yyyyMMddHHmmssff"; 
-		static ArrayList mobjTraceLogs			 = new ArrayList();
+		static ArrayList mobjTraceLogs			 = ArrayList.Synchronized(new ArrayList());
 		static string mstrTraceLogsPath			 = string.Empty;
 		static int	  mintTraceLogLifeTime		 = 0;
 		static Timer   mobjTimer                 = null;
@@ -93,8 +94,9 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 		{
 			try
 			{
-				// Any exception ends the pass, so the remaining logs wait for the next tick.
-				foreach (NASTraceLog objLog in mobjTraceLogs)
+				// Any exception ends the pass, so the remaining logs wait for the next tick. The pass
+				// goes over a copy of the list, to which new logs add themselves meanwhile.
+				foreach (NASTraceLog objLog in mobjTraceLogs.ToArray())
 				{
 					
 					objLog.CreateNewLogFile();											
@@ -112,11 +114,14 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 		string strFilePath									= string.Empty;
 		string mstrLogFileName								= string.Empty;
 		string mstrCurrentTraceLogFileNameAndPath			= string.Empty;
+		// Synchronized with WriteLine, so no line is written while the writer is swapped.
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		private void CreateNewLogFile()
 		{
 			try
 			{
-				if (File.Exists(strLogFile))
+				// A swap that failed before is tried again, even with the log file gone.
+				if (File.Exists(strLogFile) || !bIsFileReleased)
 				{
 					string strTestFileName = string.Empty;
 					// The archive name is the log's base name with the stamp of when this file was
@@ -155,6 +160,12 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 			{
 				
 				EventLog.WriteEntry("NetAppsTraceLog :: CreateNewLogFile",e.Message , EventLogEntryType.Error, 4071);
+				if (!bIsFileReleased)
+				{
+					// The old writer is closed: lines go on into the log file, kept or new.
+					Writer = new System.IO.StreamWriter(strLogFile, true);
+					bIsFileReleased = true;
+				}
 			}
 		}
 
@@ -168,6 +179,7 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 			base.Write(message);
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public override void WriteLine(string message)
 		{
 			if (bIsFileReleased)
