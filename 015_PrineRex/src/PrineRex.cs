@@ -46,9 +46,9 @@ namespace PrineRex
         {
             ServiceController myServiceController = new ServiceController(pstrServiceName);
             myServiceController.Refresh();
-            // WaitForStatus has no timeout, so if the service never reaches Stopped (for example,
-            // it was not stoppable), the tool blocks here indefinitely.
-            myServiceController.WaitForStatus(ServiceControllerStatus.Stopped);
+            // A service that does not reach Stopped within 30 seconds (for example, it was not
+            // stoppable) makes WaitForStatus throw, so the tool ends with the error logged.
+            myServiceController.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
             if (myServiceController.Status.Equals(ServiceControllerStatus.Stopped))
             {
                 myServiceController.Start();

@@ -51,12 +51,18 @@ namespace System.ServiceProcess
             Sc("stop", "Cannot stop {0} service on computer '.'.");
         }
 
-        /// <summary>Polls sc until the service is in the given status (no timeout, as the framework's overload).</summary>
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        /// <summary>Polls sc until the service is in the given status; throws the framework's TimeoutException once the
+        /// timeout has passed.</summary>
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
         {
+            DateTime start = DateTime.Now;
             Refresh();
             while (Status != desiredStatus)
             {
+                if (DateTime.Now - start > timeout)
+                {
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
+                }
                 Thread.Sleep(250);
                 Refresh();
             }

@@ -3,22 +3,27 @@ using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
+using System.Xml;
 using Microsoft.CSharp;
 using Xunit;
 
 namespace Security.Tests.PrineRex
 {
     /// <summary>PrineRex.exe restarting LTA_NAS_Service through the Service Control Manager stand-in (stubs/sc, on
-    /// PATH through env.sh), and the sc errors the service installer relies on. Each test has its own registry
+    /// PATH through env.sh), the NAS service's own start and stop there, and the sc errors the service installer
+    /// relies on. Each test has its own registry
     /// (SC_REGISTRY) and event log store in a temp folder; Dispose ends what a test left running.</summary>
     public class ServiceRestartTests : IDisposable
     {
         private const string Service = "LTA_NAS_Service";
 
-        /// <summary>A ServiceBase service; it appends "OnStart|OnStop pid StartupPath" to markers.txt in its own folder.</summary>
+        /// <summary>A ServiceBase service; it appends "OnStart|OnStop pid StartupPath" to markers.txt in its own folder. While
+        /// a file "starting" is in that folder, its OnStart does not return.</summary>
         private const string ServiceSource = @"
 using System.IO; using System.ServiceProcess; using System.Windows.Forms;
 class MarkerService : ServiceBase
@@ -27,7 +32,9 @@ class MarkerService : ServiceBase
     static void Main() { ServiceBase.Run(new MarkerService()); }
     void Mark(string what) { File.AppendAllText(Path.Combine(Application.StartupPath, ""markers.txt""),
         what + "" "" + System.Diagnostics.Process.GetCurrentProcess().Id + "" "" + Application.StartupPath + ""\n""); }
-    protected override void OnStart(string[] args) { Mark(""OnStart""); }
+    protected override void OnStart(string[] args) {
+        while (File.Exists(Path.Combine(Application.StartupPath, ""starting""))) System.Threading.Thread.Sleep(100);
+        Mark(""OnStart""); }
     protected override void OnStop() { Mark(""OnStop""); }
 }";
 
@@ -133,6 +140,54 @@ class MarkerService : ServiceBase
             Assert.Equal(new[] { "OnStart " + first + " " + bin, "OnStop " + first + " " + bin, "OnStart " + second + " " + bin },
                 File.ReadAllLines(Path.Combine(bin, "markers.txt")));
             Assert.Empty(Directory.GetFiles(Path.Combine(mstrRoot, "EventLog"), "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void PrineRexEndsWithItsErrorInTheEventLogWhenTheServiceDoesNotStop()
+        {
+            string exe = BuildService();
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(exe), "starting"), "");
+            Assert.Equal(0, Sc("create " + Service + " binPath= \"" + exe.Replace('/', '\\') + "\" start= auto"));
+            // Still starting: it takes no stop request.
+            Assert.Equal(0, Sc("start " + Service));
+
+            string output;
+            Assert.Equal(0, Run("mono", "\"" + PrineRexExe + "\"", out output, 90000));
+
+            string entry = File.ReadAllText(Directory.GetFiles(Path.Combine(mstrRoot, "EventLog"), "*.log", SearchOption.AllDirectories).Single());
+            Assert.Contains("Source: " + Service, entry);
+            Assert.Contains("Time out has expired", entry);
+        }
+
+        /// <summary>The NAS service of out/Bin in an install of its own, whose DBConfig.cfg names a database server that does
+        /// not answer.</summary>
+        [Fact]
+        public void TheNasServiceRunsWhileItWaitsForItsDatabaseAndStops()
+        {
+            string bin = Path.Combine(mstrRoot, "Bin");
+            Directory.CreateDirectory(bin);
+            foreach (string file in Directory.GetFiles(Path.GetDirectoryName(PrineRexExe)))
+                File.Copy(file, Path.Combine(bin, Path.GetFileName(file)));
+            TcpListener unused = new TcpListener(IPAddress.Loopback, 0);
+            unused.Start();
+            int port = ((IPEndPoint)unused.LocalEndpoint).Port;
+            unused.Stop();
+            Guid machineID = Guid.NewGuid();
+            Directory.CreateDirectory(Path.Combine(mstrRoot, "Config"));
+            File.WriteAllText(Path.Combine(mstrRoot, "Config", "MachineID.xml"),
+                "<Configuration>\n<MachineID>\n<Guid>{" + machineID + "}</Guid>\n</MachineID>\n</Configuration>\n");
+            XmlDocument config = new XmlDocument();
+            config.LoadXml("<MSSQL><ServerName>127.0.0.1," + port + "</ServerName><Database>NASAudit</Database><ConnectionType>enmSQL</ConnectionType>"
+                + "<UserName>sa</UserName><Password>unused</Password></MSSQL>");
+            PELNETORijndaelProvider.EncryptFile(config, mstrRoot + "\\Config\\DBConfig.cfg", machineID);
+            Assert.Equal(0, Sc("create " + Service + " binPath= \"" + Path.Combine(bin, "BLPNASFilerService.exe") + "\""));
+
+            Assert.Equal(0, Sc("start " + Service));
+            WaitRunning();
+            Assert.Equal(0, Sc("stop " + Service));
+
+            Assert.Contains(Directory.GetFiles(Path.Combine(mstrRoot, "EventLog"), "*.log", SearchOption.AllDirectories),
+                file => File.ReadAllText(file).Contains("Error occurred in connecting to the database."));
         }
 
         [Fact]

@@ -50,6 +50,18 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
         private Hashtable mhashDeviceID;
 
         private System.ComponentModel.BackgroundWorker ludoBulkInsert;
+
+        /// <summary>
+        /// Runs the start begun in OnStart. OnStop sets mmreStopRequested, which ends the start's wait
+        /// for the database, and then waits for this thread.
+        /// </summary>
+        private Thread mThreadStart;
+        private ManualResetEvent mmreStopRequested = new ManualResetEvent(false);
+
+        /// <summary>
+        /// Set to 1 by the first change event of the filter file, which restarts the service.
+        /// </summary>
+        private int mintFilterRestartRequested = 0;
        
         public NASTraceLog udoTraceListener;
 
@@ -136,6 +148,10 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 		/// </summary>
 		protected override void OnStart(string[] args)
 		{
+			// The start runs on a thread of its own, so OnStart returns even while the database is
+			// unreachable.
+			this.mThreadStart = new Thread(delegate()
+			{
 			try				
 			{
 				this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Entered the method to start NAS Service");
@@ -172,13 +188,16 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
                     bool lboolisDBConnected = BrateVio.BLBDBInfoConfig.IsAbletoConnectToDB();
                     int lintCount = 1;
-                    // OnStart blocks here until the database answers, retrying every 30 seconds
-                    // with no upper limit. lintCount is the number of attempts, counting the first
-                    // one before the loop.
+                    // The start waits here until the database answers, retrying every 30 seconds,
+                    // or until OnStop ends it. lintCount is the number of attempts, counting the
+                    // first one before the loop.
                     while (!lboolisDBConnected)
                     {
                         EventLog.WriteEntry("NASFilerService :: OnStart", "Error occurred in connecting to the database. Shall try connecting after 30 seconds.", EventLogEntryType.Error, 4700);
-                        Thread.Sleep(30 * 1000);    //30 seconds
+                        if (this.mmreStopRequested.WaitOne(30 * 1000))    //30 seconds
+                        {
+                            return;
+                        }
                         lintCount++;
                         lboolisDBConnected = BrateVio.BLBDBInfoConfig.IsAbletoConnectToDB();
                     }
@@ -456,6 +475,8 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 				EventLog.WriteEntry("NASFilerService :: OnStart", "Error while starting the NAS service: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
                 this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error in the method:Error:" + ex.Message);
 			}
+			});
+			this.mThreadStart.Start();
 			
 			
 		}
@@ -469,6 +490,10 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 			try
 			{
                 this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStop : Enter in to the method.");
+                // The start ends its wait for the database, or finishes starting what is stopped
+                // below, before anything is stopped.
+                this.mmreStopRequested.Set();
+                this.mThreadStart.Join();
                 // From here on, Trace output no longer goes to the log, but direct calls on
                 // udoTraceListener below still write.
                 Trace.Listeners.Clear();    // release lock on shared access log file
@@ -741,7 +766,11 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
         public void NFAFilterChangedEvent(object sender, System.IO.FileSystemEventArgs e)
         {
             this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NFAFilterChangedEvent :: Filter changed event has occured. So restart the service.");
-            this.RestartNASService();
+            // One save of the file raises several events: only the first starts the restart.
+            if (Interlocked.Exchange(ref this.mintFilterRestartRequested, 1) == 0)
+            {
+                this.RestartNASService();
+            }
         }
 
         private void RestartNASService()
@@ -821,6 +850,10 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
         {
             try
             {
+                if (e.Error != null)
+                {
+                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: ludoBulkInsert_RunWorkerCompleted : Bulk insert failed:Error:" + e.Error.Message);
+                }
                 if (ludoTimerToBulkInsert != null)
                 {
                     // Re-arming here closes the loop begun in ludoTimerToBulkInsert_Elapsed. If
