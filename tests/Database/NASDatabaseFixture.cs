@@ -6,14 +6,14 @@ namespace Security.Tests.Database
 {
     /// <summary>
     /// The tests' own SQL Server stand-in (SqlServerFixture); each test gets a database of its own, created from
-    /// out/Database/NASDatabase.sql through 014 as the setup wizard does.
+    /// out/Database/NASDatabase.sql through DatabaseConInfoSetup as the setup wizard does.
     /// </summary>
     public class NASDatabaseFixture : SqlServerFixture
     {
         public static readonly string ScriptFolder = Path.Combine(Path.GetDirectoryName(typeof(NASDatabaseFixture).Assembly.Location), "..", "Database");
         private int databases;
 
-        /// <summary>Creates a database and runs the script in it through 014; returns the connection string 002/018 build.</summary>
+        /// <summary>Creates a database and runs the script in it through DatabaseConInfoSetup; returns the connection string BrateVio builds.</summary>
         public string CreateDatabase()
         {
             string name = "NAS" + (++databases);

@@ -8,7 +8,7 @@ namespace Security.Tests.Database
 {
     /// <summary>
     /// Database/NASDatabase.sql on the SQL Server stand-in, through SqlClient: every procedure called the way its
-    /// caller calls it (018's settings editor, 002's service side, 010's CFSHelper) and read as the caller reads it.
+    /// caller calls it (BrateVio's settings side, BrateVio's service side, the service's CFSHelper) and read as the caller reads it.
     /// </summary>
     public class NASDatabaseTests : IClassFixture<NASDatabaseFixture>
     {
@@ -36,7 +36,7 @@ namespace Security.Tests.Database
             return data.Tables[0];
         }
 
-        /// <summary>018's InsertUpdateNASLocalSettings: I or U, shared paths D then I, common settings, in one transaction.</summary>
+        /// <summary>InsertUpdateNASLocalSettings: I or U, shared paths D then I, common settings, in one transaction.</summary>
         private static void SaveFiler(SqlConnection connection, long updateId, string ip, int matchTimeDiff, string sharedPath)
         {
             SqlTransaction transaction = connection.BeginTransaction();
@@ -74,7 +74,7 @@ namespace Security.Tests.Database
                 SaveFiler(connection, 0, "127.0.0.1", 10, "share1");
                 SaveFiler(connection, 1, "127.0.0.1", 15, "share2");
 
-                // 018 GetNASLocalSettings: by position, typed.
+                // GetNASLocalSettings: by position, typed.
                 using (SqlDataReader reader = Procedure(connection, null, "usys_NASIndividualSettingsS").ExecuteReader())
                 {
                     Assert.True(reader.Read());
@@ -99,7 +99,7 @@ namespace Security.Tests.Database
                     Assert.False(reader.Read());
                 }
 
-                // 002 GetCommonSettingsFromDB / FillSharedPathCollectionFromDB / GetEvtThreshold: by name.
+                // GetCommonSettingsFromDB / FillSharedPathCollectionFromDB / GetEvtThreshold: by name.
                 DataRow filer = Fill(Procedure(connection, null, "usys_GetIndividualSettings")).Rows[0];
                 Assert.Equal("NETAPP", filer["cfsFileSystemName"].ToString().ToUpper());
                 Assert.Equal("CynoNia.JALTETRANetApp", filer["cfsBEClassID"]);
@@ -112,7 +112,7 @@ namespace Security.Tests.Database
                 threshold.Parameters.Add(new SqlParameter("@IpAddress", "127.0.0.1"));
                 Assert.Equal(3, Convert.ToInt32(threshold.ExecuteScalar()));
 
-                // 018 DeleteFileSystemSetting.
+                // DeleteFileSystemSetting.
                 SqlTransaction transaction = connection.BeginTransaction();
                 Procedure(connection, transaction, "usys_NASIndividualSettingsD", "@cisIndividualSetID", 1L).ExecuteNonQuery();
                 Procedure(connection, transaction, "usys_NetAppSharedPathD", "@csplIndividualSetID", 1L).ExecuteNonQuery();
@@ -120,7 +120,7 @@ namespace Security.Tests.Database
                 Assert.Equal(0, Fill(Procedure(connection, null, "usys_GetIndividualSettings")).Rows.Count);
                 Assert.Equal(0, Fill(Procedure(connection, null, "usys_NetAppSharedPathS")).Rows.Count);
 
-                // 018 getFilerSystemNames: the reader types the script seeds, named as WelneBex.NASEnumCFSType names them.
+                // getFilerSystemNames: the reader types the script seeds, named as WelneBex.NASEnumCFSType names them.
                 using (SqlDataReader reader = Procedure(connection, null, "usys_NASGetFilerSystemNamesS").ExecuteReader())
                 {
                     Assert.True(reader.Read());
@@ -181,14 +181,14 @@ namespace Security.Tests.Database
             }
         }
 
-        /// <summary>A line as 012's WriteToFile writes it (an empty accesses field is written as a second '|').</summary>
+        /// <summary>A line as CynoNia's WriteToFile writes it (an empty accesses field is written as a second '|').</summary>
         private static string EvtLine(DateTime utc, string objectName, string accesses)
         {
             return "|1|" + utc.ToString("MM/dd/yyyy HH:mm:ss tt") + "|560|" + objectName + "|bob|10.0.0.9|FILER1|S-1-5-21-7|CORP|SuccessAudit|"
                 + (accesses == "" ? "|" : accesses);
         }
 
-        /// <summary>A line as 010's CFSAudit.WriteToDB writes it.</summary>
+        /// <summary>A line as the service's CFSAudit.WriteToDB writes it.</summary>
         private static string WatcherLine(DateTime utc, string file)
         {
             return "|1|" + utc.ToString("MM/dd/yyyy HH:mm:ss tt") + "|Modification|259|\\vol\\vol0\\share1\\" + file + "|-|\\\\127.0.0.1\\share1\\" + file;
@@ -212,11 +212,11 @@ namespace Security.Tests.Database
                 {
                     connection.Open();
                     SaveFiler(connection, 0, "127.0.0.1", 10, "share1");
-                    // 002 BulkInsertFilerData / BulkInsertEvtData, with the path as CFSHelper has it.
+                    // BulkInsertFilerData / BulkInsertEvtData, with the path as CFSHelper has it.
                     Procedure(connection, null, "usys_BulkInsertFilerData", "@dataFilePath", folder + "\\Wat1.dat", "@DeviceID", 1).ExecuteNonQuery();
                     Procedure(connection, null, "usys_BulkInsertEvtData", "@dataFilePath", folder + "\\Evt1.dat", "@DeviceID", 1).ExecuteNonQuery();
 
-                    // 002 GetMatchRecordsFromDB as 010's CFSHelper reads it: by position.
+                    // GetMatchRecordsFromDB as the service's CFSHelper reads it: by position.
                     SqlCommand match = Procedure(connection, null, "usys_GetMatchedRecord");
                     match.Parameters.Add(new SqlParameter("@DeviceID", 1));
                     DataTable matched = Fill(match);

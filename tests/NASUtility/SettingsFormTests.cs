@@ -78,7 +78,7 @@ namespace Security.Tests.NASUtility
             }
         }
 
-        /// <summary>002's decryption of cisPassword: AES, key "&lt;ENCRYPTION-KEY&gt;", IV "NETAPPSRVCONNECT", base64.</summary>
+        /// <summary>BrateVio's decryption of cisPassword: AES, key "&lt;ENCRYPTION-KEY&gt;", IV "NETAPPSRVCONNECT", base64.</summary>
         private static string EncryptedAsTheServiceReadsIt(string password)
         {
             byte[] plain = Encoding.UTF8.GetBytes(password);

@@ -87,7 +87,7 @@ namespace Security.Tests.NasService
             File.Delete(path);
         }
 
-        /// <summary>A live log of the event log store backed up into an .evt file and cleared (the archive path of 005's reader).</summary>
+        /// <summary>A live log of the event log store backed up into an .evt file and cleared (the archive path of LannoVia's reader).</summary>
         [Fact]
         public void BackupAndClearWritesTheLiveLogAsAnEvtFileThatOpenBackupReadsBack()
         {

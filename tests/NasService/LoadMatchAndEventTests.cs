@@ -14,7 +14,7 @@ using Xunit;
 namespace Security.Tests.NasService
 {
     /// <summary>
-    /// CFSHelper's cycle: the data files under &lt;install&gt;\FilerData loaded through 002's BulkInsert*Data, the
+    /// CFSHelper's cycle: the data files under &lt;install&gt;\FilerData loaded through BrateVio's BulkInsert*Data, the
     /// pairs read back through GetMatchRecordsFromDB, and each pair written into the "NAS Auditing" event log.
     /// </summary>
     public class LoadMatchAndEventTests : IClassFixture<NASDatabaseFixture>
@@ -28,7 +28,7 @@ namespace Security.Tests.NasService
             this.server = server;
         }
 
-        /// <summary>A database with one filer (device 1, match window 10 s), named in a plain DBConfig file that 002 reads.</summary>
+        /// <summary>A database with one filer (device 1, match window 10 s), named in a plain DBConfig file that BrateVio reads.</summary>
         private string UseNewDatabase()
         {
             string connection = server.CreateDatabase();

@@ -108,7 +108,7 @@ namespace Security.Tests.Setup
             });
         }
 
-        /// <summary>DBConfig.cfg read back as 002's ReadDBConfigFile reads it: the key is the GUID of MachineID.xml
+        /// <summary>DBConfig.cfg read back as BrateVio's ReadDBConfigFile reads it: the key is the GUID of MachineID.xml
         /// in the same folder. Characters XML escapes come back as typed.</summary>
         [Fact]
         public void ConfigurationFilesDecryptWithTheMachineIDToTheValuesGiven()
@@ -135,7 +135,7 @@ namespace Security.Tests.Setup
             });
         }
 
-        /// <summary>002's ReadDBConfigFile: the GUID from MachineID.xml, then PELNETORijndaelProvider.DecryptFile.</summary>
+        /// <summary>BrateVio's ReadDBConfigFile: the GUID from MachineID.xml, then PELNETORijndaelProvider.DecryptFile.</summary>
         internal static XmlNode ReadDBConfigFile(string configFolder)
         {
             BLDMachineIDFile machineID = new BLDMachineIDFile();

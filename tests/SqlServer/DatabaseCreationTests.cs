@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Security.Tests.SqlServer
 {
-    /// <summary>014's BLBDBInfoConfig against the SQL Server stand-in, as the setup wizard drives it.</summary>
+    /// <summary>DatabaseConInfoSetup's BLBDBInfoConfig against the SQL Server stand-in, as the setup wizard drives it.</summary>
     public class DatabaseCreationTests : IClassFixture<SqlServerFixture>
     {
         private static readonly string ScriptPath = Path.Combine(Path.GetDirectoryName(typeof(DatabaseCreationTests).Assembly.Location), "..", "Database", "NASDatabase.sql");

@@ -27,7 +27,7 @@ namespace Security.Tests.SqlServer
             server.Start();
         }
 
-        /// <summary>SQL login settings for 014, as the setup wizard fills them in.</summary>
+        /// <summary>SQL login settings for DatabaseConInfoSetup, as the setup wizard fills them in.</summary>
         public BLMDBConSQL ConInfo(string database, string password = null)
         {
             BLMDBConSQL info = new BLMDBConSQL();

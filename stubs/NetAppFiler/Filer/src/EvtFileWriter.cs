@@ -3,7 +3,7 @@
 // the format's public documentation), one Security record (event 560 object open / 563 object open for delete)
 // for each given access.
 // Replacement strings are laid out as the Windows 560 object-open event lays them out, at the indexes the
-// project's reader takes them from (012 JALTETRANetApp.WriteToFile): [2] object name (path on the volume),
+// project's reader takes them from (CynoNia JALTETRANetApp.WriteToFile): [2] object name (path on the volume),
 // [7] user, [8] domain, [10] client address, [14] accesses.
 using System;
 using System.Collections.Generic;
