@@ -62,7 +62,7 @@ namespace BrateVio
                 udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_DB, "BLBDBInfoConfig ::OpenConnection: Connection type is sql server 2005");
 
                 BLMDBConSQL ludoDBConSQL = null;
-                ludoDBConSQL = (BLMDBConSQL)(object)pudoConnInfo;
+                ludoDBConSQL = (BLMDBConSQL)pudoConnInfo;
                 udoSBuilder.Append("Server=");
                 udoSBuilder.Append(ludoDBConSQL.ServerName);
                 udoSBuilder.Append("; Database=");
@@ -104,7 +104,7 @@ namespace BrateVio
                 udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_DB, "BLBDBInfoConfig ::OpenConnection: Connection type is Oracle");
 
                 BLMDBConOra ludoDBConOra = null;
-                ludoDBConOra = (BLMDBConOra)(object)pudoConnInfo;
+                ludoDBConOra = (BLMDBConOra)pudoConnInfo;
 
                 udoSBuilder.Append("user id=");
                 udoSBuilder.Append(ludoDBConOra.UserName);
@@ -240,7 +240,7 @@ namespace BrateVio
                     udoXmlTextReader.Close();
                 }
 
-                udoXmlElement = (XmlElement)(object)udoXmlDocument.SelectSingleNode("MSSQL");
+                udoXmlElement = (XmlElement)udoXmlDocument.SelectSingleNode("MSSQL");
 
                 if (udoXmlElement != null)
                 {
@@ -260,7 +260,7 @@ namespace BrateVio
                     mudoBLMDBConInfo = udoConSQL;
                     lblnResult = true;
                 }
-                udoXmlElement = (XmlElement)(object)udoXmlDocument.SelectSingleNode("ORA");
+                udoXmlElement = (XmlElement)udoXmlDocument.SelectSingleNode("ORA");
                 if (udoXmlElement != null)
                 {
                     udoConOra.HostString = udoXmlElement.SelectSingleNode("HostString").InnerText;
@@ -301,7 +301,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
 
                             SqlCommand udoCommand = new SqlCommand();
 
@@ -488,7 +488,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
 
                             SqlCommand udoCommand = new SqlCommand();
 
@@ -569,7 +569,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
 
                             SqlCommand udoCommand = new SqlCommand();
 
@@ -648,7 +648,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
                             SqlCommand udoCommand = new SqlCommand();
 
                             try
@@ -717,7 +717,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
                             SqlCommand udoCommand = new SqlCommand();
                             try
                             {
@@ -789,7 +789,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
                             SqlCommand udoCommand = new SqlCommand();
                             try
                             {
@@ -851,7 +851,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
                             SqlCommand udoCommand = new SqlCommand();
                             try
                             {
@@ -985,7 +985,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
                             SqlCommand udoCommand = new SqlCommand();
                             try
                             {
@@ -1162,7 +1162,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
 
                             SqlCommand udoCommand = new SqlCommand();
 
@@ -1240,7 +1240,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
 
                             SqlCommand udoCommand = new SqlCommand();
 
@@ -1318,7 +1318,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
 
                             SqlCommand udoCommand = new SqlCommand();
 
@@ -1432,7 +1432,7 @@ namespace BrateVio
                 {
                     case TELLENOREnumDBType.SQL_SERVER:
                         {
-                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)(object)mudoBLMDBConInfo;
+                            BLMDBConSQL udoDBConInfo = (BLMDBConSQL)mudoBLMDBConInfo;
                             SqlCommand udoCommand = new SqlCommand();
                             try
                             {
