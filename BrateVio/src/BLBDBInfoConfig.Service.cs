@@ -247,7 +247,7 @@ namespace BrateVio
                     udoConSQL.ServerName = udoXmlElement.SelectSingleNode("ServerName").InnerText;
                     udoConSQL.DatabaseName = udoXmlElement.SelectSingleNode("Database").InnerText;
 
-                    if (udoXmlElement.SelectSingleNode("ConnectionType").InnerText.ToString() == BLMDBConSQL.enumConType.enmSQL.ToString())
+                    if (udoXmlElement.SelectSingleNode("ConnectionType").InnerText == BLMDBConSQL.enumConType.enmSQL.ToString())
                     {
                         udoConSQL.ConnectionType = BLMDBConSQL.enumConType.enmSQL;
                         udoConSQL.UserName = udoXmlElement.SelectSingleNode("UserName").InnerText;
@@ -356,7 +356,7 @@ namespace BrateVio
                                                         CheckForOwnershipEvent(udoEventLogEntry);
                                                 }
 
-                                                ludoNewRow["eldMachineName"] = udoEventLogEntry.MachineName.ToString();
+                                                ludoNewRow["eldMachineName"] = udoEventLogEntry.MachineName;
                                                 ludoNewRow["eldUserSIDValue"] = udoEventLogEntry.UserSid.ToString();
                                                 ludoNewRow["eldEntryType"] = udoEventLogEntry.EntryType.ToString();
 
@@ -434,7 +434,7 @@ namespace BrateVio
                 }
                 string[] lstrStringToAppend = new string[9];
                 lstrStringToAppend[1] = ludoTELLENOREventLogEntry.TimeGenerated.ToUniversalTime().ToString();
-                lstrStringToAppend[2] = lstrFileName.ToString();
+                lstrStringToAppend[2] = lstrFileName;
                 lstrStringToAppend[3] = "-";
                 lstrStringToAppend[4] = ludoTELLENOREventLogEntry.ReplacementStrings[10].ToString().Trim();
                 lstrStringToAppend[5] = ludoTELLENOREventLogEntry.ReplacementStrings[12].ToString();
