@@ -1384,39 +1384,39 @@ namespace BrateVio
         {
             ldstemp = new DataSet();
             DataTable ldttemp = new DataTable();
-            DataColumn ldctemp = new DataColumn();
-            DataColumn ldctemp1 = new DataColumn();
-            DataColumn ldctemp2 = new DataColumn();
-            DataColumn ldctemp3 = new DataColumn();
-            DataColumn ldctemp4 = new DataColumn();
-            DataColumn ldctemp5 = new DataColumn();
-            DataColumn ldctemp6 = new DataColumn();
-            DataColumn ldctemp7 = new DataColumn();
-            DataColumn ldctemp8 = new DataColumn();
-            DataColumn ldctemp9 = new DataColumn();
-            DataColumn ldctemp10 = new DataColumn();
+            DataColumn ldcIndividualSetID = new DataColumn();
+            DataColumn ldcGeneratedDateTime = new DataColumn();
+            DataColumn ldcEvtID = new DataColumn();
+            DataColumn ldcFileName1 = new DataColumn();
+            DataColumn ldcUserName = new DataColumn();
+            DataColumn ldcNodeAddress = new DataColumn();
+            DataColumn ldcMachineName = new DataColumn();
+            DataColumn ldcUserSIDValue = new DataColumn();
+            DataColumn ldcDomainName = new DataColumn();
+            DataColumn ldcEntryType = new DataColumn();
+            DataColumn ldcAccesses = new DataColumn();
 
-            DataColumn ldctemp11 = new DataColumn();
-            ldctemp11.ColumnName = "eldEventLogID";
+            DataColumn ldcEventLogID = new DataColumn();
+            ldcEventLogID.ColumnName = "eldEventLogID";
 
-            ldctemp.ColumnName = "eldIndividualSetID";
-            ldctemp1.ColumnName = "eldGeneratedDateTime";
-            ldctemp2.ColumnName = "eldEvtID";
-            ldctemp3.ColumnName = "eldFileName1";
-            ldctemp4.ColumnName = "eldUserName";
-            ldctemp5.ColumnName = "eldNodeAddress";
-            ldctemp6.ColumnName = "eldMachineName";
-            ldctemp7.ColumnName = "eldUserSIDValue";
-            ldctemp8.ColumnName = "eldDomainName";
-            ldctemp9.ColumnName = "eldEntryType";
-            ldctemp10.ColumnName = "eldAccesses";
-            ldctemp.DataType = typeof(Int64);
-            ldctemp11.DataType = typeof(Int64);
-            ldctemp1.DataType = typeof(DateTime);
-            ldctemp2.DataType = typeof(int);
+            ldcIndividualSetID.ColumnName = "eldIndividualSetID";
+            ldcGeneratedDateTime.ColumnName = "eldGeneratedDateTime";
+            ldcEvtID.ColumnName = "eldEvtID";
+            ldcFileName1.ColumnName = "eldFileName1";
+            ldcUserName.ColumnName = "eldUserName";
+            ldcNodeAddress.ColumnName = "eldNodeAddress";
+            ldcMachineName.ColumnName = "eldMachineName";
+            ldcUserSIDValue.ColumnName = "eldUserSIDValue";
+            ldcDomainName.ColumnName = "eldDomainName";
+            ldcEntryType.ColumnName = "eldEntryType";
+            ldcAccesses.ColumnName = "eldAccesses";
+            ldcIndividualSetID.DataType = typeof(Int64);
+            ldcEventLogID.DataType = typeof(Int64);
+            ldcGeneratedDateTime.DataType = typeof(DateTime);
+            ldcEvtID.DataType = typeof(int);
             ldstemp.DataSetName = "ldstemp";
             ldstemp.Tables.AddRange(new DataTable[] { ldttemp });
-            ldttemp.Columns.AddRange(new DataColumn[] { ldctemp11, ldctemp, ldctemp1, ldctemp2, ldctemp3, ldctemp4, ldctemp5, ldctemp6, ldctemp7, ldctemp8, ldctemp9, ldctemp10 });
+            ldttemp.Columns.AddRange(new DataColumn[] { ldcEventLogID, ldcIndividualSetID, ldcGeneratedDateTime, ldcEvtID, ldcFileName1, ldcUserName, ldcNodeAddress, ldcMachineName, ldcUserSIDValue, ldcDomainName, ldcEntryType, ldcAccesses });
 
             ldttemp.TableName = "Table1";
         }
