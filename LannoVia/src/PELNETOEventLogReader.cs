@@ -185,7 +185,7 @@ namespace LannoVia
 		private void EventLogReaderThread()
 		{
 			long lntNewestRecordNumber = 0;
-			long lntNumberOfRecordsRead = 0;
+			long lntLastIndexRead = 0;
 			long lntLastRecordFromWhereToReadEventLogEntries;
 			TELLENOREventLogEntry[] ludoEventLogEntries = null;
 
@@ -394,13 +394,13 @@ namespace LannoVia
 											//initialize the var where the number
 											//of event log entries has been read from
 											//the event log would get assigned:
-											lntNumberOfRecordsRead=-1;	
+											lntLastIndexRead=-1;	
 											// The ref argument comes back as the zero-based index
 											// of the last entry in the returned array, not as a
 											// count. A value of 4 means five entries were read,
 											// and -1 means none. That is why the logs add 1 to it.
-											ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lntLastRecordFromWhereToReadEventLogEntries,lngReadUpToThisEventRecord,ref lntNumberOfRecordsRead);
-											ELMLog.Log("PELNETOEventLogReader::EventLogReaderThread: " + (lntNumberOfRecordsRead+1) +  " event log entries were read from the event log: " + this.mudoEventLogAccess.LogName,TraceLevel.Verbose);
+											ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lntLastRecordFromWhereToReadEventLogEntries,lngReadUpToThisEventRecord,ref lntLastIndexRead);
+											ELMLog.Log("PELNETOEventLogReader::EventLogReaderThread: " + (lntLastIndexRead+1) +  " event log entries were read from the event log: " + this.mudoEventLogAccess.LogName,TraceLevel.Verbose);
 										}
 										catch(Exception ex)
 										{
@@ -413,7 +413,7 @@ namespace LannoVia
 
 										// Only a negative index means nothing was read. An index
 										// of 0 still means one entry.
-										if(lntNumberOfRecordsRead<0)
+										if(lntLastIndexRead<0)
 										{
 											//no event log entries were read, so go to sleep
 											//and try again later:
@@ -427,21 +427,21 @@ namespace LannoVia
 										try
 										{
 											//Get the TimeGenerated of the last record read:
-											lastRecordProcessed.RecordUtcDateTime=ludoEventLogEntries[lntNumberOfRecordsRead].TimeGenerated.ToUniversalTime();
+											lastRecordProcessed.RecordUtcDateTime=ludoEventLogEntries[lntLastIndexRead].TimeGenerated.ToUniversalTime();
 
-											//Get the record number of the last event log read (this is what lntNumberOfRecordsRead variable holds);
+											//Get the record number of the last event log read (this is what lntLastIndexRead variable holds);
 											//this value is used as the start record for the next iteration:
-											lastRecordProcessed.RecordIndex=ludoEventLogEntries[lntNumberOfRecordsRead].RecordNumber;
+											lastRecordProcessed.RecordIndex=ludoEventLogEntries[lntLastIndexRead].RecordNumber;
 
 											ELMLog.Log("PELNETOEventLogReader::EventLogReaderThread: The record number of the last event log entry read from the event log: " + this.mudoEventLogAccess.LogName + " is: " + lastRecordProcessed.RecordIndex + ". This event log entry was generated at: " + lastRecordProcessed.RecordUtcDateTime.ToLocalTime().ToString(),TraceLevel.Verbose);
 										}
 										catch(Exception ex)
 										{
-											ELMLog.Log("PELNETOEventLogReader::EventLogReaderThread: Error while trying to access the event log entry in the offset: " + lntNumberOfRecordsRead + " of the ludoEventLogEntries array. Exception: " + ex.ToString(),TraceLevel.Error);
+											ELMLog.Log("PELNETOEventLogReader::EventLogReaderThread: Error while trying to access the event log entry in the offset: " + lntLastIndexRead + " of the ludoEventLogEntries array. Exception: " + ex.ToString(),TraceLevel.Error);
 
 											//advance the record number of the last record processed
 											//by the offset of the last record read:
-											lastRecordProcessed.RecordIndex=lastRecordProcessed.RecordIndex+lntNumberOfRecordsRead;
+											lastRecordProcessed.RecordIndex=lastRecordProcessed.RecordIndex+lntLastIndexRead;
 
 											//since there was an error trying to access the ludoEventLogEntries,
 											//reset the date&time of the last event log entry processed:
@@ -791,7 +791,7 @@ namespace LannoVia
 		private void EventLogArchiveReaderThread(object state)
 		{
 			long lntNewestRecordNumber = 0;
-			long lntNumberOfRecordsRead = -1;
+			long lntLastIndexRead = -1;
 			long lntLastRecordFromWhereToReadEventLogEntries = 0;
 
 			ELMLog.Log("PELNETOEventLogReader::EventLogArchiveReaderThread: Entered the method for event log: " + this.mudoEventLogAccess.LogName,TraceLevel.Verbose);
@@ -860,7 +860,7 @@ namespace LannoVia
 						lntNewestRecordNumber=ludoArchivedPELNETOEventLogAccess.GetNewestRecordNumber();
 						// The index is reset per file, so a value left from the previous file
 						// cannot pass as a successful read.
-						lntNumberOfRecordsRead = -1;
+						lntLastIndexRead = -1;
 						//while there are more records to read, do the following:
 						while(lntLastRecordFromWhereToReadEventLogEntries<=lntNewestRecordNumber && !mblnStopWasRequested)
 						{
@@ -896,8 +896,8 @@ namespace LannoVia
 							try
 							{
 								ludoEventLogEntries=ludoArchivedPELNETOEventLogAccess.ReadEventLogRecords(lntLastRecordFromWhereToReadEventLogEntries,lngReadUpToThisEventRecord,
-									ref lntNumberOfRecordsRead);
-								ELMLog.Log("PELNETOEventLogReader::EventLogArchiveReaderThread: The Event Log Archive Reader thread has read: " + (lntNumberOfRecordsRead+1).ToString() + " records from: " + ludoEventLogStruct.ststrArchivedEventLogName,TraceLevel.Verbose);
+									ref lntLastIndexRead);
+								ELMLog.Log("PELNETOEventLogReader::EventLogArchiveReaderThread: The Event Log Archive Reader thread has read: " + (lntLastIndexRead+1).ToString() + " records from: " + ludoEventLogStruct.ststrArchivedEventLogName,TraceLevel.Verbose);
 							}
 							catch(Exception ex)
 							{
@@ -908,7 +908,7 @@ namespace LannoVia
 
 							// A batch is pushed only when at least one entry came back. An empty
 							// read still moves the window forward.
-							if(lntNumberOfRecordsRead>=0 && ludoEventLogEntries!=null)
+							if(lntLastIndexRead>=0 && ludoEventLogEntries!=null)
 							{
 								//Send the recently read event log entries to the
 								//consumer of the event log, i.e. the object that will
@@ -1005,7 +1005,7 @@ namespace LannoVia
 		private long GetRecordNumberOfFirstEventLogEntryToRead(bool theEventLogWasClearedAtLeastOnce, LastRecordProcessed lastRecordProcessed)
 		{
 			long lngFirstRecordNumberToRead=0;
-			long lngNumberOfRecordsRead=0;
+			long lngLastIndexRead=0;
 			TELLENOREventLogEntry[] ludoEventLogEntries=null;
 
 			ELMLog.Log("PELNETOEventLogReader::GetRecordNumberOfFirstEventLogEntryToRead: Entered the method",TraceLevel.Verbose);
@@ -1094,8 +1094,8 @@ namespace LannoVia
 			{				
 				// This reads back just the last processed record, to compare its generation time
 				// with the saved one.
-				ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lastRecordProcessed.RecordIndex, lastRecordProcessed.RecordIndex,ref lngNumberOfRecordsRead);
-				if(lngNumberOfRecordsRead>=0)
+				ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lastRecordProcessed.RecordIndex, lastRecordProcessed.RecordIndex,ref lngLastIndexRead);
+				if(lngLastIndexRead>=0)
 				{
 					DateTime objTimeGenerated=ludoEventLogEntries[0].TimeGenerated;
 					// A different time at the same record number means the numbering was reused,
@@ -1121,8 +1121,8 @@ namespace LannoVia
 						long lngOldestRecordNumber=this.mudoEventLogAccess.GetOldestRecordNumber();
 
 						//read the oldest event log record in the event log:
-						ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lngOldestRecordNumber, lngOldestRecordNumber,ref lngNumberOfRecordsRead);
-						if(lngNumberOfRecordsRead>=0)
+						ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lngOldestRecordNumber, lngOldestRecordNumber,ref lngLastIndexRead);
+						if(lngLastIndexRead>=0)
 						{
 							//get the DateTimeGenerated from the oldest record
 							//so that it can be compared against the
@@ -1176,8 +1176,8 @@ namespace LannoVia
 
 					//go ahead anyway and read the signalled record number
 					//to see if a datetime was achieved:
-					ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lngTempFirstRecordNumberToRead,lngTempFirstRecordNumberToRead,ref lngNumberOfRecordsRead);
-					if(lngNumberOfRecordsRead>=0)
+					ludoEventLogEntries=this.mudoEventLogAccess.ReadEventLogRecords(lngTempFirstRecordNumberToRead,lngTempFirstRecordNumberToRead,ref lngLastIndexRead);
+					if(lngLastIndexRead>=0)
 					{
 						//if the date&time of the oldest record number in the event log
 						//is younger than the DateTimeGenerated value of the lastRecordProcessed,
