@@ -1047,8 +1047,7 @@ namespace LannoVia
 							// The stored time is built with an Unspecified kind. DateTime
 							// comparisons use ticks only, so it still matches values from
 							// ToUniversalTime.
-							DateTime lngUTCDateTime=new DateTime(lngYear,lngMonth,lngDay, lngHour, lngMinute, lngSecond);
-							lastRecordProcessed.RecordUtcDateTime=lngUTCDateTime;
+							lastRecordProcessed.RecordUtcDateTime=new DateTime(lngYear,lngMonth,lngDay, lngHour, lngMinute, lngSecond);
 
 							ELMLog.Log("PELNETOEventLogReader::GetRecordNumberOfFirstEventLogEntryToRead: LastevtRecord file read successfully.",TraceLevel.Error);
 						}
