@@ -869,7 +869,7 @@ namespace LannoVia
             /// <returns>the path of the subsystem's PendingData folder.</returns>
             private string GetDataFilePath()
             {
-                string str = string.Empty;
+                string strDataFilePath = string.Empty;
 
                 try
                 {
@@ -877,11 +877,11 @@ namespace LannoVia
                     // Goes up one folder from the executable's folder. For example, an executable
                     // in "C:\A\Bin" gives "C:\A\Agent\PendingData\Sub\". If this fails, an empty
                     // string is returned.
-                    str = agentPath.Substring(0, agentPath.LastIndexOf(Path.DirectorySeparatorChar, agentPath.Length - 1)) + "\\Agent\\PendingData\\" + mstrSubsystem + "\\";
+                    strDataFilePath = agentPath.Substring(0, agentPath.LastIndexOf(Path.DirectorySeparatorChar, agentPath.Length - 1)) + "\\Agent\\PendingData\\" + mstrSubsystem + "\\";
 
-                    if (!Directory.Exists(str))
+                    if (!Directory.Exists(strDataFilePath))
                     {
-                        Directory.CreateDirectory(str);
+                        Directory.CreateDirectory(strDataFilePath);
                     }
                 }
                 catch (System.Exception err)
@@ -889,7 +889,7 @@ namespace LannoVia
                     ELMFileStream.Log("PELNETOThreadSafeFileQueue::GetDataFilePath: Error occured. Error : " + err.ToString(), TraceLevel.Error);
                 }
 
-                return str;
+                return strDataFilePath;
             }
 
             /// <summary>
