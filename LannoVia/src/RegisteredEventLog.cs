@@ -268,7 +268,7 @@ namespace LannoVia
         public bool UnRegister(string pstrGuidHandle)
         {
             // Holds a boxed copy from the queue; only GuidHandle is read from it.
-            StructArmInformation Struct;
+            StructArmInformation CurrentArmStruct;
             // True only when the last subsystem left and the router and reader were both stopped.
             bool returnValue = false; // Indicates whether the thread and event log reader were terminated
 
@@ -279,8 +279,8 @@ namespace LannoVia
             {
                 // Scanned from the end so the Pop by index leaves the lower indices still to be
                 // visited unchanged.
-                Struct = (StructArmInformation)mudoRegisteredArms[counter];
-                if (Struct.GuidHandle == pstrGuidHandle)
+                CurrentArmStruct = (StructArmInformation)mudoRegisteredArms[counter];
+                if (CurrentArmStruct.GuidHandle == pstrGuidHandle)
                 {
                     ELMLog.Log("RegisteredEventLog::UnRegister: The event log with Handle: " + pstrGuidHandle + " was found", TraceLevel.Verbose);
 
