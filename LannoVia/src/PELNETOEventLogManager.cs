@@ -1081,14 +1081,14 @@ namespace LannoVia
                         // 64-bit pointer alike.
                         IntPtr ItemPtr = new IntPtr(PtrToStuffArray.ToInt64() + i * structSize);
 
-                        using (WindowsSession.SESSION_INFO_1 myPointer =
+                        using (WindowsSession.SESSION_INFO_1 sessionInfo =
                             (WindowsSession.SESSION_INFO_1)Marshal.PtrToStructure(ItemPtr, MyType))
                         {
                             // The start time is derived by subtracting the elapsed seconds from
                             // the time taken just before the enumeration call. For example, with
                             // dtNow at 10:00:30 and sesi1_time of 20, logonTime is 10:00:10.
-                            logonTime = dtNow.AddSeconds(0 - myPointer.sesi1_time);
-                            string strUserName = myPointer.sesi1_username.ToUpper();
+                            logonTime = dtNow.AddSeconds(0 - sessionInfo.sesi1_time);
+                            string strUserName = sessionInfo.sesi1_username.ToUpper();
 
                             //Don't add any sessions that started more than a min ago!
                             DateTime dtNow1 = System.DateTime.Now;
@@ -1107,9 +1107,9 @@ namespace LannoVia
                                             oWindowsSessionInfo = new WindowsSessionInfo();
 
                                             oWindowsSessionInfo.UserName = strUserName;
-                                            oWindowsSessionInfo.NodeAddress = myPointer.sesi1_cname;
+                                            oWindowsSessionInfo.NodeAddress = sessionInfo.sesi1_cname;
                                             oWindowsSessionInfo.SessionDateTime = logonTime;
-                                            oWindowsSessionInfo.OpenFiles = myPointer.sesi1_num_opens;
+                                            oWindowsSessionInfo.OpenFiles = sessionInfo.sesi1_num_opens;
                                             // store user name (always uppercase) and logon date and time
                                             pudoSessionDictionary.Add(strUserName + logonTime.ToUniversalTime().ToString(), oWindowsSessionInfo);
 
