@@ -126,7 +126,7 @@ namespace BLPFileManagement
             /// </summary>
             public override string ToString()
             {
-                return mstrLineData.Trim().ToString();
+                return mstrLineData.Trim();
             }
 
         #endregion
