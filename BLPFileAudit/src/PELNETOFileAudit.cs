@@ -55,10 +55,10 @@ namespace BLPFileAudit
             mArmEngineHasBeenRequestedToStop.Set();
         }
         public abstract void StartAudit(BLPFileManagement.PELNETOFileManager EventLogManager, TELLENORLogSend pudoRules);
-        protected void Register(BLPFileManagement.PELNETOFileManager mudoEventLogManager)
+        protected void Register(BLPFileManagement.PELNETOFileManager pudoFileManager)
         {
             // Hands the file manager this queue and the event it signals when new events arrive.
-            mudoEventLogManager.Register(mudoAvailableEventsList, mareNotifyAvailableEvents);
+            pudoFileManager.Register(mudoAvailableEventsList, mareNotifyAvailableEvents);
         }
 
     }
