@@ -311,7 +311,7 @@ namespace BLPFP
 		private string mstrHostIP = "";
 		private DateTime mudoReadFrom = DateTime.Now;
 		/// <summary>
-		/// mudoRecordIndex is not used by the shown code.
+		/// mudoRecordIndex is neither read nor written.
 		/// </summary>
 		private int mudoRecordIndex;
 		private int mudoNoOfRecords;
