@@ -243,9 +243,9 @@ namespace BLPFP
 										mudoLogSend.RecordIndex = auditRecord.LineNumber.ToString();
 										lblnSent = true;
 									}
-									catch (Exception ex2)
+									catch (Exception exc)
 									{
-										FPLog.Log("BLBSP::AuditThread: Error while trying to send message. Exception: " + ex2.ToString(),
+										FPLog.Log("BLBSP::AuditThread: Error while trying to send message. Exception: " + exc.ToString(),
 											TraceLevel.Error);
 										mmreTheWaitforNextRead.WaitOne(1000,false);
 									}
@@ -263,9 +263,9 @@ namespace BLPFP
 										objdb.WritetoXMLFile(mudoLogSend.ConfigFile , mudoLogSend );
 									}		
 								}
-								catch (Exception ex3)
+								catch (Exception exc)
 								{
-									FPLog.Log("BLBSP::AuditThread: Error while trying to send message. Exception: " + ex3.ToString(),
+									FPLog.Log("BLBSP::AuditThread: Error while trying to send message. Exception: " + exc.ToString(),
 										TraceLevel.Error);
 								}
 							}
