@@ -216,7 +216,7 @@ namespace BLPSP
 
 		              // The drain also goes on while entries are still being written to the excess
 		              // collection, so entries arriving mid-drain are not left for the next wake.
-		              while(((PELNETOThreadSafeLinkList)mudoAvailableEventsList).Count > 0
+		              while(mudoAvailableEventsList.Count > 0
 			              ||mudoAvailableEventsList.IsWritingInExcessCollection)
                         {
                               try
@@ -227,14 +227,14 @@ namespace BLPSP
 		  		                     break;
 							     }
 								
-			                   PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntriesWaitingToBeProcessedIndex,((PELNETOThreadSafeLinkList)mudoAvailableEventsList).Count, false);
+			                   PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntriesWaitingToBeProcessedIndex,mudoAvailableEventsList.Count, false);
 
 				              try
 					              {
                                           // If Pop fails, the loop goes on after the log below,
                                           // so the previous entry is neither sent nor released
                                           // again.
-                                          udoEventLogEntry = (TELLENOREventLogEntry) ((PELNETOThreadSafeLinkList)mudoAvailableEventsList).Pop();	
+                                          udoEventLogEntry = (TELLENOREventLogEntry) mudoAvailableEventsList.Pop();	
 					              }
 					              catch (Exception exc)
 					              {
@@ -361,7 +361,7 @@ namespace BLPSP
 
                               // Once the queue is empty, the gauges are reset so they do not keep
                               // showing stale values from the last entry.
-                              PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntriesWaitingToBeProcessedIndex,((PELNETOThreadSafeLinkList)mudoAvailableEventsList).Count, false);
+                              PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntriesWaitingToBeProcessedIndex,mudoAvailableEventsList.Count, false);
                               PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntryWaitingTimeIndex,0, false);
                               PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntriesWaitingToBeFilteredIndex,0, false);
                               PELNETOPerformanceCounters.UpdateCounterValue(mCountEventLogEntriesWaitingToBeSavedToDiskIndex,0, false);
