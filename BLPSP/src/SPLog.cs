@@ -34,7 +34,7 @@ namespace BLPSP
 		public static void Dispose()
 		{
 			  // Failures while disposing are swallowed so that shutdown can always carry on.
-			  try {((IDisposable) mobjTraceLogInstance).Dispose();} catch {}
+			  try {mobjTraceLogInstance.Dispose();} catch {}
 		}
 	}
 }
