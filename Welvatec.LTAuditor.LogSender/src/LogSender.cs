@@ -57,7 +57,7 @@ namespace Welvatec.LTAuditor.LogSender
         protected override void OnStart(string[] args)
         {
             //path to the executable binary for the service.
-            this.mPELNETOLaunchSubsys.AsmPath = Application.StartupPath.ToString();
+            this.mPELNETOLaunchSubsys.AsmPath = Application.StartupPath;
             // AsmPath is set before the thread starts so Start can read it. Start runs on its own
             // thread so OnStart returns to the service controller without waiting for it.
             mThreadLaunchSubsys = new Thread(new ThreadStart(mPELNETOLaunchSubsys.Start));
