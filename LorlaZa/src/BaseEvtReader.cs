@@ -372,7 +372,7 @@ namespace LorlaZa
 			{
 				if (mThread.IsAlive)
 				{
-					(mArmEngineHasStopped as WaitHandle).WaitOne();
+					mArmEngineHasStopped.WaitOne();
 				}
 			}
 		}
