@@ -183,47 +183,47 @@ namespace LorlaZa
 			{
 				case WelneBex.NASEnumOperation.Move:
 				{
-					return 254;
+					return (int)WelneBex.NASEnumOperation.Move;
 				}
 				case WelneBex.NASEnumOperation.MoveFolder:
 				{
-					return 255;
+					return (int)WelneBex.NASEnumOperation.MoveFolder;
 				}
 				case WelneBex.NASEnumOperation.NewFile:
 				{
-					return 256;
+					return (int)WelneBex.NASEnumOperation.NewFile;
 				}
 				case WelneBex.NASEnumOperation.FileDeletion:
 				{
-					return 257;
+					return (int)WelneBex.NASEnumOperation.FileDeletion;
 				}
 				case WelneBex.NASEnumOperation.Renaming:
 				{
-					return 258;
+					return (int)WelneBex.NASEnumOperation.Renaming;
 				}
 				case WelneBex.NASEnumOperation.Modification:
 				{
-					return 259;
+					return (int)WelneBex.NASEnumOperation.Modification;
 				}
 				case WelneBex.NASEnumOperation.NewFolder:
 				{
-					return 260;
+					return (int)WelneBex.NASEnumOperation.NewFolder;
 				}
 				case WelneBex.NASEnumOperation.FolderDeletion:
 				{
-					return 261;
+					return (int)WelneBex.NASEnumOperation.FolderDeletion;
 				}
 				case WelneBex.NASEnumOperation.FolderRenaming:
 				{
-					return 262;
+					return (int)WelneBex.NASEnumOperation.FolderRenaming;
 				}
 				case WelneBex.NASEnumOperation.SecurityFileOrSecurityFolder:
 				{
-					return 263;
+					return (int)WelneBex.NASEnumOperation.SecurityFileOrSecurityFolder;
 				}
 				case WelneBex.NASEnumOperation.AttributeChange:
 				{
-					return 265;
+					return (int)WelneBex.NASEnumOperation.AttributeChange;
 				}
 			}
 			// 0 means that the operation has no numeric id.
@@ -238,47 +238,47 @@ namespace LorlaZa
 		{
 			switch (plngOperationID)
 			{
-				case 254:
+				case (long)WelneBex.NASEnumOperation.Move:
 				{
 					return WelneBex.NASEnumOperation.Move.ToString();
 				}
-				case 255:
+				case (long)WelneBex.NASEnumOperation.MoveFolder:
 				{
 					return WelneBex.NASEnumOperation.MoveFolder.ToString();
 				}
-				case 256:
+				case (long)WelneBex.NASEnumOperation.NewFile:
 				{
 					return WelneBex.NASEnumOperation.NewFile.ToString();
 				}
-				case 257:
+				case (long)WelneBex.NASEnumOperation.FileDeletion:
 				{
 					return WelneBex.NASEnumOperation.FileDeletion.ToString();
 				}
-				case 258:
+				case (long)WelneBex.NASEnumOperation.Renaming:
 				{
 					return WelneBex.NASEnumOperation.Renaming.ToString();
 				}
-				case 259:
+				case (long)WelneBex.NASEnumOperation.Modification:
 				{
 					return WelneBex.NASEnumOperation.Modification.ToString();
 				}
-				case 260:
+				case (long)WelneBex.NASEnumOperation.NewFolder:
 				{
 					return WelneBex.NASEnumOperation.NewFolder.ToString();
 				}
-				case 261:
+				case (long)WelneBex.NASEnumOperation.FolderDeletion:
 				{
 					return WelneBex.NASEnumOperation.FolderDeletion.ToString();
 				}
-				case 262:
+				case (long)WelneBex.NASEnumOperation.FolderRenaming:
 				{
 					return WelneBex.NASEnumOperation.FolderRenaming.ToString();
 				}
-				case 263:
+				case (long)WelneBex.NASEnumOperation.SecurityFileOrSecurityFolder:
 				{
 					return WelneBex.NASEnumOperation.SecurityFileOrSecurityFolder.ToString();
 				}
-				case 265:
+				case (long)WelneBex.NASEnumOperation.AttributeChange:
 				{
 					return WelneBex.NASEnumOperation.AttributeChange.ToString();
 				}
