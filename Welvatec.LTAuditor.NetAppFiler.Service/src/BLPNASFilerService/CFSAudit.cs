@@ -401,7 +401,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                         // For "\\host\share\dir", Split gives ["", "", "host", "share", "dir"], so
                         // index 2 is the host. A path with fewer than three parts throws here. The
                         // error is logged, and strSharePath keeps the previous element's value.
-                        strSharePath = sharePaths[2].ToString().ToLower();
+                        strSharePath = sharePaths[2].ToLower();
 
                     }
                     catch (Exception e)
@@ -734,7 +734,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 sharePaths = pstrFullPath.Split('\\');
                 // Index 2 of the split UNC path is the host, e.g. "\\filer1\share\a.txt" gives
                 // "filer1". The host is lowercased to match the keys in mudoMatchTimeDifference.
-                machineName = sharePaths[2].ToString().ToLower();
+                machineName = sharePaths[2].ToLower();
 
                 foreach (KeyValuePair<int, string> kvp in mCFSIDPathDictionary)
                 {
@@ -853,7 +853,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 // After the host is removed, "\share\dir\f.txt" splits to ["", "share", "dir",
                 // "f.txt"], so index 1 is the share name. It is mapped to its physical path
                 // through the device's share dictionary.
-                lstrShare = lstrShares[1].ToString().ToLower();
+                lstrShare = lstrShares[1].ToLower();
                 udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: ConvertToPhysicalPath : Sharename : " + lstrShare);
 
                 if(ludoNASSettings.mNASSharedPathDictionary.ContainsKey(lstrShare))
@@ -937,7 +937,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                     // same", and the record is written.
                     if (dtpreviousTime.ToString("MM/dd/yyyy HH:mm:ss").CompareTo(ludoWatcherRecord.DateTime.ToString("MM/dd/yyyy HH:mm:ss")) == 0)
                     {
-                        udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: SameAsPreviousEvent : For file name: " + ludoWatcherRecord.FullPath.ToString()
+                        udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: SameAsPreviousEvent : For file name: " + ludoWatcherRecord.FullPath
                             + "and generated time: " + ludoWatcherRecord.DateTime.ToString("MM/dd/yyyy HH:mm:ss")
                             + "this watcher record  is same as previous record.");
                         return true;

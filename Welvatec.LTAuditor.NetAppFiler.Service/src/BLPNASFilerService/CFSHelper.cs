@@ -255,14 +255,14 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                             // For "\\srv\share\dir\f", Split('\\') gives ["", "", "srv", ...], so
                             // element 2 is the host. Every occurrence of it is then replaced with
                             // the server name from column 6.
-                            lstrservice = lstrFilename.Split('\\')[2].ToString();
+                            lstrservice = lstrFilename.Split('\\')[2];
                             lstrFilename = lstrFilename.Replace(lstrservice, lstrserverName);
                             lstrSource = drData.ItemArray[3].ToString();
                             // "-" marks a row with no new name, as the watcher records for all but
                             // renames.
                             if (lstrSource != "-")
                             {
-                                lstrservice = lstrSource.Split('\\')[2].ToString();
+                                lstrservice = lstrSource.Split('\\')[2];
                                 lstrSource = lstrSource.Replace(lstrservice, lstrserverName);
                             }
                         }

@@ -74,7 +74,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 		/// <summary>
 		/// Startup folder. DBConfig.cfg is resolved from its parent.
 		/// </summary>
-		private string lstrPath = Application.StartupPath.ToString();
+		private string lstrPath = Application.StartupPath;
 		private string lstrconfigFilePath = "";
 
 		#endregion
@@ -157,7 +157,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 				this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Entered the method to start NAS Service");
 				// This must be set before the reader assemblies are loaded, because LoadFrom
 				// builds their paths from it.
-				NASAppSettings.NAS_ASSEMBLY_PATH = Application.StartupPath.ToString();
+				NASAppSettings.NAS_ASSEMBLY_PATH = Application.StartupPath;
 
 				try
 				{
@@ -182,7 +182,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 				// Substring throw, which is caught by the outer handler.
 				this.lstrconfigFilePath = this.lstrPath.Substring(0,this.lstrPath.LastIndexOf(Path.DirectorySeparatorChar,this.lstrPath.Length - 1)) + "\\Config\\DBConfig.cfg";
 				this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Reading file from path : " + lstrconfigFilePath);
-				if(BrateVio.BLBDBInfoConfig.ReadDBConfigFile(this.lstrconfigFilePath.ToString(), false))
+				if(BrateVio.BLBDBInfoConfig.ReadDBConfigFile(this.lstrconfigFilePath, false))
 				{
                     #region - Check for DB connections
 
