@@ -676,13 +676,13 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
         private bool IsTimeup(DateTime pudoTime)
         {
-            bool flg = false;
-            TimeSpan obj = System.DateTime.Now.Subtract(pudoTime);
-            if (obj.TotalSeconds > 59)
+            bool lblnTimeUp = false;
+            TimeSpan ldtsElapsed = System.DateTime.Now.Subtract(pudoTime);
+            if (ldtsElapsed.TotalSeconds > 59)
             {
                 return true;
             }
-            return flg;
+            return lblnTimeUp;
         }
 
         [MethodImpl(MethodImplOptions.Synchronized)]
@@ -907,9 +907,9 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 {
                     return;
                 }
-                foreach (PELNETOFileWatcher obj in mWatcherThreadRecord.WatcherObjects)
+                foreach (PELNETOFileWatcher lobjWatcher in mWatcherThreadRecord.WatcherObjects)
                 {
-                    obj.Dispose();
+                    lobjWatcher.Dispose();
 
                 }
 
