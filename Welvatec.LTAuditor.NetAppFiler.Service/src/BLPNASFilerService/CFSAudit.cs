@@ -467,10 +467,10 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                         {
                             udoAuditTraceLog.WriteLine(NASAppSettings.NAS_LOG_FOR_WATCHER, "CFSAudit :: ReadFilterAndAddWatcher : Directory exists ");
                             CTC = 0;
-                            DNC = 14;
-                            FNC = 14;
-                            SEC = 1;
-                            WRC = 1;
+                            DNC = (int)(NASEnumWatchFlag.IsCreated | NASEnumWatchFlag.IsDeleted | NASEnumWatchFlag.IsRenamed);
+                            FNC = (int)(NASEnumWatchFlag.IsCreated | NASEnumWatchFlag.IsDeleted | NASEnumWatchFlag.IsRenamed);
+                            SEC = (int)NASEnumWatchFlag.IsModified;
+                            WRC = (int)NASEnumWatchFlag.IsModified;
 
                             if (CTC > 0)
                             {
