@@ -135,12 +135,12 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             }
             return true;
         }
-        private void CopyToSuspectFolder(string pstrDatafilePath, int pstrMachineFolder)
+        private void CopyToSuspectFolder(string pstrDatafilePath, int pintDeviceID)
         {
             FileInfo lFile = new FileInfo(pstrDatafilePath);
             // The quarantine path is built by swapping "FilerData" for "Suspect" in the parent
             // path, so it lands at ...\Suspect\<deviceID>.
-            string lstrFolderpath = lstrParentFolder.Replace("FilerData", "Suspect") + "\\" + pstrMachineFolder;
+            string lstrFolderpath = lstrParentFolder.Replace("FilerData", "Suspect") + "\\" + pintDeviceID;
             if (!Directory.Exists(lstrFolderpath))
             {
                 Directory.CreateDirectory(lstrFolderpath);
