@@ -301,7 +301,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                         myStringBuilder.Remove(0, myStringBuilder.Length);
                         // Events 257 and 261 are written only when the node address is known; all
                         // other IDs are always written.
-                        if ((lEventInstance.InstanceId != 257L && lEventInstance.InstanceId != 261L) || lstrEventData[5] != "-")
+                        if ((lEventInstance.InstanceId != (long)WelneBex.NASEnumOperation.FileDeletion && lEventInstance.InstanceId != (long)WelneBex.NASEnumOperation.FolderDeletion) || lstrEventData[5] != "-")
                         {
                             myLog.WriteEvent(lEventInstance, lstrEventData);
                         }
