@@ -247,9 +247,9 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 								catch(Exception ex)
 								{
                                     baseEvtReader = null;
-                                    string args1 = objCFSSettings.mstrClassId;
-                                    EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + args1 + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
-                                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + args1 + " :Error:" + ex.Message);
+                                    string lstrClassId = objCFSSettings.mstrClassId;
+                                    EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + lstrClassId + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
+                                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + lstrClassId + " :Error:" + ex.Message);
 									continue;
 								}
 
@@ -368,9 +368,9 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 							catch(Exception ex)
 							{
                                 baseEvtReader = null;
-                                string args1 = objCFSSettings.mstrClassId;
-                                EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + args1 + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
-                                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + args1 + " :Error:" + ex.Message);
+                                string lstrClassId = objCFSSettings.mstrClassId;
+                                EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + lstrClassId + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
+                                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + lstrClassId + " :Error:" + ex.Message);
 								continue;
 							}
 
