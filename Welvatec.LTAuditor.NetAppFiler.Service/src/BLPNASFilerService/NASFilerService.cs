@@ -546,17 +546,17 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
             #region - watch for changes to NFA filter config and accordingly restart the service. -
 
-            string lstrNFaFilterFile = BLPNASFilerHelper.FileOperations.Get_LTA_SMF_Path() + "config";
+            string lstrNFAFilterPath = BLPNASFilerHelper.FileOperations.Get_LTA_SMF_Path() + "config";
 
             try
             {
                 // When the config folder does not exist, no watcher is created, so later filter
                 // changes do not restart the service.
-                if (Directory.Exists(lstrNFaFilterFile))
+                if (Directory.Exists(lstrNFAFilterPath))
                 {
                     // Only NASFilters.xml in that folder is watched. Both edits and re-creation
                     // call NFAFilterChangedEvent.
-                    this.mNFAFilterWatcher = new FileSystemWatcher(lstrNFaFilterFile, "NASFilters.xml");
+                    this.mNFAFilterWatcher = new FileSystemWatcher(lstrNFAFilterPath, "NASFilters.xml");
                     this.mNFAFilterWatcher.NotifyFilter = (NotifyFilters.FileName | NotifyFilters.LastWrite);
                     this.mNFAFilterWatcher.EnableRaisingEvents = true;
                     this.mNFAFilterWatcher.Changed += new System.IO.FileSystemEventHandler(NFAFilterChangedEvent);
@@ -565,13 +565,13 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 }
                 else
                 {
-                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Path Not Found: " + lstrNFaFilterFile);
+                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Path Not Found: " + lstrNFAFilterPath);
                 }
             }
             catch (Exception ex)
             {
-                EventLog.WriteEntry("NASFilerService :: OnStart", "Unable to add watcher to " + lstrNFaFilterFile + "\\NASFilters.xml Exception: " + ex.Message, EventLogEntryType.Error, 4071);
-                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Unable to add watcher to " + lstrNFaFilterFile + "\\NASFilters.xml Exception: " + ex.Message);
+                EventLog.WriteEntry("NASFilerService :: OnStart", "Unable to add watcher to " + lstrNFAFilterPath + "\\NASFilters.xml Exception: " + ex.Message, EventLogEntryType.Error, 4071);
+                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Unable to add watcher to " + lstrNFAFilterPath + "\\NASFilters.xml Exception: " + ex.Message);
             }
 
             #endregion
