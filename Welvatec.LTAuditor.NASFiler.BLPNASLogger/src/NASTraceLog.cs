@@ -146,8 +146,7 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 					File.Delete(strLogFile);
 
 
-					TextWriter writer = new System.IO.StreamWriter(strLogFile, true);
-					Writer = writer;
+					Writer = new System.IO.StreamWriter(strLogFile, true);
 					
 					mblnTheLogFileIsEmpty = true;
 
