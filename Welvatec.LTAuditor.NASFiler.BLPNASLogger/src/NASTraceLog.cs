@@ -123,17 +123,17 @@ namespace Welvatec.LTAuditor.NASFiler.BLPNASLogger
 				// A swap that failed before is tried again, even with the log file gone.
 				if (File.Exists(strLogFile) || !bIsFileReleased)
 				{
-					string strTestFileName = string.Empty;
+					string strArchiveFileName = string.Empty;
 					// The archive name is the log's base name with the stamp of when this file was
 					// started inserted before the extension, for example trace.log becomes trace
 					// plus 16 stamp digits plus .log.
-					strTestFileName = mstrTraceLogsPath + Path.GetFileNameWithoutExtension(strLogFile)+ mstrCurrentTraceLogTimeStamp + Path.GetExtension(strLogFile) ;
-					File.Copy(strLogFile, strTestFileName );
+					strArchiveFileName = mstrTraceLogsPath + Path.GetFileNameWithoutExtension(strLogFile)+ mstrCurrentTraceLogTimeStamp + Path.GetExtension(strLogFile) ;
+					File.Copy(strLogFile, strArchiveFileName );
 					// The copy is made first and then dropped if nothing was written since the
 					// last swap, so only non-empty logs are kept.
 					if (mblnTheLogFileIsEmpty)
 					{
-						File.Delete(strTestFileName );
+						File.Delete(strArchiveFileName );
 					}
 					
 					
