@@ -135,12 +135,12 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
             }
             return true;
         }
-        private void CopyToSuspectFolder(string pstrDatafilePath, int pstrMachineFolder)
+        private void CopyToSuspectFolder(string pstrDatafilePath, int pintDeviceID)
         {
             FileInfo lFile = new FileInfo(pstrDatafilePath);
             // The quarantine path is built by swapping "FilerData" for "Suspect" in the parent
             // path, so it lands at ...\Suspect\<deviceID>.
-            string lstrFolderpath = lstrParentFolder.Replace("FilerData", "Suspect") + "\\" + pstrMachineFolder;
+            string lstrFolderpath = lstrParentFolder.Replace("FilerData", "Suspect") + "\\" + pintDeviceID;
             if (!Directory.Exists(lstrFolderpath))
             {
                 Directory.CreateDirectory(lstrFolderpath);
@@ -255,14 +255,14 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                             // For "\\srv\share\dir\f", Split('\\') gives ["", "", "srv", ...], so
                             // element 2 is the host. Every occurrence of it is then replaced with
                             // the server name from column 6.
-                            lstrservice = lstrFilename.Split('\\')[2].ToString();
+                            lstrservice = lstrFilename.Split('\\')[2];
                             lstrFilename = lstrFilename.Replace(lstrservice, lstrserverName);
                             lstrSource = drData.ItemArray[3].ToString();
                             // "-" marks a row with no new name, as the watcher records for all but
                             // renames.
                             if (lstrSource != "-")
                             {
-                                lstrservice = lstrSource.Split('\\')[2].ToString();
+                                lstrservice = lstrSource.Split('\\')[2];
                                 lstrSource = lstrSource.Replace(lstrservice, lstrserverName);
                             }
                         }
@@ -301,7 +301,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                         myStringBuilder.Remove(0, myStringBuilder.Length);
                         // Events 257 and 261 are written only when the node address is known; all
                         // other IDs are always written.
-                        if ((lEventInstance.InstanceId != 257L && lEventInstance.InstanceId != 261L) || lstrEventData[5] != "-")
+                        if ((lEventInstance.InstanceId != (long)WelneBex.NASEnumOperation.FileDeletion && lEventInstance.InstanceId != (long)WelneBex.NASEnumOperation.FolderDeletion) || lstrEventData[5] != "-")
                         {
                             myLog.WriteEvent(lEventInstance, lstrEventData);
                         }

@@ -74,7 +74,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 		/// <summary>
 		/// Startup folder. DBConfig.cfg is resolved from its parent.
 		/// </summary>
-		private string lstrPath = Application.StartupPath.ToString();
+		private string lstrPath = Application.StartupPath;
 		private string lstrconfigFilePath = "";
 
 		#endregion
@@ -157,7 +157,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 				this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Entered the method to start NAS Service");
 				// This must be set before the reader assemblies are loaded, because LoadFrom
 				// builds their paths from it.
-				NASAppSettings.NAS_ASSEMBLY_PATH = Application.StartupPath.ToString();
+				NASAppSettings.NAS_ASSEMBLY_PATH = Application.StartupPath;
 
 				try
 				{
@@ -182,7 +182,7 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 				// Substring throw, which is caught by the outer handler.
 				this.lstrconfigFilePath = this.lstrPath.Substring(0,this.lstrPath.LastIndexOf(Path.DirectorySeparatorChar,this.lstrPath.Length - 1)) + "\\Config\\DBConfig.cfg";
 				this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Reading file from path : " + lstrconfigFilePath);
-				if(BrateVio.BLBDBInfoConfig.ReadDBConfigFile(this.lstrconfigFilePath.ToString(), false))
+				if(BrateVio.BLBDBInfoConfig.ReadDBConfigFile(this.lstrconfigFilePath, false))
 				{
                     #region - Check for DB connections
 
@@ -247,9 +247,9 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 								catch(Exception ex)
 								{
                                     baseEvtReader = null;
-                                    string args1 = objCFSSettings.mstrClassId;
-                                    EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + args1 + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
-                                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + args1 + " :Error:" + ex.Message);
+                                    string lstrClassId = objCFSSettings.mstrClassId;
+                                    EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + lstrClassId + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
+                                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + lstrClassId + " :Error:" + ex.Message);
 									continue;
 								}
 
@@ -368,9 +368,9 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 							catch(Exception ex)
 							{
                                 baseEvtReader = null;
-                                string args1 = objCFSSettings.mstrClassId;
-                                EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + args1 + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
-                                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + args1 + " :Error:" + ex.Message);
+                                string lstrClassId = objCFSSettings.mstrClassId;
+                                EventLog.WriteEntry("NASFilerService :: OnStart", "Error while loading the class: " + lstrClassId + " Error: " + ex.Message + " StackTrace: " + ex.StackTrace, EventLogEntryType.Error, 4071);
+                                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Error while creating the instance of : " + lstrClassId + " :Error:" + ex.Message);
 								continue;
 							}
 
@@ -546,17 +546,17 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
 
             #region - watch for changes to NFA filter config and accordingly restart the service. -
 
-            string lstrNFaFilterFile = BLPNASFilerHelper.FileOperations.Get_LTA_SMF_Path() + "config";
+            string lstrNFAFilterPath = BLPNASFilerHelper.FileOperations.Get_LTA_SMF_Path() + "config";
 
             try
             {
                 // When the config folder does not exist, no watcher is created, so later filter
                 // changes do not restart the service.
-                if (Directory.Exists(lstrNFaFilterFile))
+                if (Directory.Exists(lstrNFAFilterPath))
                 {
                     // Only NASFilters.xml in that folder is watched. Both edits and re-creation
                     // call NFAFilterChangedEvent.
-                    this.mNFAFilterWatcher = new FileSystemWatcher(lstrNFaFilterFile, "NASFilters.xml");
+                    this.mNFAFilterWatcher = new FileSystemWatcher(lstrNFAFilterPath, "NASFilters.xml");
                     this.mNFAFilterWatcher.NotifyFilter = (NotifyFilters.FileName | NotifyFilters.LastWrite);
                     this.mNFAFilterWatcher.EnableRaisingEvents = true;
                     this.mNFAFilterWatcher.Changed += new System.IO.FileSystemEventHandler(NFAFilterChangedEvent);
@@ -565,13 +565,13 @@ namespace Welvatec.LTAuditor.NetAppFiler.Service.BLPNASFilerService
                 }
                 else
                 {
-                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Path Not Found: " + lstrNFaFilterFile);
+                    this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Path Not Found: " + lstrNFAFilterPath);
                 }
             }
             catch (Exception ex)
             {
-                EventLog.WriteEntry("NASFilerService :: OnStart", "Unable to add watcher to " + lstrNFaFilterFile + "\\NASFilters.xml Exception: " + ex.Message, EventLogEntryType.Error, 4071);
-                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Unable to add watcher to " + lstrNFaFilterFile + "\\NASFilters.xml Exception: " + ex.Message);
+                EventLog.WriteEntry("NASFilerService :: OnStart", "Unable to add watcher to " + lstrNFAFilterPath + "\\NASFilters.xml Exception: " + ex.Message, EventLogEntryType.Error, 4071);
+                this.udoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_SERVICE, "NASFilerService :: OnStart : Unable to add watcher to " + lstrNFAFilterPath + "\\NASFilters.xml Exception: " + ex.Message);
             }
 
             #endregion
