@@ -958,7 +958,7 @@ namespace CynoNia
         private void WriteToEventLog(DataSet dsMatchedEvent)
         {
             DataTable dtAuditEntry = dsMatchedEvent.Tables[0];
-            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information); ;
+            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information);
             EventLog udoEvtLog = new EventLog();
             DataRow drDataRowToCompare = null;
             StringBuilder sbEventText = new StringBuilder();
@@ -1099,7 +1099,7 @@ namespace CynoNia
         /// <param name="arlEventLogEntryList">ArrayList</param>
         private void ReportFileAccessFailureEvents(ArrayList arlEventLogEntryList)
         {
-            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information); ;
+            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information);
             EventLog udoEvtLog = new EventLog();
             StringBuilder sbEventText = new StringBuilder();
             string strFilePath = string.Empty;
