@@ -266,7 +266,7 @@ namespace CynoNia
             try
             {
                 // to locate the evt log files to watch 
-                if ((mudoCFSSettings.mstrEvtLogPath.Substring(1, 1).ToString()) == ":")
+                if ((mudoCFSSettings.mstrEvtLogPath.Substring(1, 1)) == ":")
                 {
                     mdiLog = new DirectoryInfo(mudoCFSSettings.mstrEvtLogPath);
                 }
@@ -510,7 +510,7 @@ namespace CynoNia
                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : If TimeUp .. getting item from mhshFileStreamsObjectCollection.");
                 objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[mudoCFSSettings.mstrMachineName.ToUpper()];
                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Time up .. releasing and creating file.");
-                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName.ToString());
+                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName);
                 objMachineEvt.Cntr = 0;
                 mudoTimeToCompare = DateTime.Now;
             }
@@ -729,7 +729,7 @@ namespace CynoNia
                                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : If TimeUp .. getting item from mhshFileStreamsObjectCollection.");
                                 objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[mudoCFSSettings.mstrMachineName.ToUpper()];
                                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Time up .. releasing and creating file.");
-                                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName.ToString());
+                                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName);
                                 objMachineEvt.Cntr = 0;
                                 intInsertCount = 0;
                                 mudoTimeToCompare = DateTime.Now;
@@ -808,7 +808,7 @@ namespace CynoNia
                             mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : If TimeUp .. getting item from mhshFileStreamsObjectCollection.");
                             objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[mudoCFSSettings.mstrMachineName.ToUpper()];
                             mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Time up .. releasing and creating file.");
-                            objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName.ToString());
+                            objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName);
                             objMachineEvt.Cntr = 0;
                             intInsertCount = 0;
                             mudoTimeToCompare = DateTime.Now; 
@@ -827,7 +827,7 @@ namespace CynoNia
             }
             catch (Exception exp)
             {                
-                mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Error -  " + exp.Message + "      " + exp.StackTrace.ToString());
+                mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Error -  " + exp.Message + "      " + exp.StackTrace);
             }
             finally
             {
@@ -884,9 +884,9 @@ namespace CynoNia
                     // An empty last field is written as one more separator, so the line ends in
                     // "||". Otherwise line breaks are removed and tabs become spaces, so the
                     // record stays on one line.
-                    if (ludoTELLENOREventLogEntry.ReplacementStrings[14].ToString().Trim() != "")
+                    if (ludoTELLENOREventLogEntry.ReplacementStrings[14].Trim() != "")
                     {
-                        sbData.Append(ludoTELLENOREventLogEntry.ReplacementStrings[14].ToString().Replace("\r", "").Replace("\n", "").Replace("\t", " "));
+                        sbData.Append(ludoTELLENOREventLogEntry.ReplacementStrings[14].Replace("\r", "").Replace("\n", "").Replace("\t", " "));
                     }
                     else
                     {
@@ -1007,7 +1007,7 @@ namespace CynoNia
                             // Split('\\')[2] of "\\host\share\a.txt" is "host", which is replaced
                             // by column 6. Replace changes every occurrence of that text in the
                             // path.
-                            lstrOldFileName = lstrOrginalFileName.Split('\\')[2].ToString();
+                            lstrOldFileName = lstrOrginalFileName.Split('\\')[2];
                             lstrOrginalFileName = lstrOrginalFileName.Replace(lstrOldFileName, lstrServerName);
 
                             //replace server name in the new file name
@@ -1015,7 +1015,7 @@ namespace CynoNia
                             // "-" stands for no new file name and is left as it is.
                             if (lstrNewFileName != "-")
                             {
-                                lstrOldFileName = lstrNewFileName.Split('\\')[2].ToString();
+                                lstrOldFileName = lstrNewFileName.Split('\\')[2];
                                 lstrNewFileName = lstrNewFileName.Replace(lstrOldFileName, lstrServerName);
                             }
                         }
@@ -1113,21 +1113,21 @@ namespace CynoNia
                     {
                         // Consecutive 560 records for the same path produce one event. Only the
                         // previously reported path is compared.
-                        if (!ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().Equals(strLastFileName))
+                        if (!ludoTELLENOREventLogEntry.ReplacementStrings[2].Equals(strLastFileName))
                         {
-                            if (ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().EndsWith("\\*") == true)
+                            if (ludoTELLENOREventLogEntry.ReplacementStrings[2].EndsWith("\\*") == true)
                             {
                                 // A trailing "\*" is removed from the entry itself, so later users
                                 // of this list see the shortened path.
-                                ludoTELLENOREventLogEntry.ReplacementStrings[2] = ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().Replace("\\*", "");
+                                ludoTELLENOREventLogEntry.ReplacementStrings[2] = ludoTELLENOREventLogEntry.ReplacementStrings[2].Replace("\\*", "");
                             }
                             strFilePath = ludoTELLENOREventLogEntry.ReplacementStrings[2];
                             // Machine FILER1 and converted path "data/a.txt" give
                             // "\\FILER1\data\a.txt".
-                            strFilePath = "\\\\" + ludoTELLENOREventLogEntry.MachineName.ToString() + "\\" + ConvertToUncPath(strFilePath.ToString()).Replace("/", "\\");
+                            strFilePath = "\\\\" + ludoTELLENOREventLogEntry.MachineName.ToString() + "\\" + ConvertToUncPath(strFilePath).Replace("/", "\\");
                             // The directory test goes through mudoCFSSettings with forward
                             // slashes, not through IsDirectory in this class.
-                            evtinstance.InstanceId = (mudoCFSSettings.IsDirectory(ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().Replace("\\", "/")) == true ? GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.Directory)) : GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.File)));
+                            evtinstance.InstanceId = (mudoCFSSettings.IsDirectory(ludoTELLENOREventLogEntry.ReplacementStrings[2].Replace("\\", "/")) == true ? GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.Directory)) : GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.File)));
 
                             if (ludoTELLENOREventLogEntry.EntryType.ToString().ToLower() == "successaudit")
                             {
@@ -1142,11 +1142,11 @@ namespace CynoNia
                             // Stored as UTC text and converted back to local time for the message
                             // below.
                             replacementStrings[1] = ludoTELLENOREventLogEntry.TimeGenerated.ToUniversalTime().ToString();
-                            replacementStrings[2] = strFilePath.ToString();
+                            replacementStrings[2] = strFilePath;
                             replacementStrings[3] = "-";
                             replacementStrings[4] = ludoTELLENOREventLogEntry.ReplacementStrings[7].ToString();
                             replacementStrings[5] = ludoTELLENOREventLogEntry.ReplacementStrings[10].ToString();
-                            replacementStrings[6] = ludoTELLENOREventLogEntry.MachineName.ToString();
+                            replacementStrings[6] = ludoTELLENOREventLogEntry.MachineName;
                             replacementStrings[7] = ludoTELLENOREventLogEntry.UserSid.ToString();
                             replacementStrings[8] = ludoTELLENOREventLogEntry.ReplacementStrings[8].ToString();
 
@@ -1166,7 +1166,7 @@ namespace CynoNia
 
                             sbEventText.Remove(0, sbEventText.Length);
 
-                            strLastFileName = ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString();
+                            strLastFileName = ludoTELLENOREventLogEntry.ReplacementStrings[2];
                             udoEvtLog.WriteEvent(evtinstance, replacementStrings);
                         }
                     }
