@@ -1078,7 +1078,7 @@ namespace CynoNia
 
         private int CheckPreviousRow(System.Data.DataRow drPrevious, System.Data.DataRow drData)
         {
-            int lstrStatus = 1;
+            int lintStatus = 1;
 
             if ((drPrevious.ItemArray[0].ToString().CompareTo(drData.ItemArray[0].ToString()) == 0) &&
                 (drPrevious.ItemArray[1].ToString().CompareTo(drData.ItemArray[1].ToString()) == 0) &&
@@ -1090,7 +1090,7 @@ namespace CynoNia
                 return 0;
             }            
             
-            return lstrStatus;
+            return lintStatus;
         }
         
         /// <summary>
