@@ -612,7 +612,7 @@ namespace CynoNia
             long lngOldestRecNumber;
             long lngNewestRecNumber;
             long lngStartRecNumber = 0;
-            long lngReadRecordsFromRecNo = 0;
+            long lngReadRecordsToRecNo = 0;
             long lngTotalRecordsRead = 0;            
             // Resetting here limits the duplicate-path check in ReportFileAccessFailureEvents to
             // records of one file.
@@ -645,16 +645,16 @@ namespace CynoNia
                 {
                     // Records are read in inclusive ranges of at most 100. Oldest 1 and newest 250
                     // give 1-100, 101-200 and 201-250.
-                    lngReadRecordsFromRecNo = lngStartRecNumber + 99;
+                    lngReadRecordsToRecNo = lngStartRecNumber + 99;
                 }
                 else
                 {
-                    lngReadRecordsFromRecNo = lngNewestRecNumber;
+                    lngReadRecordsToRecNo = lngNewestRecNumber;
                 }
 
                 int intInsertCount = 0;
 
-                udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsFromRecNo, ref lngTotalRecordsRead);
+                udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsToRecNo, ref lngTotalRecordsRead);
 
                 // reads the evt records and add them to the list.
                 while (lngTotalRecordsRead >= 0)
@@ -741,20 +741,20 @@ namespace CynoNia
 
                     }
                     // this is to set the boundary value
-                    if (lngReadRecordsFromRecNo < lngNewestRecNumber)
+                    if (lngReadRecordsToRecNo < lngNewestRecNumber)
                     {
-                        lngStartRecNumber = lngReadRecordsFromRecNo + 1;
+                        lngStartRecNumber = lngReadRecordsToRecNo + 1;
 
                         if (lngStartRecNumber + 99 <= lngNewestRecNumber)
                         {
-                            lngReadRecordsFromRecNo = lngStartRecNumber + 99;
+                            lngReadRecordsToRecNo = lngStartRecNumber + 99;
                         }
                         else
                         {
-                            lngReadRecordsFromRecNo = lngNewestRecNumber;
+                            lngReadRecordsToRecNo = lngNewestRecNumber;
                         }
 
-                        udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsFromRecNo, ref lngTotalRecordsRead);
+                        udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsToRecNo, ref lngTotalRecordsRead);
                     }
                     else
                     {
