@@ -967,7 +967,7 @@ namespace CynoNia
             string lstrOrginalFileName = string.Empty;
             string lstrNewFileName = string.Empty;            
             string lstrServerName = string.Empty;
-            string lstrOldFileName = string.Empty;
+            string lstrOldServerName = string.Empty;
 
 
             try
@@ -1007,16 +1007,16 @@ namespace CynoNia
                             // Split('\\')[2] of "\\host\share\a.txt" is "host", which is replaced
                             // by column 6. Replace changes every occurrence of that text in the
                             // path.
-                            lstrOldFileName = lstrOrginalFileName.Split('\\')[2];
-                            lstrOrginalFileName = lstrOrginalFileName.Replace(lstrOldFileName, lstrServerName);
+                            lstrOldServerName = lstrOrginalFileName.Split('\\')[2];
+                            lstrOrginalFileName = lstrOrginalFileName.Replace(lstrOldServerName, lstrServerName);
 
                             //replace server name in the new file name
                             lstrNewFileName = drAuditRecord.ItemArray[3].ToString();
                             // "-" stands for no new file name and is left as it is.
                             if (lstrNewFileName != "-")
                             {
-                                lstrOldFileName = lstrNewFileName.Split('\\')[2];
-                                lstrNewFileName = lstrNewFileName.Replace(lstrOldFileName, lstrServerName);
+                                lstrOldServerName = lstrNewFileName.Split('\\')[2];
+                                lstrNewFileName = lstrNewFileName.Replace(lstrOldServerName, lstrServerName);
                             }
                         }
                         catch (Exception exp)
