@@ -266,7 +266,7 @@ namespace CynoNia
             try
             {
                 // to locate the evt log files to watch 
-                if ((mudoCFSSettings.mstrEvtLogPath.Substring(1, 1).ToString()) == ":")
+                if ((mudoCFSSettings.mstrEvtLogPath.Substring(1, 1)) == ":")
                 {
                     mdiLog = new DirectoryInfo(mudoCFSSettings.mstrEvtLogPath);
                 }
@@ -510,7 +510,7 @@ namespace CynoNia
                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : If TimeUp .. getting item from mhshFileStreamsObjectCollection.");
                 objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[mudoCFSSettings.mstrMachineName.ToUpper()];
                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Time up .. releasing and creating file.");
-                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName.ToString());
+                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName);
                 objMachineEvt.Cntr = 0;
                 mudoTimeToCompare = DateTime.Now;
             }
@@ -612,7 +612,7 @@ namespace CynoNia
             long lngOldestRecNumber;
             long lngNewestRecNumber;
             long lngStartRecNumber = 0;
-            long lngReadRecordsFromRecNo = 0;
+            long lngReadRecordsToRecNo = 0;
             long lngTotalRecordsRead = 0;            
             // Resetting here limits the duplicate-path check in ReportFileAccessFailureEvents to
             // records of one file.
@@ -645,16 +645,16 @@ namespace CynoNia
                 {
                     // Records are read in inclusive ranges of at most 100. Oldest 1 and newest 250
                     // give 1-100, 101-200 and 201-250.
-                    lngReadRecordsFromRecNo = lngStartRecNumber + 99;
+                    lngReadRecordsToRecNo = lngStartRecNumber + 99;
                 }
                 else
                 {
-                    lngReadRecordsFromRecNo = lngNewestRecNumber;
+                    lngReadRecordsToRecNo = lngNewestRecNumber;
                 }
 
                 int intInsertCount = 0;
 
-                udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsFromRecNo, ref lngTotalRecordsRead);
+                udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsToRecNo, ref lngTotalRecordsRead);
 
                 // reads the evt records and add them to the list.
                 while (lngTotalRecordsRead >= 0)
@@ -729,7 +729,7 @@ namespace CynoNia
                                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : If TimeUp .. getting item from mhshFileStreamsObjectCollection.");
                                 objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[mudoCFSSettings.mstrMachineName.ToUpper()];
                                 mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Time up .. releasing and creating file.");
-                                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName.ToString());
+                                objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName);
                                 objMachineEvt.Cntr = 0;
                                 intInsertCount = 0;
                                 mudoTimeToCompare = DateTime.Now;
@@ -741,20 +741,20 @@ namespace CynoNia
 
                     }
                     // this is to set the boundary value
-                    if (lngReadRecordsFromRecNo < lngNewestRecNumber)
+                    if (lngReadRecordsToRecNo < lngNewestRecNumber)
                     {
-                        lngStartRecNumber = lngReadRecordsFromRecNo + 1;
+                        lngStartRecNumber = lngReadRecordsToRecNo + 1;
 
                         if (lngStartRecNumber + 99 <= lngNewestRecNumber)
                         {
-                            lngReadRecordsFromRecNo = lngStartRecNumber + 99;
+                            lngReadRecordsToRecNo = lngStartRecNumber + 99;
                         }
                         else
                         {
-                            lngReadRecordsFromRecNo = lngNewestRecNumber;
+                            lngReadRecordsToRecNo = lngNewestRecNumber;
                         }
 
-                        udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsFromRecNo, ref lngTotalRecordsRead);
+                        udoTELLENOREvtLogEntry = udoEvtAccess.ReadEventLogRecords(lngStartRecNumber, lngReadRecordsToRecNo, ref lngTotalRecordsRead);
                     }
                     else
                     {
@@ -808,7 +808,7 @@ namespace CynoNia
                             mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : If TimeUp .. getting item from mhshFileStreamsObjectCollection.");
                             objMachineEvt = (NASMachineDetails)mhshFileStreamsObjectCollection[mudoCFSSettings.mstrMachineName.ToUpper()];
                             mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Time up .. releasing and creating file.");
-                            objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName.ToString());
+                            objMachineEvt.mswFilerDataWriter = CreateNewFilerDataFile(objMachineEvt.mswFilerDataWriter, mudoCFSSettings.mstrMachineName);
                             objMachineEvt.Cntr = 0;
                             intInsertCount = 0;
                             mudoTimeToCompare = DateTime.Now; 
@@ -827,7 +827,7 @@ namespace CynoNia
             }
             catch (Exception exp)
             {                
-                mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Error -  " + exp.Message + "      " + exp.StackTrace.ToString());
+                mudoTraceListener.WriteLine(NASAppSettings.NAS_LOG_FOR_EVT, "JALTETRANetApp :: ProcessIndividualEvt : Error -  " + exp.Message + "      " + exp.StackTrace);
             }
             finally
             {
@@ -884,9 +884,9 @@ namespace CynoNia
                     // An empty last field is written as one more separator, so the line ends in
                     // "||". Otherwise line breaks are removed and tabs become spaces, so the
                     // record stays on one line.
-                    if (ludoTELLENOREventLogEntry.ReplacementStrings[14].ToString().Trim() != "")
+                    if (ludoTELLENOREventLogEntry.ReplacementStrings[14].Trim() != "")
                     {
-                        sbData.Append(ludoTELLENOREventLogEntry.ReplacementStrings[14].ToString().Replace("\r", "").Replace("\n", "").Replace("\t", " "));
+                        sbData.Append(ludoTELLENOREventLogEntry.ReplacementStrings[14].Replace("\r", "").Replace("\n", "").Replace("\t", " "));
                     }
                     else
                     {
@@ -958,7 +958,7 @@ namespace CynoNia
         private void WriteToEventLog(DataSet dsMatchedEvent)
         {
             DataTable dtAuditEntry = dsMatchedEvent.Tables[0];
-            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information); ;
+            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information);
             EventLog udoEvtLog = new EventLog();
             DataRow drDataRowToCompare = null;
             StringBuilder sbEventText = new StringBuilder();
@@ -967,7 +967,7 @@ namespace CynoNia
             string lstrOrginalFileName = string.Empty;
             string lstrNewFileName = string.Empty;            
             string lstrServerName = string.Empty;
-            string lstrOldFileName = string.Empty;
+            string lstrOldServerName = string.Empty;
 
 
             try
@@ -1007,16 +1007,16 @@ namespace CynoNia
                             // Split('\\')[2] of "\\host\share\a.txt" is "host", which is replaced
                             // by column 6. Replace changes every occurrence of that text in the
                             // path.
-                            lstrOldFileName = lstrOrginalFileName.Split('\\')[2].ToString();
-                            lstrOrginalFileName = lstrOrginalFileName.Replace(lstrOldFileName, lstrServerName);
+                            lstrOldServerName = lstrOrginalFileName.Split('\\')[2];
+                            lstrOrginalFileName = lstrOrginalFileName.Replace(lstrOldServerName, lstrServerName);
 
                             //replace server name in the new file name
                             lstrNewFileName = drAuditRecord.ItemArray[3].ToString();
                             // "-" stands for no new file name and is left as it is.
                             if (lstrNewFileName != "-")
                             {
-                                lstrOldFileName = lstrNewFileName.Split('\\')[2].ToString();
-                                lstrNewFileName = lstrNewFileName.Replace(lstrOldFileName, lstrServerName);
+                                lstrOldServerName = lstrNewFileName.Split('\\')[2];
+                                lstrNewFileName = lstrNewFileName.Replace(lstrOldServerName, lstrServerName);
                             }
                         }
                         catch (Exception exp)
@@ -1078,7 +1078,7 @@ namespace CynoNia
 
         private int CheckPreviousRow(System.Data.DataRow drPrevious, System.Data.DataRow drData)
         {
-            int lstrStatus = 1;
+            int lintStatus = 1;
 
             if ((drPrevious.ItemArray[0].ToString().CompareTo(drData.ItemArray[0].ToString()) == 0) &&
                 (drPrevious.ItemArray[1].ToString().CompareTo(drData.ItemArray[1].ToString()) == 0) &&
@@ -1090,7 +1090,7 @@ namespace CynoNia
                 return 0;
             }            
             
-            return lstrStatus;
+            return lintStatus;
         }
         
         /// <summary>
@@ -1099,7 +1099,7 @@ namespace CynoNia
         /// <param name="arlEventLogEntryList">ArrayList</param>
         private void ReportFileAccessFailureEvents(ArrayList arlEventLogEntryList)
         {
-            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information); ;
+            EventInstance evtinstance = new EventInstance(257, 1, System.Diagnostics.EventLogEntryType.Information);
             EventLog udoEvtLog = new EventLog();
             StringBuilder sbEventText = new StringBuilder();
             string strFilePath = string.Empty;
@@ -1113,21 +1113,21 @@ namespace CynoNia
                     {
                         // Consecutive 560 records for the same path produce one event. Only the
                         // previously reported path is compared.
-                        if (!ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().Equals(strLastFileName))
+                        if (!ludoTELLENOREventLogEntry.ReplacementStrings[2].Equals(strLastFileName))
                         {
-                            if (ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().EndsWith("\\*") == true)
+                            if (ludoTELLENOREventLogEntry.ReplacementStrings[2].EndsWith("\\*") == true)
                             {
                                 // A trailing "\*" is removed from the entry itself, so later users
                                 // of this list see the shortened path.
-                                ludoTELLENOREventLogEntry.ReplacementStrings[2] = ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().Replace("\\*", "");
+                                ludoTELLENOREventLogEntry.ReplacementStrings[2] = ludoTELLENOREventLogEntry.ReplacementStrings[2].Replace("\\*", "");
                             }
                             strFilePath = ludoTELLENOREventLogEntry.ReplacementStrings[2];
                             // Machine FILER1 and converted path "data/a.txt" give
                             // "\\FILER1\data\a.txt".
-                            strFilePath = "\\\\" + ludoTELLENOREventLogEntry.MachineName.ToString() + "\\" + ConvertToUncPath(strFilePath.ToString()).Replace("/", "\\");
+                            strFilePath = "\\\\" + ludoTELLENOREventLogEntry.MachineName.ToString() + "\\" + ConvertToUncPath(strFilePath).Replace("/", "\\");
                             // The directory test goes through mudoCFSSettings with forward
                             // slashes, not through IsDirectory in this class.
-                            evtinstance.InstanceId = (mudoCFSSettings.IsDirectory(ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString().Replace("\\", "/")) == true ? GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.Directory)) : GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.File)));
+                            evtinstance.InstanceId = (mudoCFSSettings.IsDirectory(ludoTELLENOREventLogEntry.ReplacementStrings[2].Replace("\\", "/")) == true ? GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.Directory)) : GetOperationId(Enum.GetName(typeof(NASEnumOperation), NASEnumOperation.File)));
 
                             if (ludoTELLENOREventLogEntry.EntryType.ToString().ToLower() == "successaudit")
                             {
@@ -1142,11 +1142,11 @@ namespace CynoNia
                             // Stored as UTC text and converted back to local time for the message
                             // below.
                             replacementStrings[1] = ludoTELLENOREventLogEntry.TimeGenerated.ToUniversalTime().ToString();
-                            replacementStrings[2] = strFilePath.ToString();
+                            replacementStrings[2] = strFilePath;
                             replacementStrings[3] = "-";
                             replacementStrings[4] = ludoTELLENOREventLogEntry.ReplacementStrings[7].ToString();
                             replacementStrings[5] = ludoTELLENOREventLogEntry.ReplacementStrings[10].ToString();
-                            replacementStrings[6] = ludoTELLENOREventLogEntry.MachineName.ToString();
+                            replacementStrings[6] = ludoTELLENOREventLogEntry.MachineName;
                             replacementStrings[7] = ludoTELLENOREventLogEntry.UserSid.ToString();
                             replacementStrings[8] = ludoTELLENOREventLogEntry.ReplacementStrings[8].ToString();
 
@@ -1166,7 +1166,7 @@ namespace CynoNia
 
                             sbEventText.Remove(0, sbEventText.Length);
 
-                            strLastFileName = ludoTELLENOREventLogEntry.ReplacementStrings[2].ToString();
+                            strLastFileName = ludoTELLENOREventLogEntry.ReplacementStrings[2];
                             udoEvtLog.WriteEvent(evtinstance, replacementStrings);
                         }
                     }
