@@ -120,7 +120,7 @@ namespace NASSetupDelegate
                         {
                             // Mode 1 is upgrade: "Yes" skips credentials and database creation and
                             // goes straight to database information.
-                            if (Program.lintInstallationMode == 1)
+                            if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                             {
                                 NEXT_SETUP_STAGE = Convert.ToInt32(SetupScreens.DatabaseInformation);
                                 frmdatabaseInformation.Show();
@@ -134,7 +134,7 @@ namespace NASSetupDelegate
                         else
                         {
                             //Exit the application if upgrade tool is launched.
-                            if (Program.lintInstallationMode == 1)
+                            if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                             {
                                 // Marks the run as not cancelled so Main returns 0.
                                 Program.bIsCancelSetup = false;
@@ -208,7 +208,7 @@ namespace NASSetupDelegate
                     else if (setupAction == SetupAction.Back)
                     {
                         // In upgrade mode the page before this one is database information.
-                        if (Program.lintInstallationMode == 1)
+                        if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                         {
                             PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.DatabaseInformation);
                             frmdatabaseInformation.Show();
@@ -234,7 +234,7 @@ namespace NASSetupDelegate
                         // In upgrade mode the status screen comes after database information; in
                         // fresh mode this screen is reached only when the user chose "No", so the
                         // flow skips to the service installer.
-                        if (Program.lintInstallationMode == 1)
+                        if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                         {
                             NEXT_SETUP_STAGE = Convert.ToInt32(SetupScreens.InstallationStatus);
                             frmInstallationStatus.txtStatus.Clear();
