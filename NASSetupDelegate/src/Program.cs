@@ -47,7 +47,7 @@ namespace NASSetupDelegate
             // int.Parse throws on non-numeric input, which ends the process before any form is
             // shown.
             lintInstallationMode = int.Parse(args[0]);
-            strNASInstallPath = args[1].ToString();
+            strNASInstallPath = args[1];
 
             System.Windows.Forms.Application.EnableVisualStyles();
             System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);

@@ -388,12 +388,12 @@ namespace NASSetupDelegate
 
                 //Servername
                 lbuildDBContent.Append("<ServerName>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.ServerName.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.ServerName));
                 lbuildDBContent.AppendLine("</ServerName>");
 
                 //DatabaseName
                 lbuildDBContent.Append("<Database>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.DatabaseName.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.DatabaseName));
                 lbuildDBContent.AppendLine("</Database>");
 
                 //ConnectionType
@@ -403,12 +403,12 @@ namespace NASSetupDelegate
 
                 //UserName
                 lbuildDBContent.Append("<UserName>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.UserName.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.UserName));
                 lbuildDBContent.AppendLine("</UserName>");
 
                 //Password
                 lbuildDBContent.Append("<Password>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.Password.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.Password));
                 lbuildDBContent.AppendLine("</Password>");
 
                 lbuildDBContent.AppendLine("</MSSQL>");
