@@ -160,7 +160,7 @@ namespace BrateVio
                     // The stored connection type is compared with the enum member's name as text.
                     // Any value other than the enmSQL name, including a misspelling, is read as a
                     // trusted connection.
-                    if (xmlElement.SelectSingleNode("ConnectionType").InnerText.ToString() == (BLMDBConSQL.enumConType.enmSQL).ToString())
+                    if (xmlElement.SelectSingleNode("ConnectionType").InnerText == (BLMDBConSQL.enumConType.enmSQL).ToString())
                     {
                         ludoDBconInfo.ConnectionType = BLMDBConSQL.enumConType.enmSQL;
                         ludoDBconInfo.UserName = xmlElement.SelectSingleNode("UserName").InnerText;
@@ -370,7 +370,7 @@ namespace BrateVio
                 {
                     string strAppPath = null;
                     string DBConfigFilePath = null;
-                    strAppPath = System.Windows.Forms.Application.StartupPath.ToString();
+                    strAppPath = System.Windows.Forms.Application.StartupPath;
                     // The config path is taken from the parent of the startup folder. For example
                     // "C:\App\bin" gives "C:\App\Config\DBConfig.cfg". The returned object is
                     // ignored because ReadFile stores it in the static field.
@@ -919,7 +919,7 @@ namespace BrateVio
                         {
                             // Dictionary.Add throws on a repeated ID. The catch then says so and
                             // returns the names gathered so far.
-                            FilerSystemNamesList.Add(lSQLReader.GetInt32(0).ToString(), lSQLReader.GetString(1).ToString());
+                            FilerSystemNamesList.Add(lSQLReader.GetInt32(0).ToString(), lSQLReader.GetString(1));
                         }
                         lSQLReader.Close();
                         lcmdSQL = null;
