@@ -492,11 +492,11 @@ namespace BrateVio
                                 // the rows: the set ID at [0], the shared path at [1] and the mount
                                 // point at [2]. The paths are stored under this filer's set ID. Any
                                 // other element type throws and rolls back the whole transaction.
-                                string[] strArray = (string[])objSettings.MountPointSettings[intCount];
+                                string[] lstrSharedPathRow = (string[])objSettings.MountPointSettings[intCount];
 
                                 lcmdSQL.Parameters.AddWithValue("@csplIndividualSetID", objSettings.IndividualSetID);
-                                lcmdSQL.Parameters.AddWithValue("@SharedPath", strArray[1]);
-                                lcmdSQL.Parameters.AddWithValue("@MountPoint", strArray[2]);
+                                lcmdSQL.Parameters.AddWithValue("@SharedPath", lstrSharedPathRow[1]);
+                                lcmdSQL.Parameters.AddWithValue("@MountPoint", lstrSharedPathRow[2]);
 
                                 lcmdSQL.ExecuteNonQuery();
                             }
@@ -669,16 +669,16 @@ namespace BrateVio
                         {
                             // Each row becomes three strings, the shape InsertUpdateNASLocalSettings
                             // saves: the filer's set ID as text, the shared path and the mount point.
-                            string[] Settings = new string[3];
+                            string[] lstrSharedPathRow = new string[3];
 
-                            Settings[0] = lSQLReader.GetInt64(1).ToString();
-                            Settings[1] = lSQLReader.GetString(2);
-                            Settings[2] = lSQLReader.GetString(3);
+                            lstrSharedPathRow[0] = lSQLReader.GetInt64(1).ToString();
+                            lstrSharedPathRow[1] = lSQLReader.GetString(2);
+                            lstrSharedPathRow[2] = lSQLReader.GetString(3);
 
 
-                            MountPointSettings.Add(Settings); 
+                            MountPointSettings.Add(lstrSharedPathRow); 
 
-                            Settings = null;
+                            lstrSharedPathRow = null;
 
                         }
 
