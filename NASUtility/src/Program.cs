@@ -20,7 +20,7 @@ namespace NASUtility
                 if (args.Length > 0)
                 {
                     //Pass the Setup args to recognize that the GUI came into existence with SetUp Mode only.
-                    nasForm.IsSetup = Convert.ToBoolean(args[0].ToString());
+                    nasForm.IsSetup = Convert.ToBoolean(args[0]);
                 }
                 
                 Application.Run(nasForm);
