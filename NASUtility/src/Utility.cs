@@ -13,7 +13,7 @@ namespace NASUtility
             objBuilder = new SqlConnectionStringBuilder();
             objBuilder.DataSource = objSettings.ServerName ?? string.Empty;
             objBuilder.InitialCatalog = objSettings.DBName ?? string.Empty;
-            if (objSettings.ConnectionType == 1)
+            if (objSettings.ConnectionType == (short)BrateVio.BLMDBConSQL.enumConType.enmTrusted)
             {
                 objBuilder.IntegratedSecurity = true;
             }
