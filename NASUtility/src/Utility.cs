@@ -78,9 +78,7 @@ namespace NASUtility
         public BrateVio.Settings  ReadFromXML(string XMLFilePath)
         {
 
-            BrateVio.Settings objSettings = new BrateVio.Settings();
-
-            return objSettings;
+            return new BrateVio.Settings();
         }
        
         #endregion
