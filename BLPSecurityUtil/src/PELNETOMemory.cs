@@ -38,9 +38,9 @@ public class PELNETOMemory
             try
             {
                 // A normal handle is allocated and then released at once.
-                GCHandle hWndle = GCHandle.Alloc(buffer);
+                GCHandle handle = GCHandle.Alloc(buffer);
 
-                hWndle.Free();
+                handle.Free();
             }
             catch (Exception)
             {
