@@ -213,7 +213,7 @@ public class PELNETORijndaelProvider
         CryptoStream encryptingStream = null;
 
         bool successfulCompletion = false;
-        string key = "KEY_PLACEHOLDER_"; ;
+        string key = "KEY_PLACEHOLDER_";
         string text = xmlDoc.InnerXml.ToString();
         byte[] iv = System.Text.Encoding.ASCII.GetBytes(key);
         byte[] entropy = System.Text.Encoding.UTF8.GetBytes(text);
