@@ -214,7 +214,7 @@ public class PELNETORijndaelProvider
 
         bool successfulCompletion = false;
         string key = "KEY_PLACEHOLDER_";
-        string text = xmlDoc.InnerXml.ToString();
+        string text = xmlDoc.InnerXml;
         byte[] iv = System.Text.Encoding.ASCII.GetBytes(key);
         byte[] entropy = System.Text.Encoding.UTF8.GetBytes(text);
 
