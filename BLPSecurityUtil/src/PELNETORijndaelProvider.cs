@@ -85,10 +85,10 @@ public class PELNETORijndaelProvider
         CryptoStream encryptingStream = null;
 
         bool successfulCompletion = false;
-        byte[] key = System.Text.Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_");
         byte[] iv = System.Text.Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_");
+        byte[] key = System.Text.Encoding.ASCII.GetBytes("KEY_PLACEHOLDER_");
 
-        GetKeyAndIV(guid, ref iv, ref key);
+        GetKeyAndIV(guid, ref key, ref iv);
 
         try
         {
@@ -96,7 +96,7 @@ public class PELNETORijndaelProvider
                                        FileShare.None);
 
             encryptingStream = new CryptoStream(destStream,
-                                   CreateEncryptor(iv, key),
+                                   CreateEncryptor(key, iv),
                                    CryptoStreamMode.Write);
             xmlDoc.Save(encryptingStream);
             successfulCompletion = true;
