@@ -162,10 +162,10 @@ public class PELNETORijndaelProvider
         Byte[] buffer = new Byte[BUFFER_LEN];
         Byte[] symmetricKey = null;
         Byte[] initializationVector = null;
-        Byte[] keyword = System.Text.Encoding.Unicode.GetBytes("KEY_PLACEHOLDER_");
+        Byte[] iv = System.Text.Encoding.Unicode.GetBytes("KEY_PLACEHOLDER_");
         StringBuilder sb = new StringBuilder();
 
-        GetKeyAndIV(guid, ref symmetricKey, ref keyword);
+        GetKeyAndIV(guid, ref symmetricKey, ref iv);
 
         CryptoStream decryptingStream;
         int bytesRead;
@@ -177,7 +177,7 @@ public class PELNETORijndaelProvider
 
         long fileLength = srcStream.Length;
         decryptingStream = new CryptoStream(msDecrypt,
-                               CreateDecryptor(symmetricKey, keyword),
+                               CreateDecryptor(symmetricKey, iv),
                                CryptoStreamMode.Write);
 
         while ((bytesRead = srcStream.Read(buffer, 0, BUFFER_LEN)) > 0)
@@ -286,14 +286,14 @@ public class PELNETORijndaelProvider
         Byte[] symmetricKey = null;
         Byte[] initializationVector = null;
         string key = "KEY_PLACEHOLDER_";
-        byte[] keyword = System.Text.Encoding.ASCII.GetBytes(key);
+        byte[] iv = System.Text.Encoding.ASCII.GetBytes(key);
         StringBuilder sb = new StringBuilder();
 
         try
         {
 
 
-            GetKeyAndIV(guid, ref symmetricKey, ref keyword);
+            GetKeyAndIV(guid, ref symmetricKey, ref iv);
 
 
             srcStream = new FileStream(srcFile, FileMode.Open, FileAccess.Read,
@@ -306,7 +306,7 @@ public class PELNETORijndaelProvider
             byte[] encryptedBytes = Convert.FromBase64String(encryptedText);
             string encryptedStringFromBytes = System.Text.UTF8Encoding.UTF8.GetString(encryptedBytes);
             MemoryStream msDecrypt = new MemoryStream();
-            ICryptoTransform transform = CreateDecryptor(symmetricKey, keyword);
+            ICryptoTransform transform = CreateDecryptor(symmetricKey, iv);
             MemoryStream m = new MemoryStream(encryptedBytes);
             CryptoStream cryptStream = new CryptoStream(m, transform, CryptoStreamMode.Read);
 
