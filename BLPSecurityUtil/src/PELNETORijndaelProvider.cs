@@ -199,9 +199,9 @@ public class PELNETORijndaelProvider
         // XmlDocument.Save writes UTF-8, or the encoding the document declares after its byte
         // order mark: the reader skips the mark and decodes that text.
         UTF8Encoding encoding = new UTF8Encoding();
-        StreamReader s1 = new StreamReader(new MemoryStream(msDecrypt.ToArray()), encoding);
+        StreamReader reader = new StreamReader(new MemoryStream(msDecrypt.ToArray()), encoding);
         XmlDocument doc = new XmlDocument();
-        doc.LoadXml(s1.ReadToEnd());
+        doc.LoadXml(reader.ReadToEnd());
 
         return doc;
     }
@@ -216,7 +216,7 @@ public class PELNETORijndaelProvider
         string key = "KEY_PLACEHOLDER_";
         string text = xmlDoc.InnerXml;
         byte[] iv = System.Text.Encoding.ASCII.GetBytes(key);
-        byte[] entropy = System.Text.Encoding.UTF8.GetBytes(text);
+        byte[] plainBytes = System.Text.Encoding.UTF8.GetBytes(text);
 
         try
         {
@@ -224,11 +224,11 @@ public class PELNETORijndaelProvider
 
             ICryptoTransform transform = CreateEncryptor(symmetricKey, iv);
 
-            MemoryStream m = new MemoryStream();
-            CryptoStream cryptStream = new CryptoStream(m, transform, CryptoStreamMode.Write);
-            cryptStream.Write(entropy, 0, entropy.Length);
+            MemoryStream msEncrypt = new MemoryStream();
+            CryptoStream cryptStream = new CryptoStream(msEncrypt, transform, CryptoStreamMode.Write);
+            cryptStream.Write(plainBytes, 0, plainBytes.Length);
             cryptStream.FlushFinalBlock();
-            Byte[] encryptedBytes = m.ToArray();
+            Byte[] encryptedBytes = msEncrypt.ToArray();
             String encryptedString = System.Convert.ToBase64String(encryptedBytes);
             System.Text.UTF8Encoding encodingToUse = new System.Text.UTF8Encoding();
             byte[] encryptedCompression = encodingToUse.GetBytes(encryptedString);
@@ -236,7 +236,7 @@ public class PELNETORijndaelProvider
             ssw.Write(encryptedString);
             ssw.Close();
 
-            m.Close();
+            msEncrypt.Close();
             cryptStream.Close();
             successfulCompletion = true;
         }
@@ -307,8 +307,8 @@ public class PELNETORijndaelProvider
             string encryptedStringFromBytes = System.Text.UTF8Encoding.UTF8.GetString(encryptedBytes);
             MemoryStream msDecrypt = new MemoryStream();
             ICryptoTransform transform = CreateDecryptor(symmetricKey, iv);
-            MemoryStream m = new MemoryStream(encryptedBytes);
-            CryptoStream cryptStream = new CryptoStream(m, transform, CryptoStreamMode.Read);
+            MemoryStream msEncrypted = new MemoryStream(encryptedBytes);
+            CryptoStream cryptStream = new CryptoStream(msEncrypted, transform, CryptoStreamMode.Read);
 
             byte[] decryptedBuffer = new byte[encryptedBytes.Length];
             int amountRead = 0;
@@ -317,7 +317,7 @@ public class PELNETORijndaelProvider
             while ((bytesRead = cryptStream.Read(decryptedBuffer, amountRead, decryptedBuffer.Length - amountRead)) > 0)
                 amountRead += bytesRead;
 
-            m.Close();
+            msEncrypted.Close();
             cryptStream.Close();
             string unicodeString = System.Text.UTF8Encoding.UTF8.GetString(decryptedBuffer, 0, amountRead);
             string asciiString = System.Text.ASCIIEncoding.ASCII.GetString(decryptedBuffer, 0, amountRead);
@@ -331,7 +331,7 @@ public class PELNETORijndaelProvider
             initializationVector = null;
 
             ASCIIEncoding encoding = new ASCIIEncoding();
-            StringReader s1 = new StringReader(encoding.GetString(msDecrypt.ToArray()));
+            StringReader reader = new StringReader(encoding.GetString(msDecrypt.ToArray()));
             XmlDocument doc = new XmlDocument();
 
             doc.LoadXml(unicodeString);
