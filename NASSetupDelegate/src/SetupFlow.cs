@@ -120,7 +120,7 @@ namespace NASSetupDelegate
                         {
                             // Mode 1 is upgrade: "Yes" skips credentials and database creation and
                             // goes straight to database information.
-                            if (Program.lintInstallationMode == 1)
+                            if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                             {
                                 NEXT_SETUP_STAGE = Convert.ToInt32(SetupScreens.DatabaseInformation);
                                 frmdatabaseInformation.Show();
@@ -134,7 +134,7 @@ namespace NASSetupDelegate
                         else
                         {
                             //Exit the application if upgrade tool is launched.
-                            if (Program.lintInstallationMode == 1)
+                            if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                             {
                                 // Marks the run as not cancelled so Main returns 0.
                                 Program.bIsCancelSetup = false;
@@ -208,7 +208,7 @@ namespace NASSetupDelegate
                     else if (setupAction == SetupAction.Back)
                     {
                         // In upgrade mode the page before this one is database information.
-                        if (Program.lintInstallationMode == 1)
+                        if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                         {
                             PREVIOUS_SETUP_STAGE = Convert.ToInt32(SetupScreens.DatabaseInformation);
                             frmdatabaseInformation.Show();
@@ -234,7 +234,7 @@ namespace NASSetupDelegate
                         // In upgrade mode the status screen comes after database information; in
                         // fresh mode this screen is reached only when the user chose "No", so the
                         // flow skips to the service installer.
-                        if (Program.lintInstallationMode == 1)
+                        if (Program.lintInstallationMode == (int)Program.ENInstaltionModes.Upgrade)
                         {
                             NEXT_SETUP_STAGE = Convert.ToInt32(SetupScreens.InstallationStatus);
                             frmInstallationStatus.txtStatus.Clear();
@@ -388,12 +388,12 @@ namespace NASSetupDelegate
 
                 //Servername
                 lbuildDBContent.Append("<ServerName>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.ServerName.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.ServerName));
                 lbuildDBContent.AppendLine("</ServerName>");
 
                 //DatabaseName
                 lbuildDBContent.Append("<Database>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.DatabaseName.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.DatabaseName));
                 lbuildDBContent.AppendLine("</Database>");
 
                 //ConnectionType
@@ -403,12 +403,12 @@ namespace NASSetupDelegate
 
                 //UserName
                 lbuildDBContent.Append("<UserName>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.UserName.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.UserName));
                 lbuildDBContent.AppendLine("</UserName>");
 
                 //Password
                 lbuildDBContent.Append("<Password>");
-                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.Password.ToString()));
+                lbuildDBContent.Append(System.Security.SecurityElement.Escape(sudoSQLInfo.Password));
                 lbuildDBContent.AppendLine("</Password>");
 
                 lbuildDBContent.AppendLine("</MSSQL>");
