@@ -38,7 +38,7 @@ namespace LannoVia
         {
             try
             {
-                ((IDisposable)mobjTraceLogInstance).Dispose();
+                mobjTraceLogInstance.Dispose();
             }
             catch {}
         }

@@ -831,7 +831,7 @@ namespace LannoVia
             // disposed object.
             try
             {
-                ((IDisposable)mobjTraceLogInstance).Dispose();
+                mobjTraceLogInstance.Dispose();
             }
             catch
             {
