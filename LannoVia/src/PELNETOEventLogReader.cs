@@ -127,7 +127,7 @@ namespace LannoVia
 
 			mthrEventLogReaderThread= new Thread(new ThreadStart(EventLogReaderThread));
 			
-			//Set the parameters for the mudoPELNETOEventLogAccess object:
+			//Set the parameters for the mudoEventLogAccess object:
 			mudoEventLogAccess.IsGetMessage=mblnGetMessage;
 			mudoEventLogAccess.LogName=pstrLogName;
 
@@ -1104,7 +1104,7 @@ namespace LannoVia
 						//here we know that lastRecordProcessed has been
 						//overwritten
 
-						//free up the memory of this PELNETOEventLogEntry;
+						//free up the memory of this TELLENOREventLogEntry;
 						ludoEventLogEntries[0].DelReference();
 						PELNETOMemory.FreeUp(ludoEventLogEntries);
 
@@ -1198,7 +1198,7 @@ namespace LannoVia
 							lngFirstRecordNumberToRead=this.mudoEventLogAccess.GetNewestRecordNumber();
 						}
 
-						//free up the memory of this PELNETOEventLogEntry;
+						//free up the memory of this TELLENOREventLogEntry;
 						ludoEventLogEntries[0].DelReference();
 						PELNETOMemory.FreeUp(ludoEventLogEntries);
 					}
